@@ -1,0 +1,49 @@
+using System;
+
+namespace Ixtelin.WelmeVia.Annotations
+{
+    /// <summary>
+    /// Annotation enums used only by code-analysis attributes, with no effect at runtime.
+    /// </summary>
+    public enum AssertionConditionType
+    {
+        IS_TRUE = 0,
+        IS_FALSE = 1,
+        IS_NULL = 2,
+        IS_NOT_NULL = 3,
+    }
+
+    [Flags]
+    public enum CollectionAccessType
+    {
+        None = 0,
+        Read = 1,
+        ModifyExistingContent = 2,
+        /// <summary>
+        /// UpdatedContent includes the ModifyExistingContent bit.
+        /// </summary>
+        UpdatedContent = ModifyExistingContent | 4,
+    }
+
+    [Flags]
+    public enum ImplicitUseKindFlags
+    {
+        /// <summary>
+        /// Default combines the access, assign and fixed-constructor flags.
+        /// </summary>
+        Default = Access | Assign | InstantiatedWithFixedConstructorSignature,
+        Access = 1,
+        Assign = 2,
+        InstantiatedWithFixedConstructorSignature = 4,
+        InstantiatedNoFixedConstructorSignature = 8,
+    }
+
+    [Flags]
+    public enum ImplicitUseTargetFlags
+    {
+        Default = Itself,
+        Itself = 1,
+        Members = 2,
+        WithMembers = Itself | Members,
+    }
+}

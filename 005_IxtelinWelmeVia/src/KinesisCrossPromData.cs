@@ -1,0 +1,17 @@
+using System.Collections.Generic;
+
+namespace Ixtelin.WelmeVia
+{
+    public class KinesisCrossPromData
+    {
+        /// <summary>
+        /// The queue order is kept when the items are converted into a batch.
+        /// </summary>
+        public Queue<KinesisDataItem> QKDI { get; set; }
+
+        public KinesisCrossPromData()
+        {
+            QKDI = new Queue<KinesisDataItem>();
+        }
+    }
+}

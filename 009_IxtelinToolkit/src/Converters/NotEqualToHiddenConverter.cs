@@ -1,0 +1,77 @@
+using System;
+using System.Drawing.Imaging;
+using System.Globalization;
+using System.Security.Principal;
+using System.Windows;
+using System.Windows.Data;
+using Microsoft.Win32;
+
+namespace Ixtelin.Toolkit.Converters
+{
+    /// <summary>
+    /// 跟参数的值不相等的值Visible, 否则Hidden
+    /// </summary>
+    public class NotEqualToHiddenConverter : IValueConverter
+    {
+        /// <summary>
+        /// Hidden when the value equals the parameter, otherwise Visible, so the layout space stays
+        /// reserved. Both null counts as equal and hides.
+        /// </summary>
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            if (value == null)
+            {
+                return parameter == null ? Visibility.Hidden : Visibility.Visible;
+            }
+
+            if (parameter == null)
+            {
+                return Visibility.Visible;
+            }
+
+            Type type = value.GetType();
+
+            // The same runtime type is compared directly. Otherwise the parameter, often a XAML
+            // string, is first converted to the value's type.
+            if (type == parameter.GetType())
+            {
+                return value.Equals(parameter) ? Visibility.Hidden : Visibility.Visible;
+            }
+
+            object comparer;
+            if (type.IsEnum)
+            {
+                try
+                {
+                    // Case-insensitive, so "red" matches an enum member Red. Text that names no
+                    // member stays visible.
+                    comparer = Enum.Parse(type, parameter.ToString(), true);
+                }
+                catch
+                {
+                    return Visibility.Visible;
+                }
+            }
+            else
+            {
+                try
+                {
+                    // For example, the string "3" against the int 3 hides. A failed conversion
+                    // counts as not equal and shows.
+                    comparer = System.Convert.ChangeType(parameter, type);
+                }
+                catch
+                {
+                    return Visibility.Visible;
+                }
+            }
+
+            return value.Equals(comparer) ? Visibility.Hidden : Visibility.Visible;
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new NotImplementedException();
+        }
+    }
+}

@@ -1,0 +1,67 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+
+namespace Ixtelin.Toolkit.Development
+{
+    public static class ProjectFactory
+    {
+
+        /// <summary>
+        /// Keyed by the lower-cased path, so paths that differ only in letter case share one
+        /// Project.
+        /// </summary>
+        static Dictionary<string, Project> _projectCache = new Dictionary<string, Project>();
+        public static Project Load(string projConfigFile)
+        {
+            // The lower-cased path is also what Project receives, so its DirectoryPath comes back
+            // lower-cased.
+            projConfigFile = projConfigFile.ToLowerInvariant();
+            if (_projectCache.ContainsKey(projConfigFile))
+            {
+                return _projectCache[projConfigFile];
+            }
+            else
+            {
+                var project = new Project(projConfigFile);
+                _projectCache[projConfigFile] = project;
+                return project;
+            }
+        }
+
+        /// <summary>
+        /// Finds the nearest project that encloses a path and loads it through the cache. Returns
+        /// null when no .csproj is found. If a folder holds several, the first one enumerated is
+        /// used.
+        /// </summary>
+        public static Project GetProject(string projectInnerPath)
+        {
+            if (string.IsNullOrEmpty(projectInnerPath))
+                throw new ArgumentException("projectInnerPath can not be null or empty");
+
+            var projDir = Project.GetProjectDirectoryPath(projectInnerPath);
+            if (string.IsNullOrEmpty(projDir))
+            {
+                return null;
+            }
+
+            string projPath = null;
+            DirectoryInfo dir = new DirectoryInfo(projDir);
+            foreach (var f in dir.EnumerateFiles())
+            {
+                if (string.Equals(f.Extension, ".csproj", StringComparison.InvariantCultureIgnoreCase))
+                {
+                    projPath = f.FullName;
+                    break;
+                }
+            }
+
+            if (string.IsNullOrEmpty(projPath))
+            {
+                return null;
+            }
+            var proj = ProjectFactory.Load(projPath);
+            return proj;
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace Ixtelin.Toolkit.Development
+{
+    /// <summary>
+    /// Kind of reference a project can hold.
+    /// </summary>
+    public enum ReferenceCategories
+    {
+        System,
+        Project,
+        File
+    }
+}
