@@ -171,6 +171,7 @@ namespace Ixtelin.UpdateManagerUI
 
         public void SetUserCancelledDelegate(EventHandler e)
         {
+            theWindow.buttonCancel.Click += e;
         }
 
         private void theWindow_FormClosing(object sender, FormClosingEventArgs e)
@@ -331,6 +332,7 @@ namespace Ixtelin.UpdateManagerUI
             }
             set
             {
+                SetStatus(value);
             }
         }
 
