@@ -416,6 +416,7 @@ namespace BLEConnectLib
                 {
                     if (watcher == sender)
                     {
+                        _devicesList.Add(devInfo);
                     }
                 };
 
