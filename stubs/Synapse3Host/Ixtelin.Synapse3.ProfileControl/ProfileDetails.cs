@@ -1,0 +1,12 @@
+// Stand-in for the host's Ixtelin.Synapse3.ProfileControl assembly: the profile drop-down of
+// the device plug-in (003). A plain control; the host's drop-down raises ReloadProfiles.
+using System;
+using System.Windows.Controls;
+
+namespace Ixtelin.Synapse3.ProfileControl
+{
+    public class ProfileDetails : UserControl
+    {
+        public event Action ReloadProfiles;
+    }
+}
