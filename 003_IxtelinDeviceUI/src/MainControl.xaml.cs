@@ -295,7 +295,7 @@ namespace Ixtelin.Device.UI
                 UserNavigationModel objUserNavigationModel = new UserNavigationModel()
                 {
                     MenuItem = UtilityFunctions.pluginListDictionary.Where(p => p.Value == 3).Select(p => p.Key).FirstOrDefault(),
-                    SubMenuItem = objTabItem.Header.ToString(),
+                    SubMenuItem = (objTabItem.Header as Label)?.Content.ToString() ?? objTabItem.Header.ToString(),
                     SubMenuItemIndex = tbPluginSubMenu.SelectedIndex,
                     IsCurrent = true,
                     DeviceName = PluginModelObject.Name

@@ -449,7 +449,7 @@ namespace Ixtelin.Synapse3.ChromaStudio.Taurus
                                     {
                                         if (!ChromaSettings.IsPreviewEnabled)
                                         {
-                                            objLED.Fill = new SolidColorBrush(Color.FromRgb(objRegion.Colors[1].Red, objRegion.Colors[1].Green, objRegion.Colors[1].Blue));
+                                            objLED.Fill = new SolidColorBrush(objRegion.Colors.Count > 1 ? Color.FromRgb(objRegion.Colors[1].Red, objRegion.Colors[1].Green, objRegion.Colors[1].Blue) : Colors.Transparent);
                                         }
                                     }
                                 }

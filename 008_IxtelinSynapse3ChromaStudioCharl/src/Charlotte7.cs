@@ -251,8 +251,8 @@ namespace Ixtelin.Synapse3.ChromaStudio.Charlotte7
                     // and their Z-order is not changed.
                     if (Convert.ToBoolean(currentLED.GetValue(LED.IsLEDProperty)) == false)          //Mask
                     {
-                        // With any colours present, a blank first colour falls back to Colors[1].
-                        // The region must then hold at least two entries, or the index throws.
+                        // With any colours present, a blank first colour falls back to Colors[1],
+                        // or to transparent when it is the only colour.
                         if (objRegion.Colors.Count > 0)
                         {
                             if (objEffectType == EffectType.STATIC || objEffectType == EffectType.RANDOM_COLOR_PULSE)
@@ -280,7 +280,7 @@ namespace Ixtelin.Synapse3.ChromaStudio.Charlotte7
                                 {
                                     if (!ChromaSettings.IsPreviewEnabled)
                                     {
-                                        currentLED.Fill = new SolidColorBrush(Color.FromRgb(objRegion.Colors[1].Red, objRegion.Colors[1].Green, objRegion.Colors[1].Blue));
+                                        currentLED.Fill = new SolidColorBrush(objRegion.Colors.Count > 1 ? Color.FromRgb(objRegion.Colors[1].Red, objRegion.Colors[1].Green, objRegion.Colors[1].Blue) : Colors.Transparent);
                                     }
                                 }
                             }
@@ -346,12 +346,12 @@ namespace Ixtelin.Synapse3.ChromaStudio.Charlotte7
                         if (objRegion.Colors.Count > 0)
                         {
                             // Breathing uses the first non-blank of its two colours. It goes
-                            // transparent only when both are blank, so it also needs two entries.
+                            // transparent when both are blank, or when its only colour is blank.
                             if (objEffectType == EffectType.BREATHING)
                             {
                                 if (objRegion.Colors[0].IsBlank)
                                 {
-                                    if (objRegion.Colors[1].IsBlank)
+                                    if (objRegion.Colors.Count == 1 || objRegion.Colors[1].IsBlank)
                                     {
                                         if (!ChromaSettings.IsPreviewEnabled)
                                         {
@@ -394,14 +394,13 @@ namespace Ixtelin.Synapse3.ChromaStudio.Charlotte7
                                 {
                                     if (!ChromaSettings.IsPreviewEnabled)
                                     {
-                                        currentLED.Fill = new SolidColorBrush(Color.FromRgb(objRegion.Colors[1].Red, objRegion.Colors[1].Green, objRegion.Colors[1].Blue));
+                                        currentLED.Fill = new SolidColorBrush(objRegion.Colors.Count > 1 ? Color.FromRgb(objRegion.Colors[1].Red, objRegion.Colors[1].Green, objRegion.Colors[1].Blue) : Colors.Transparent);
                                     }
                                 }
                             }
                             else
                             {
-                                // The transparent fill is always overwritten just below by
-                                // Colors[0], even when that colour is blank.
+                                // A blank first colour means "no colour", as for masks.
                                 if (objRegion.Colors[0].IsBlank == true)
                                 {
                                     if (!ChromaSettings.IsPreviewEnabled)
@@ -409,7 +408,7 @@ namespace Ixtelin.Synapse3.ChromaStudio.Charlotte7
                                         currentLED.Fill = new SolidColorBrush(Colors.Transparent);
                                     }
                                 }
-                                if (!ChromaSettings.IsPreviewEnabled)
+                                else if (!ChromaSettings.IsPreviewEnabled)
                                 {
                                     currentLED.Fill = new SolidColorBrush(Color.FromRgb(objRegion.Colors[0].Red, objRegion.Colors[0].Green, objRegion.Colors[0].Blue));
                                 }
@@ -1081,7 +1080,7 @@ namespace Ixtelin.Synapse3.ChromaStudio.Charlotte7
                 {
                     // Named presets only add their own LEDs. The whole-panel preset selects every
                     // LED and ticks all other presets.
-                    if (presetName != UtilityFunctions.GetLocalizedValue(MouseRegionsTypes.ENTIRE_TOP_PANEL))
+                    if (presetName != UtilityFunctions.GetLocalizedValue(MouseRegionsTypes.ENTIRE_TOP_PANEL).ToUpper())
                     {
                         Product_Charlotte7.Children.OfType<Path>().Where(p => selectedPreset.LEDs.Any(q => q.Row == Convert.ToInt32(p.GetValue(LED.Row)) && q.Column == Convert.ToInt32(p.GetValue(LED.Column))) && Convert.ToInt32(p.GetValue(LED.TagNumber)) != -1).ToList().ForEach(p =>
                         {
@@ -1094,7 +1093,7 @@ namespace Ixtelin.Synapse3.ChromaStudio.Charlotte7
                         // all are ticked it finishes without changing anything.
                         foreach (Presets objPreset in selectedGroup.PresetsList)
                         {
-                            if (objPreset.Name != UtilityFunctions.GetLocalizedValue(MouseRegionsTypes.ENTIRE_TOP_PANEL) && objPreset.Name != presetName)
+                            if (objPreset.Name != UtilityFunctions.GetLocalizedValue(MouseRegionsTypes.ENTIRE_TOP_PANEL).ToUpper() && objPreset.Name != presetName)
                             {
                                 if (!objPreset.IsSelected)
                                 {
@@ -1109,7 +1108,7 @@ namespace Ixtelin.Synapse3.ChromaStudio.Charlotte7
                        .ForEach(c => { c.SetValue(LED.IsSelectedProperty, true); });
                         foreach (Presets objPreset in selectedGroup.PresetsList)
                         {
-                            if (objPreset.Name != UtilityFunctions.GetLocalizedValue(MouseRegionsTypes.ENTIRE_TOP_PANEL))
+                            if (objPreset.Name != UtilityFunctions.GetLocalizedValue(MouseRegionsTypes.ENTIRE_TOP_PANEL).ToUpper())
                             {
                                 objPreset.IsSelected = true;
                             }
@@ -1119,7 +1118,7 @@ namespace Ixtelin.Synapse3.ChromaStudio.Charlotte7
                 else
                 {
                     // Set the checkbox to unchecked
-                    if (presetName != UtilityFunctions.GetLocalizedValue(MouseRegionsTypes.ENTIRE_TOP_PANEL))
+                    if (presetName != UtilityFunctions.GetLocalizedValue(MouseRegionsTypes.ENTIRE_TOP_PANEL).ToUpper())
                     {
                         // Unticking one named preset also unticks the whole-panel preset, since
                         // the panel is no longer fully selected.
@@ -1133,7 +1132,7 @@ namespace Ixtelin.Synapse3.ChromaStudio.Charlotte7
 
                         foreach (Presets objPreset in selectedGroup.PresetsList)
                         {
-                            if (objPreset.Name == UtilityFunctions.GetLocalizedValue(MouseRegionsTypes.ENTIRE_TOP_PANEL))
+                            if (objPreset.Name == UtilityFunctions.GetLocalizedValue(MouseRegionsTypes.ENTIRE_TOP_PANEL).ToUpper())
                             {
                                 objPreset.IsSelected = false;
                             }
@@ -1146,7 +1145,7 @@ namespace Ixtelin.Synapse3.ChromaStudio.Charlotte7
                        .ForEach(c => { c.SetValue(LED.IsSelectedProperty, false); });
                         foreach (Presets objPreset in selectedGroup.PresetsList)
                         {
-                            if (objPreset.Name != UtilityFunctions.GetLocalizedValue(MouseRegionsTypes.ENTIRE_TOP_PANEL))
+                            if (objPreset.Name != UtilityFunctions.GetLocalizedValue(MouseRegionsTypes.ENTIRE_TOP_PANEL).ToUpper())
                             {
                                 objPreset.IsSelected = false;
                             }

@@ -104,8 +104,8 @@ namespace Ixtelin.Synapse3.Common
         public static IDictionary<string, int> pluginListDictionary = new Dictionary<string, int>();
 
         /// <summary>
-        /// Records a navigation step. -1 is an ordinary switch and becomes the current entry;
-        /// a back/forward step only marks the history as updated.
+        /// Records a navigation step: -1 is an ordinary switch, which becomes the current entry;
+        /// a back/forward step moves through entries already there, so nothing is added.
         /// </summary>
         public static void TraceAndUpdateUserNavigationHistory(UserNavigationModel model, int isBackForward)
         {
@@ -115,7 +115,6 @@ namespace Ixtelin.Synapse3.Common
                 history.Entries.ForEach(e => e.IsCurrent = false);
                 history.Entries.Add(model);
             }
-            history.IsHistoryUpdate = true;
         }
 
         public static Contract.Common.Device ConvertDevice(DeviceInfo device)
