@@ -92,7 +92,7 @@ namespace Ixtelin.Synapse3.Common
         }
 
         public bool IsHistoryUpdate { get; set; }
-        public List<UserNavigationModel> Entries { get; } = new List<UserNavigationModel>();
+        internal List<UserNavigationModel> Entries { get; } = new List<UserNavigationModel>();
     }
 
     public static class UtilityFunctions

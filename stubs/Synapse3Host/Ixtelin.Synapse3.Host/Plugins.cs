@@ -1,7 +1,7 @@
 // Stand-in for the device configurator's plug-in contract and the device view model that the
 // device plug-in (003) derives from and binds to. There is no audio device here: the view
-// model keeps its profile list and tab state, and loading the mic and stream-mix controls
-// finds nothing to load.
+// model keeps its profile list and tab state; loading the mic and stream-mix controls and
+// polling find nothing to do.
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows.Controls;
@@ -44,7 +44,7 @@ namespace Ixtelin.Synapse3.DeviceViewModel
 
         public event PropertyChangedEventHandler PropertyChanged;
 
-        public List<ProfileModel> Profiles { get; } = new List<ProfileModel>();
+        private readonly List<ProfileModel> Profiles = new List<ProfileModel>();
 
         public ProfileModel SelectedProfile
         {
@@ -57,8 +57,6 @@ namespace Ixtelin.Synapse3.DeviceViewModel
             get { return selectedTabIndex; }
             set { selectedTabIndex = value; OnPropertyChanged(nameof(SelectedTabIndex)); }
         }
-
-        public bool IsPolling { get; private set; }
 
         /// <summary>Lists the device's profiles (the active one, else a default) and selects the first.</summary>
         public void LoadProfiles()
@@ -91,12 +89,10 @@ namespace Ixtelin.Synapse3.DeviceViewModel
 
         public void StartPolling()
         {
-            IsPolling = true;
         }
 
         public void StopPolling()
         {
-            IsPolling = false;
         }
 
         public void Unloaded(object sender)
