@@ -280,7 +280,7 @@ internal class ImageGraphicPlugin {
 	    return project.DirectoryPath;
 	  }
 
-	  Reference reference = project.GetReference(assemblyName);
+	  Development.Reference reference = project.GetReference(assemblyName);
 	  if (reference != null) {
 	    if (reference.Category == ReferenceCategories.File) {
 	      return (reference as FileReference).DirectoryPath;

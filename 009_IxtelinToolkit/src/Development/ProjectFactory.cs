@@ -14,17 +14,16 @@ namespace Ixtelin.Toolkit.Development
         static Dictionary<string, Project> _projectCache = new Dictionary<string, Project>();
         public static Project Load(string projConfigFile)
         {
-            // The lower-cased path is also what Project receives, so its DirectoryPath comes back
-            // lower-cased.
-            projConfigFile = projConfigFile.ToLowerInvariant();
-            if (_projectCache.ContainsKey(projConfigFile))
+            // Only the cache key is lower-cased; Project loads the path as given.
+            var key = projConfigFile.ToLowerInvariant();
+            if (_projectCache.ContainsKey(key))
             {
-                return _projectCache[projConfigFile];
+                return _projectCache[key];
             }
             else
             {
                 var project = new Project(projConfigFile);
-                _projectCache[projConfigFile] = project;
+                _projectCache[key] = project;
                 return project;
             }
         }

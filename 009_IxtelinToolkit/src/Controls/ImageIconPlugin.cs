@@ -1,0 +1,87 @@
+namespace Ixtelin.Toolkit.Controls {
+using System;
+using System.Windows.Media;
+using System.Windows.Media.Imaging;
+using System.Windows.Controls;
+
+/// <summary>
+/// The Image twin of ContentControlIconPlugin: the icon goes to Source, and the Stretch
+/// attached property is applied to the image on each update.
+/// </summary>
+internal class ImageIconPlugin : IIconPlugin {
+  private bool _needUpdate;
+
+  private Image _image;
+
+  private int _cachedID;
+  private Color? _cachedStrokeColor = null;
+  private Color? _cachedFillColor = null;
+
+  public ImageIconPlugin(Image image) {
+    if (image == null)
+      throw new ArgumentNullException("image");
+
+    _image = image;
+  }
+
+  public void Invalid() {
+    if (!_image.Dispatcher.CheckAccess()) {
+      throw new Exception("Must be call on UI thread.");
+    }
+
+    if (_needUpdate) {
+      return;
+    }
+    _needUpdate = true;
+
+    _image.Dispatcher.BeginInvoke((Action)Update);
+  }
+
+  public void Update() {
+    _needUpdate = false;
+    var obj = _image;
+
+    var iconID = Icon.GetID(obj);
+    var stroke = Icon.GetStroke(obj) as SolidColorBrush;
+    var fill = Icon.GetFill(obj) as SolidColorBrush;
+
+    Color? strokeColor = null;
+    Color? fillColor = null;
+
+    if (stroke != null)
+      strokeColor = stroke.Color;
+
+    if (fill != null)
+      fillColor = fill.Color;
+
+    ImageSource icon;
+    if (iconID != _cachedID) {
+      _cachedID = iconID;
+      _cachedStrokeColor = null;
+      _cachedFillColor = null;
+      icon = Icon.GetIcon(iconID);
+    }
+    else {
+      icon = obj.Source;
+    }
+
+    if (strokeColor != _cachedStrokeColor || fillColor != _cachedFillColor) {
+      _cachedStrokeColor = strokeColor;
+      _cachedFillColor = fillColor;
+
+      if (!(icon is WriteableBitmap) && (icon is BitmapSource)) {
+	icon = new WriteableBitmap((BitmapSource)icon);
+      }
+
+      if (icon is WriteableBitmap) {
+	(icon as WriteableBitmap).ModifyColor(strokeColor, fillColor);
+      }
+    }
+
+    obj.Stretch = Icon.GetStretch(obj);
+    if (icon != obj.Source) {
+      obj.Source = icon;
+    }
+  }
+}
+}
