@@ -95,6 +95,8 @@ internal class GifPlayer : IDisposable {
   }
 
   private void Timer_Tick(object sender, EventArgs e) {
+    if (_timer == null)
+      return;
     ShowFrame((_index + 1) % _frames.Count);
     _timer.Interval = _delays[_index];
   }
