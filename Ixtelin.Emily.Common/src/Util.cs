@@ -47,10 +47,14 @@ namespace Ixtelin.Emily.Common
             }
         }
 
+        /// <summary>
+        /// The object as DataContract XML, without an XML declaration (a string is UTF-16, the file
+        /// it is written to usually UTF-8).
+        /// </summary>
         public static string GetDataContractAsXmlString(object obj)
         {
             StringBuilder sb = new StringBuilder();
-            XmlWriterSettings settings = new XmlWriterSettings { Indent = true };
+            XmlWriterSettings settings = new XmlWriterSettings { Indent = true, OmitXmlDeclaration = true };
             using (XmlWriter writer = XmlWriter.Create(sb, settings))
             {
                 new DataContractSerializer(obj.GetType()).WriteObject(writer, obj);
