@@ -4,7 +4,7 @@
 // sizes and checksums are computed from the files at each request:
 //   <data>/<Product>/<Module>/<Version>/<the module's file>
 //   <data>/<Product>/<Module>/<Version>/module.xml   optional: <Module> with more fields (InstallerType,
-//                                                   InstallerArguments, VID_PID_List "1532:0601;..." ...)
+//                                                   InstallerArguments, VID_PID_List "1234:0601;..." ...)
 // Only the highest version of each module is offered. A request with a ProductList and/or DeviceList
 // gets the named products plus the modules whose VID_PID_List names a listed device; a request
 // without them (a bare <COP><Platform/></COP>) gets every product.

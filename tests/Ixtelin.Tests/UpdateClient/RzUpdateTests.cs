@@ -17,7 +17,7 @@ namespace Ixtelin.Tests.UpdateClient
             {
                 server.AddModule("Emily", "EmilyCore", "1.9", "core.exe", "one");
                 server.AddModule("Emily", "EmilyTools", "2.0", "tools.zip", "two");
-                server.AddModule("Devices", "MouseFw", "3.0", "fw.bin", "fw", "<Module><VID_PID_List>1532:0601</VID_PID_List></Module>");
+                server.AddModule("Devices", "MouseFw", "3.0", "fw.bin", "fw", "<Module><VID_PID_List>1234:0601</VID_PID_List></Module>");
                 server.AddModule("Other", "NotAsked", "1.0", "x.exe", "x");
 
                 RzUpdateList first = server.Check("Emily", 0x601);
