@@ -1,5 +1,7 @@
 using System;
 using System.Diagnostics;
+using System.IO;
+using System.Linq;
 
 namespace Ixtelin.Emily.Common
 {
@@ -12,21 +14,7 @@ namespace Ixtelin.Emily.Common
 
         public static bool SynapseIsRunning()
         {
-            foreach (Process proc in Process.GetProcesses())
-            {
-                try
-                {
-                    if (proc.ProcessName.StartsWith(SynapseProcessPrefix, StringComparison.OrdinalIgnoreCase) && !proc.HasExited)
-                    {
-                        return true;
-                    }
-                }
-                catch (Exception)
-                {
-                    // the process ended while being looked at
-                }
-            }
-            return false;
+            return SynapseProcesses().Length > 0;
         }
 
         /// <summary>
@@ -34,20 +22,42 @@ namespace Ixtelin.Emily.Common
         /// </summary>
         public static void CloseSynapse()
         {
-            foreach (Process proc in Process.GetProcesses())
+            foreach (Process proc in SynapseProcesses())
             {
                 try
                 {
-                    if (proc.ProcessName.StartsWith(SynapseProcessPrefix, StringComparison.OrdinalIgnoreCase))
-                    {
-                        proc.CloseMainWindow();
-                    }
+                    proc.CloseMainWindow();
                 }
                 catch (Exception)
                 {
-                    // the process ended while being looked at
+                    // the process ended meanwhile
                 }
             }
+        }
+
+        /// <summary>
+        /// Processes named RzSynapse*; under Mono a managed program's process is named after mono,
+        /// so there its command line (/proc/ID/cmdline: mono and the .exe) is looked at.
+        /// </summary>
+        private static Process[] SynapseProcesses()
+        {
+            return Process.GetProcesses().Where(p =>
+            {
+                try
+                {
+                    if (p.ProcessName.StartsWith(SynapseProcessPrefix, StringComparison.OrdinalIgnoreCase))
+                    {
+                        return true;
+                    }
+                    string cmdline = "/proc/" + p.Id + "/cmdline";
+                    return File.Exists(cmdline) && File.ReadAllText(cmdline).Split('\0').Take(2)
+                        .Any(a => Path.GetFileName(a).StartsWith(SynapseProcessPrefix, StringComparison.OrdinalIgnoreCase));
+                }
+                catch (Exception)
+                {
+                    return false; // ended while being looked at
+                }
+            }).ToArray();
         }
     }
 }
