@@ -120,7 +120,8 @@ namespace Windows.Devices.Bluetooth.GenericAttributeProfile
         {
             byte[] answer = _peripheral.Answer(written);
 
-            Task.Delay(20).ContinueWith(_ => _read.Notify(answer));
+            // on a thread of its own, as a radio would: a busy thread pool must not hold the answer back
+            new System.Threading.Thread(() => { System.Threading.Thread.Sleep(20); _read.Notify(answer); }) { IsBackground = true }.Start();
         }
 
         public void Dispose()
