@@ -1,4 +1,3 @@
-using Ixtelin.WelmeVia.SoftwareModules;
 using log4net;
 using System;
 using System.Collections.Generic;

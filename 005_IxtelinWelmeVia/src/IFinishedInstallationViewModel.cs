@@ -5,7 +5,7 @@ using System.Collections.ObjectModel;
 using Microsoft.WindowsAPICodePack.Shell;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.Interactivity.InteractionRequest;
-using Microsoft.Practices.Unity;
+using Unity;
 using Ixtelin.DetectManagerWrapper;
 using Ixtelin.WelmeVia.Annotations;
 

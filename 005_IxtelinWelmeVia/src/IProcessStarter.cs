@@ -1,5 +1,3 @@
-using Microsoft.WindowsAPICodePack.Shell;
-
 namespace Ixtelin.WelmeVia
 {
     /// <summary>

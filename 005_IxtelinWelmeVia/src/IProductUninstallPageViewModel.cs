@@ -1,6 +1,6 @@
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.Regions;
-using Microsoft.Practices.Unity;
+using Unity;
 using Ixtelin.DetectManagerWrapper;
 using Ixtelin.WelmeVia.Annotations;
 using System.Collections.ObjectModel;

@@ -6,7 +6,7 @@ using Ixtelin.DetectManagerWrapper;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.Interactivity.InteractionRequest;
 using Microsoft.Practices.Prism.Regions;
-using Microsoft.Practices.Unity;
+using Unity;
 using Microsoft.WindowsAPICodePack.Shell;
 
 using System.Xml.Serialization;

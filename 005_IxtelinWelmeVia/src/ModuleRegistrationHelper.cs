@@ -8,7 +8,7 @@ using System.Linq;
 using System.Threading;
 using UpdateUtility;
 using Ixtelin.WelmeVia.Resources;
-using Microsoft.Practices.Unity;
+using Unity;
 using IO = System.IO;
 
 namespace Ixtelin.WelmeVia;
