@@ -13,8 +13,8 @@ namespace Ixtelin.WelmeVia
 	public class CryptoDataContractXmlSerializer : IXmlSerializer
 	{
 		private readonly ILog logger;
-		private static readonly string iv = "BASE64_AES_IV_PLACEHOLDER";
-		private static readonly string key = "BASE64_AES_KEY_PLACEHOLDER";
+		private static string iv => InstallerSettings.Get("InstallerDataIV") ?? "BASE64_AES_IV_PLACEHOLDER";
+		private static string key => InstallerSettings.Get("InstallerDataKey") ?? "BASE64_AES_KEY_PLACEHOLDER";
 
 		public CryptoDataContractXmlSerializer(ILog logger)
 		{

@@ -41,13 +41,13 @@ namespace Ixtelin.WelmeVia
             // The marker file is checked only once, at construction.
             if (File.Exists(@"C:\Windows\Installer\Ixtelin\Installer\App\UseDevKinesis.txt"))
             {
-                _noAuthCredentialUrl = DevUrl;
+                _noAuthCredentialUrl = InstallerSettings.Get("BigDataCredentialUrl") ?? DevUrl;
                 _credentialXApiKey = DevAccessKey;
                 _streamName = DevStreamArn;
             }
             else
             {
-                _noAuthCredentialUrl = ProdUrl;
+                _noAuthCredentialUrl = InstallerSettings.Get("BigDataCredentialUrl") ?? ProdUrl;
                 _credentialXApiKey = ProdAccessKey;
                 _streamName = ProdStreamArn;
             }

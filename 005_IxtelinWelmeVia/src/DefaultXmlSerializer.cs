@@ -204,7 +204,7 @@ namespace Ixtelin.WelmeVia
 						serializer.Serialize(writer, data);
 					}
 
-					result = settings.Encoding.GetString(stream.ToArray());
+					result = settings.Encoding.GetString(stream.ToArray()).TrimStart('\uFEFF');
 				}
 			}
 			catch (Exception e)

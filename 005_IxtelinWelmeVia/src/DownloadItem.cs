@@ -527,13 +527,14 @@ namespace Ixtelin.WelmeVia
                 var finished = false;
 
                 var watch = new IxtelinStopWatch();
-                this.downloader.ReadEvent +=  delegate (object sender, DownloadReadEventArgs args)
+                EventHandler<DownloadReadEventArgs> onRead = delegate (object sender, DownloadReadEventArgs args)
                 {
                     offset = args.TotalDownloadedBytes;
                     this.TotalBytesDownloaded = args.TotalDownloadedBytes;
                     this.DownloadBytesPerSecond = args.BytesPerSecond;
                     this.DownloadProgress = args.DownloadProgress;
                 };
+                this.downloader.ReadEvent += onRead;
 
                 while (!finished)
                 {
@@ -571,6 +572,7 @@ namespace Ixtelin.WelmeVia
                     }
 
                 }
+                this.downloader.ReadEvent -= onRead;
 
                 bool fullyDownloaded = offset == contentLength;
                 var hashMatches = false;

@@ -325,7 +325,9 @@ namespace Ixtelin.WelmeVia
 
                 if (_client == null)
                 {
-                    _client = new AmazonKinesisClient(credential.AccessKeyId, credential.SecretAccessKey,
+                    _client = InstallerSettings.Get("KinesisServiceUrl") is string serviceUrl
+                        ? new AmazonKinesisClient(credential.AccessKeyId, credential.SecretAccessKey, credential.SessionToken, new AmazonKinesisConfig { ServiceURL = serviceUrl })
+                        : new AmazonKinesisClient(credential.AccessKeyId, credential.SecretAccessKey,
                         credential.SessionToken, credential.Endpoint);
                 }
                 return _client;
