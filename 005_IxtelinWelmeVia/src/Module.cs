@@ -141,6 +141,8 @@ namespace Ixtelin.WelmeVia
 
         public string LocalizedReleaseNotes { get; set; }
 
+        public bool Mandatory { get; set; }
+
         public string MarketingImage { get; set; }
 
         public string MarketingUrl { get; set; }

@@ -12,8 +12,10 @@ using System.Runtime.Serialization.Json;
 using System.Text;
 using System.Xml;
 using System.Xml.Linq;
+using Ixtelin.WelmeVia;
 using log4net;
 using Microsoft.Win32;
+using Module = Ixtelin.WelmeVia.Module;
 
 namespace Ixtelin.ValroZo
 {
@@ -490,7 +492,7 @@ namespace Ixtelin.ValroZo
 			// ModuleResponseString contains the computed value, not the value from the manifest.
 			module.Mandatory = (softwareModule.IsHiddenModule || softwareModule.IsPrimaryModule || softwareModule.IsRequired);
 
-			ModuleRoot root = new ModuleRoot();
+			Product root = new Product();
 			root.ModuleList = new List<Module>();
 			root.ModuleList.Add(module);
 
@@ -698,7 +700,7 @@ namespace Ixtelin.ValroZo
 		{
 			IXmlSerializer xmlSerializer = new DefaultXmlSerializer(logger);
 
-			ModuleRoot moduleRoot = xmlSerializer.DeserializePath<ModuleRoot>(manifestFile);
+			Product moduleRoot = xmlSerializer.DeserializePath<Product>(manifestFile);
 			List<ISoftwareModule> softwareModules = new List<ISoftwareModule>();
 
 			if (moduleRoot != null)
