@@ -2,11 +2,9 @@ using System.Windows;
 using System.Security.Principal;
 using System.Collections.ObjectModel;
 
-using Microsoft.WindowsAPICodePack.Shell;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.Interactivity.InteractionRequest;
-using Microsoft.Practices.Unity;
-using Ixtelin.DetectManagerWrapper;
+using Unity;
 using Ixtelin.WelmeVia.Annotations;
 
 namespace Ixtelin.WelmeVia

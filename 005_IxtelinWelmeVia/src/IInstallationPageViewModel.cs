@@ -5,7 +5,7 @@ using System.Timers;
 
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.Interactivity.InteractionRequest;
-using Microsoft.Practices.Unity;
+using Unity;
 using Microsoft.WindowsAPICodePack.Dialogs;
 using Ixtelin.WelmeVia.Annotations;
 

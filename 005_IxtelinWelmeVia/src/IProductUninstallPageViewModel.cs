@@ -1,7 +1,6 @@
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.Regions;
-using Microsoft.Practices.Unity;
-using Ixtelin.DetectManagerWrapper;
+using Unity;
 using Ixtelin.WelmeVia.Annotations;
 using System.Collections.ObjectModel;
 using System.Windows;

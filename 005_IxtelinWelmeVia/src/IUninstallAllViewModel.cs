@@ -2,12 +2,10 @@ using System;
 using System.Windows.Input;
 using System.Windows;
 
-using Ixtelin.DetectManagerWrapper;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.Interactivity.InteractionRequest;
 using Microsoft.Practices.Prism.Regions;
-using Microsoft.Practices.Unity;
-using Microsoft.WindowsAPICodePack.Shell;
+using Unity;
 
 using System.Xml.Serialization;
 using System.Xml.XPath;

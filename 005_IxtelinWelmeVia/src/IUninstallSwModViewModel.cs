@@ -1,8 +1,7 @@
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.Interactivity.InteractionRequest;
 using Microsoft.Practices.Prism.Regions;
-using Microsoft.Practices.Unity;
-using Ixtelin.DetectManagerWrapper;
+using Unity;
 using System.Collections.ObjectModel;
 using Ixtelin.WelmeVia.Annotations;
 using System.Windows;

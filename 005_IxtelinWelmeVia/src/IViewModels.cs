@@ -39,4 +39,21 @@ namespace Ixtelin.WelmeVia
     {
         IViewModel ViewModel { get; }
     }
+
+    /// <summary>
+    /// Marks the view models that the views are handed.
+    /// </summary>
+    public interface IViewModel
+    {
+    }
+
+    public interface IDummyViewModel : IViewModel
+    {
+    }
+
+    public interface IFailedInstallationViewModel : IViewModel
+    {
+        InteractionRequest<Confirmation> ConfirmationPromptRequest { get; }
+        InteractionRequest<Confirmation> ErrorMessagePromptRequest { get; }
+    }
 }

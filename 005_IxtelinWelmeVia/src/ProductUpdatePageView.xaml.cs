@@ -1,10 +1,4 @@
 using System.Collections.Generic;
-using Ixtelin.WelmeVia.ViewModels;
-using Ixtelin.WelmeVia.Controls;
-using Ixtelin.WelmeVia.Models;
-using Microsoft.Practices.Prism.PubSubEvents;
-using Ixtelin.WelmeVia.Events;
-using Ixtelin.WelmeVia.Managers;
 using log4net;
 using System;
 using UpdateUtility;

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using Microsoft.Practices.Prism.Interactivity.InteractionRequest;
-using Ixtelin.WelmeVia.ViewModels;
 
 namespace Ixtelin.WelmeVia
 {

@@ -1,6 +1,5 @@
 using System.Windows.Controls;
 using System.Windows.Input;
-using Ixtelin.WelmeVia.ViewModels;
 
 namespace Ixtelin.WelmeVia.Views
 {
