@@ -31,7 +31,6 @@ namespace Ixtelin.DalveLioApp
             container.RegisterInstance(ReadConfiguration(logger));
             // The server's replies need the post-load hooks, which only DefaultXmlSerializer runs.
             container.RegisterType<IXmlSerializer, DefaultXmlSerializer>("ServerXmlSerializer");
-            container.RegisterType<IXmlSerializer, DataContractXmlSerializer>();
             // One modules list for the whole run: the splash page fills it from the manifest, the
             // other pages and the navigator read it.
             container.RegisterInstance(new SoftwareModulesList());

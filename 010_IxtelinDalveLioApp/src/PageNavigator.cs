@@ -100,7 +100,7 @@ namespace Ixtelin.DalveLioApp
         /// </summary>
         private FlowState GetFlowState()
         {
-            var modules = container.Resolve<SoftwareModulesList>().Cast<ISoftwareModule>().ToList();
+            var modules = container.Resolve<SoftwareModulesList>();
             var installation = (host.Content as IView)?.ViewModel as IInstallationPageViewModel;
             return new FlowState
             {
