@@ -40,13 +40,6 @@ namespace Ixtelin.WelmeVia
         IViewModel ViewModel { get; }
     }
 
-    /// <summary>
-    /// Marks the view models that the views are handed.
-    /// </summary>
-    public interface IViewModel
-    {
-    }
-
     public interface IDummyViewModel : IViewModel
     {
     }

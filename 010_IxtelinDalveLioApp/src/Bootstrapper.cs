@@ -5,6 +5,8 @@ using log4net;
 using log4net.Config;
 using Microsoft.Practices.Prism.Events;
 using Unity;
+using Unity.Lifetime;
+using UpdateUtility;
 
 namespace Ixtelin.DalveLioApp
 {
@@ -36,10 +38,24 @@ namespace Ixtelin.DalveLioApp
             container.RegisterInstance(new SoftwareModulesList());
 
             container.RegisterType<IServerManifestDownloader, ServerManifestDownloader>();
+            container.RegisterType<IServerDeviceInfoDownloader, ServerDeviceInfoDownloader>();
+            container.RegisterType<IManifestConverter, ManifestConverter>();
             container.RegisterType<ISimpleDownloader, SimpleDownloader>();
             container.RegisterType<IImageCacher, ImageCacher>();
+            container.RegisterType<IHashers, Hashers>();
+            container.RegisterType<IIxtelinStopWatch, IxtelinStopWatch>();
+            container.RegisterType<IDownloadItemFactory, DownloadItemFactory>();
+            container.RegisterType<IProcessStarter, ProcessStarter>();
+            container.RegisterType<IInstallItemFactory, InstallItemFactory>();
+            container.RegisterType<IModuleInstallViewModelFactory, ModuleInstallViewModelFactory>();
+            container.RegisterType<IInstallFilePathFactory, InstallFilePathFactory>();
+            // The parameterless constructor takes the update service's configured address.
+            container.RegisterInstance<IUpdateUtil>(new UpdateUtil());
+            container.RegisterType<ICleaner, Cleaner>();
             container.RegisterType<IServicesHelper, ServicesHelper>();
             container.RegisterType<IModuleRegistrationHelper, ModuleRegistrationHelper>();
+            // Created when first asked for: its constructor starts fetching analytics credentials.
+            container.RegisterFactory<KinesisBigDataClient>(c => new KinesisBigDataClient(), new ContainerControlledLifetimeManager());
 
             container.RegisterType<IDummyViewModel, DummyViewModel>();
             return container;
