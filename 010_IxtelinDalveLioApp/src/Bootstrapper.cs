@@ -57,6 +57,11 @@ namespace Ixtelin.DalveLioApp
             // Created when first asked for: its constructor starts fetching analytics credentials.
             container.RegisterFactory<KinesisBigDataClient>(c => new KinesisBigDataClient(), new ContainerControlledLifetimeManager());
 
+            // The pages' view models: each page's constructor asks for its interface
+            // (IProductInitializationViewModel, INetworkErrorViewModel, IProductInfoViewModel,
+            // IProductPageViewModel, IProductUpdatePageViewModel, IInstallationPageViewModel,
+            // IFinishedInstallationViewModel, IFailedInstallationViewModel, IUninstallSelectionViewModel,
+            // IProductUninstallPageViewModel, IUninstallAllViewModel, IDummyViewModel).
             container.RegisterType<IDummyViewModel, DummyViewModel>();
             return container;
         }

@@ -14,8 +14,8 @@ namespace Ixtelin.DalveLioApp
     /// <summary>
     /// Shows one page at a time in the main window's content area. The page's view model publishes
     /// NavigatePageEvent: Forward goes to the page PageFlow names, Backward to the page shown before.
-    /// Each page is created by the container (which hands it its view model); a view model that is
-    /// INavigationAware hears OnNavigatedFrom/OnNavigatedTo.
+    /// Each page is created by the container (which hands it its view model) and kept for when it is
+    /// shown again; a view model that is INavigationAware hears OnNavigatedFrom/OnNavigatedTo.
     /// </summary>
     public class PageNavigator
     {
@@ -37,6 +37,7 @@ namespace Ixtelin.DalveLioApp
         private readonly IUnityContainer container;
         private readonly Stack<InstallerPage> history = new Stack<InstallerPage>();
         private readonly ContentControl host;
+        private readonly Dictionary<InstallerPage, object> views = new Dictionary<InstallerPage, object>();
         private readonly Window window;
         private InstallerPage current;
 
@@ -116,7 +117,16 @@ namespace Ixtelin.DalveLioApp
             var context = new NavigationContext(new Uri(PageViews[page].Name, UriKind.Relative));
             ((host.Content as IView)?.ViewModel as INavigationAware)?.OnNavigatedFrom(context);
 
-            var view = container.Resolve(PageViews[page]);
+            // As in region navigation, a page shown before is shown again unless its view model
+            // declines (IsNavigationTarget); then a new one is created.
+            object view;
+            if (!views.TryGetValue(page, out view) ||
+                (((view as IView)?.ViewModel as INavigationAware)?.IsNavigationTarget(context) == false))
+            {
+                view = container.Resolve(PageViews[page]);
+                views[page] = view;
+            }
+
             current = page;
             host.Content = view;
             ((view as IView)?.ViewModel as INavigationAware)?.OnNavigatedTo(context);
