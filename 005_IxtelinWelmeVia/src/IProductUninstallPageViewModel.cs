@@ -1,7 +1,6 @@
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.Regions;
 using Unity;
-using Ixtelin.DetectManagerWrapper;
 using Ixtelin.WelmeVia.Annotations;
 using System.Collections.ObjectModel;
 using System.Windows;

@@ -2,7 +2,6 @@ using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.Interactivity.InteractionRequest;
 using Microsoft.Practices.Prism.Regions;
 using Unity;
-using Ixtelin.DetectManagerWrapper;
 using System.Collections.ObjectModel;
 using Ixtelin.WelmeVia.Annotations;
 using System.Windows;

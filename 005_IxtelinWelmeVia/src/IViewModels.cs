@@ -39,4 +39,14 @@ namespace Ixtelin.WelmeVia
     {
         IViewModel ViewModel { get; }
     }
+
+    public interface IDummyViewModel : IViewModel
+    {
+    }
+
+    public interface IFailedInstallationViewModel : IViewModel
+    {
+        InteractionRequest<Confirmation> ConfirmationPromptRequest { get; }
+        InteractionRequest<Confirmation> ErrorMessagePromptRequest { get; }
+    }
 }
