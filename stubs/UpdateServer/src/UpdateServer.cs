@@ -5,6 +5,8 @@
 //   <data>/<Product>/<Module>/<Version>/<the module's file>
 //   <data>/<Product>/<Module>/<Version>/module.xml   optional: <Module> with more fields (InstallerType,
 //                                                   InstallerArguments, VID_PID_List "1234:0601;..." ...)
+// POST /deviceinfo answers a <COP><Device><VID/><PID/></Device></COP> request with the modules whose
+// VID_PID_List names the device, each with the <ProductInfo> and <Capabilities> of its module.xml.
 // Only the highest version of each module is offered. A request with a ProductList and/or DeviceList
 // gets the named products plus the modules whose VID_PID_List names a listed device; a request
 // without them (a bare <COP><Platform/></COP>) gets every product.
@@ -40,6 +42,7 @@ namespace Ixtelin.Stubs
             _listener.Prefixes.Add(BaseUrl);
             AddRoute("/update", UpdateCheck);
             AddRoute("/files/", ServeFile);
+            AddRoute("/deviceinfo", DeviceInfo);
         }
 
         public int Port { get; private set; }
@@ -215,6 +218,37 @@ namespace Ixtelin.Stubs
                 module.Add(new XElement("DisplayName", name));
             }
             return module;
+        }
+
+        private void DeviceInfo(HttpListenerContext context)
+        {
+            XElement request;
+            using (var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
+            {
+                request = XElement.Parse(reader.ReadToEnd());
+            }
+            XElement asked = request.Element("Device") ?? new XElement("Device");
+            uint vid = (uint?)asked.Element("VID") ?? 0, pid = (uint?)asked.Element("PID") ?? 0;
+            string baseUrl = string.Format("http://{0}/files/", context.Request.Url.Authority);
+            var modules = new List<XElement>();
+            var capabilities = new List<string>();
+            foreach (string moduleFolder in Directory.GetDirectories(DataFolder).SelectMany(Directory.GetDirectories).OrderBy(f => f, StringComparer.Ordinal))
+            {
+                XElement module = LatestModule(Path.GetFileName(Path.GetDirectoryName(moduleFolder)), moduleFolder, baseUrl);
+                bool names = module != null && ((string)module.Element("VID_PID_List") ?? "").Split(new[] { ';', ',' }, StringSplitOptions.RemoveEmptyEntries)
+                    .Select(e => e.Split(':')).Any(e => e.Length == 2 && Hex(e[0]) == vid && Hex(e[1]) == pid);
+                if (names)
+                {
+                    modules.Add(new XElement("Module", module.Element("Name"), module.Element("Version"), module.Element("ProductInfo")));
+                    capabilities.AddRange(module.Elements("Capabilities").Elements("Capability").Select(c => (string)c));
+                }
+            }
+            var device = new XElement("Device",
+                new XElement("Capabilities", capabilities.Distinct().Select(c => new XElement("Capability", c))),
+                new XElement("ModuleList", modules),
+                new XElement("Name", modules.Select(m => (string)m.Element("ProductInfo")?.Element("DisplayName")).FirstOrDefault(n => n != null)),
+                new XElement("PID", pid), new XElement("VID", vid));
+            Reply(context, 200, "text/xml; charset=utf-8", Encoding.UTF8.GetBytes(new XElement("COP", device).ToString()));
         }
 
         private void ServeFile(HttpListenerContext context)
