@@ -1,7 +1,7 @@
 // Stand-in for the vendor's update/manifest server, which can't be had here. Listens on 127.0.0.1
 // only. It answers the update check (POST /update) with the products and modules found in its data
-// folder, and serves their files (GET /files/...). Names and versions come from the folder layout,
-// sizes and checksums are computed from the files at each request:
+// folder, and serves their files (GET /files/..., from an offset with "Range: bytes=N-"). Names
+// and versions come from the folder layout, sizes and checksums are computed from the files at each request:
 //   <data>/<Product>/<Module>/<Version>/<the module's file>
 //   <data>/<Product>/<Module>/<Version>/module.xml   optional: <Module> with more fields (InstallerType,
 //                                                   InstallerArguments, VID_PID_List "1234:0601;..." ...)
@@ -265,7 +265,15 @@ namespace Ixtelin.Stubs
             context.Response.ContentType = "application/octet-stream";
             using (var stream = File.OpenRead(file))
             {
-                context.Response.ContentLength64 = stream.Length;
+                long from;
+                string range = context.Request.Headers["Range"];
+                if (range != null && range.StartsWith("bytes=") && range.EndsWith("-") && long.TryParse(range.Substring(6, range.Length - 7), out from) && from < stream.Length)
+                {
+                    context.Response.StatusCode = 206;
+                    context.Response.AddHeader("Content-Range", string.Format("bytes {0}-{1}/{2}", from, stream.Length - 1, stream.Length));
+                    stream.Seek(from, SeekOrigin.Begin);
+                }
+                context.Response.ContentLength64 = stream.Length - stream.Position;
                 if (context.Request.HttpMethod != "HEAD")
                 {
                     stream.CopyTo(context.Response.OutputStream);

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
@@ -58,12 +59,12 @@ namespace Ixtelin.Tests.Installer
             File.WriteAllBytes(temp, content.Take(12000).ToArray());
             var item = (DownloadItem)new DownloadItemFactory(new Hashers(InstallerFixture.Log), InstallerFixture.Log).Create(module, destination, temp);
             DownloadStatusEventArgs finished = null;
-            long firstReported = -1;
+            var reported = new List<long>();
             item.PropertyChanged += (s, e) =>
             {
-                if (e.PropertyName == "TotalBytesDownloaded" && firstReported < 0 && item.TotalBytesDownloaded > 0)
+                if (e.PropertyName == "TotalBytesDownloaded")
                 {
-                    firstReported = item.TotalBytesDownloaded;
+                    reported.Add(item.TotalBytesDownloaded);
                 }
             };
             item.DownloadFinishedEvent += (s, e) => finished = e;
@@ -72,7 +73,8 @@ namespace Ixtelin.Tests.Installer
             InstallerFixture.Wait(() => finished);
 
             Assert.True(finished.DownloadCompleted, finished.ErrorMessage);
-            Assert.Equal(12000, firstReported);
+            Assert.Equal(12000, reported.First());
+            Assert.True(reported.All(r => r >= 12000), string.Join(",", reported));
             Assert.Equal(content, File.ReadAllBytes(destination));
         }
 
@@ -119,6 +121,27 @@ namespace Ixtelin.Tests.Installer
         }
 
         [Fact]
+        public void BrokenDownloadIsRetriedFromWhereItStopped()
+        {
+            byte[] content = Enumerable.Range(0, 40000).Select(i => (byte)(i * 3)).ToArray();
+            SoftwareModuleWeb module = Module("Retry", content);
+            string destination = Path.Combine(fixture.NewFolder("retry"), "module.exe");
+            var downloader = new BreakingDownloader(new Downloader(InstallerFixture.Log, new IxtelinStopWatch()), 10000);
+            var item = new DownloadItem(destination, new Md5Hasher(InstallerFixture.Log), module.Md5Hash, module, downloader, InstallerFixture.Log);
+            DownloadStatusEventArgs finished = null;
+            item.DownloadFinishedEvent += (s, e) => finished = e;
+
+            item.Start(false);
+            InstallerFixture.Wait(() => finished);
+
+            Assert.True(finished.DownloadCompleted, finished.ErrorMessage);
+            Assert.Equal(2, downloader.Offsets.Count);
+            Assert.Equal(0, downloader.Offsets[0]);
+            Assert.True(downloader.Offsets[1] >= 10000);
+            Assert.Equal(content, File.ReadAllBytes(destination));
+        }
+
+        [Fact]
         public void HashersGiveTheKnownDigests()
         {
             string file = Path.Combine(fixture.NewFolder("hash"), "abc.txt");
@@ -142,6 +165,48 @@ namespace Ixtelin.Tests.Installer
                     Md5Hash = BitConverter.ToString(md5.ComputeHash(content)).Replace("-", ""),
                     SizeBytes = content.Length
                 };
+            }
+        }
+
+        /// <summary>The real downloader, whose first connection breaks after some bytes.</summary>
+        private sealed class BreakingDownloader : IDownloader
+        {
+            private readonly IDownloader inner;
+            private readonly int breakAt;
+            private bool broken;
+
+            public BreakingDownloader(IDownloader inner, int breakAt)
+            {
+                this.inner = inner;
+                this.breakAt = breakAt;
+                inner.ReadEvent += (s, e) =>
+                {
+                    ReadEvent?.Invoke(this, e);
+                    if (!broken && e.TotalDownloadedBytes >= breakAt)
+                    {
+                        inner.StopDownload = true;
+                    }
+                };
+            }
+
+            public event EventHandler<DownloadReadEventArgs> ReadEvent;
+
+            public bool IsPaused { get => inner.IsPaused; set => inner.IsPaused = value; }
+
+            public List<int> Offsets { get; } = new List<int>();
+
+            public bool StopDownload { get => inner.StopDownload; set => inner.StopDownload = value; }
+
+            public void DownloadTo(string url, string file, int chunkSize, long contentLength, int offset, int timeoutMs)
+            {
+                Offsets.Add(offset);
+                inner.DownloadTo(url, file, chunkSize, contentLength, offset, timeoutMs);
+                if (!broken)
+                {
+                    broken = true;
+                    inner.StopDownload = false;
+                    throw new IOException("connection reset");
+                }
             }
         }
 
