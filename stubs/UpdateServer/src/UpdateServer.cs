@@ -1,10 +1,12 @@
 // Stand-in for the vendor's update/manifest server, which can't be had here. Listens on 127.0.0.1
 // only. It answers the update check (POST /update) with the products and modules found in its data
-// folder, and serves their files (GET /files/...). Names and versions come from the folder layout,
-// sizes and checksums are computed from the files at each request:
+// folder, and serves their files (GET /files/..., from an offset with "Range: bytes=N-"). Names
+// and versions come from the folder layout, sizes and checksums are computed from the files at each request:
 //   <data>/<Product>/<Module>/<Version>/<the module's file>
 //   <data>/<Product>/<Module>/<Version>/module.xml   optional: <Module> with more fields (InstallerType,
 //                                                   InstallerArguments, VID_PID_List "1234:0601;..." ...)
+// POST /deviceinfo answers a <COP><Device><VID/><PID/></Device></COP> request with the modules whose
+// VID_PID_List names the device, each with the <ProductInfo> and <Capabilities> of its module.xml.
 // Only the highest version of each module is offered. A request with a ProductList and/or DeviceList
 // gets the named products plus the modules whose VID_PID_List names a listed device; a request
 // without them (a bare <COP><Platform/></COP>) gets every product.
@@ -40,6 +42,7 @@ namespace Ixtelin.Stubs
             _listener.Prefixes.Add(BaseUrl);
             AddRoute("/update", UpdateCheck);
             AddRoute("/files/", ServeFile);
+            AddRoute("/deviceinfo", DeviceInfo);
         }
 
         public int Port { get; private set; }
@@ -217,6 +220,37 @@ namespace Ixtelin.Stubs
             return module;
         }
 
+        private void DeviceInfo(HttpListenerContext context)
+        {
+            XElement request;
+            using (var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
+            {
+                request = XElement.Parse(reader.ReadToEnd());
+            }
+            XElement asked = request.Element("Device") ?? new XElement("Device");
+            uint vid = (uint?)asked.Element("VID") ?? 0, pid = (uint?)asked.Element("PID") ?? 0;
+            string baseUrl = string.Format("http://{0}/files/", context.Request.Url.Authority);
+            var modules = new List<XElement>();
+            var capabilities = new List<string>();
+            foreach (string moduleFolder in Directory.GetDirectories(DataFolder).SelectMany(Directory.GetDirectories).OrderBy(f => f, StringComparer.Ordinal))
+            {
+                XElement module = LatestModule(Path.GetFileName(Path.GetDirectoryName(moduleFolder)), moduleFolder, baseUrl);
+                bool names = module != null && ((string)module.Element("VID_PID_List") ?? "").Split(new[] { ';', ',' }, StringSplitOptions.RemoveEmptyEntries)
+                    .Select(e => e.Split(':')).Any(e => e.Length == 2 && Hex(e[0]) == vid && Hex(e[1]) == pid);
+                if (names)
+                {
+                    modules.Add(new XElement("Module", module.Element("Name"), module.Element("Version"), module.Element("ProductInfo")));
+                    capabilities.AddRange(module.Elements("Capabilities").Elements("Capability").Select(c => (string)c));
+                }
+            }
+            var device = new XElement("Device",
+                new XElement("Capabilities", capabilities.Distinct().Select(c => new XElement("Capability", c))),
+                new XElement("ModuleList", modules),
+                new XElement("Name", modules.Select(m => (string)m.Element("ProductInfo")?.Element("DisplayName")).FirstOrDefault(n => n != null)),
+                new XElement("PID", pid), new XElement("VID", vid));
+            Reply(context, 200, "text/xml; charset=utf-8", Encoding.UTF8.GetBytes(new XElement("COP", device).ToString()));
+        }
+
         private void ServeFile(HttpListenerContext context)
         {
             string relative = Uri.UnescapeDataString(context.Request.Url.AbsolutePath.Substring("/files/".Length));
@@ -231,7 +265,15 @@ namespace Ixtelin.Stubs
             context.Response.ContentType = "application/octet-stream";
             using (var stream = File.OpenRead(file))
             {
-                context.Response.ContentLength64 = stream.Length;
+                long from;
+                string range = context.Request.Headers["Range"];
+                if (range != null && range.StartsWith("bytes=") && range.EndsWith("-") && long.TryParse(range.Substring(6, range.Length - 7), out from) && from < stream.Length)
+                {
+                    context.Response.StatusCode = 206;
+                    context.Response.AddHeader("Content-Range", string.Format("bytes {0}-{1}/{2}", from, stream.Length - 1, stream.Length));
+                    stream.Seek(from, SeekOrigin.Begin);
+                }
+                context.Response.ContentLength64 = stream.Length - stream.Position;
                 if (context.Request.HttpMethod != "HEAD")
                 {
                     stream.CopyTo(context.Response.OutputStream);
