@@ -282,7 +282,7 @@ namespace Ixtelin.WelmeVia
                 {
                     // The launch path is quoted so that spaces in it survive. A null
                     // LaunchFileParameters leaves just the quoted path plus a trailing space.
-                    string filename = string.Format("\"" + launchFilePath + "\" " + (softwareModule.LaunchFileParameters ?? string.Empty));
+                    string filename = "\"" + launchFilePath + "\" " + (softwareModule.LaunchFileParameters ?? string.Empty);
                     Logger?.Debug("Launching: " + filename);
                     processStarter.StartProcessAsUserWithExplorer("C:\\", filename, true, true);
                 }

@@ -142,6 +142,33 @@ namespace Ixtelin.Tests.Installer
         }
 
         [Fact]
+        public void LocalModulesAreCopiedFromTheInstallerItself()
+        {
+            string folder = fixture.NewFolder("local");
+            var factory = new DownloadItemFactory(new Hashers(InstallerFixture.Log), InstallerFixture.Log);
+            var embedded = new SoftwareModuleEmbeddedLocal { ModuleId = "Cleaner", SourceUrl = "DalveLioCleaner.exe", Md5Hash = null };
+            string fromFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ModuleInstaller.exe");
+            var local = new SoftwareModuleLocal { ModuleId = "Setup", SourceUrl = "ModuleInstaller.exe", Md5Hash = new Md5Hasher(InstallerFixture.Log).GetHashStringFromFile(fromFolder).HashString };
+            IDownloadItem embeddedItem = factory.Create(embedded, Path.Combine(folder, "cleaner.exe"));
+            IDownloadItem localItem = factory.Create(local, Path.Combine(folder, "setup.exe"));
+            DownloadStatusEventArgs embeddedDone = null, localDone = null;
+            embeddedItem.DownloadFinishedEvent += (s, e) => embeddedDone = e;
+            localItem.DownloadFinishedEvent += (s, e) => localDone = e;
+
+            embeddedItem.Start(false);
+            localItem.Start(false);
+            InstallerFixture.Wait(() => embeddedDone);
+            InstallerFixture.Wait(() => localDone);
+
+            Assert.IsType<EmbeddedResourceDownloadItem>(embeddedItem);
+            Assert.True(embeddedDone.DownloadCompleted, embeddedDone.ErrorMessage);
+            Assert.Equal(embeddedItem.FileSizeBytes, new FileInfo(Path.Combine(folder, "cleaner.exe")).Length);
+            Assert.IsType<ApplicationFolderDownloadItem>(localItem);
+            Assert.True(localDone.DownloadCompleted, localDone.ErrorMessage);
+            Assert.Equal(File.ReadAllBytes(fromFolder), File.ReadAllBytes(Path.Combine(folder, "setup.exe")));
+        }
+
+        [Fact]
         public void HashersGiveTheKnownDigests()
         {
             string file = Path.Combine(fixture.NewFolder("hash"), "abc.txt");

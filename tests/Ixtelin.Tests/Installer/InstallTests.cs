@@ -125,6 +125,23 @@ namespace Ixtelin.Tests.Installer
         }
 
         [Fact]
+        public void InstalledAppIsLaunchedWithItsParameters()
+        {
+            string location = Path.Combine(fixture.NewFolder("launch"), "App {1}");
+            Directory.CreateDirectory(location);
+            File.Copy(InstallerExe, Path.Combine(location, "ModuleInstaller.exe"));
+            var module = new SoftwareModuleWeb { ModuleId = "App", LaunchFilePath = "%INSTALL_LOCATION%/ModuleInstaller.exe", LaunchFileParameters = "--from-installer" };
+            var item = new InstallItem(null, location, module, InstallerFixture.Log, new ProcessStarter());
+            string noted = Path.Combine(location, "installed.txt");
+
+            Assert.True(item.CanLaunch());
+            item.Launch();
+            InstallerFixture.Wait(() => File.Exists(noted) ? File.ReadAllText(noted) : null);
+
+            Assert.Equal("--from-installer", File.ReadAllText(noted).Trim());
+        }
+
+        [Fact]
         public void RowStateFollowsDownloadAndInstall()
         {
             byte[] content = File.ReadAllBytes(DriverZip(null));
