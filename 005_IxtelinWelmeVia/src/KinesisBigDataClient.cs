@@ -62,7 +62,7 @@ namespace Ixtelin.WelmeVia
         {
             // A null item sends nothing and returns a completed task instead of throwing.
             if (kdi != null)
-                return SendDataAsync(kdi.unixTimeStamp, kdi.EventCategory, kdi.EventAction, null, 0, kdi.EventDimensions);
+                return SendDataAsync(kdi.unixTimeStamp, kdi.EventCategory, kdi.EventAction, kdi.EventLabel, 0, kdi.EventDimensions);
             return Task.CompletedTask;
         }
 
@@ -260,7 +260,7 @@ namespace Ixtelin.WelmeVia
                 recordsEntries.Add(new PutRecordsRequestEntry
                 {
                     Data = stream,
-                    PartitionKey = uuid
+                    PartitionKey = data.UUID
                 });
             }
 

@@ -117,12 +117,16 @@ namespace Ixtelin.Tests.Installer
                     batch.QKDI.Enqueue(KinesisDataItem.ToKinesisDataItem(new CrossPromData { CurProductName = "Emily", PromProductName = "{IXTELIN WOLF,Cortex}", PromType = "Applist", PromVStage = "DownloadStart" }, false));
                     batch.QKDI.Enqueue(KinesisDataItem.ToKinesisDataItem(new CrossPromData { CurProductName = "Emily", PromType = "Direct", PromVStage = "InstallDone" }, true));
                     client.SendDataAsync(batch).Wait(30000);
+                    client.SendDataAsync(KinesisDataItem.ToKinesisDataItem(new CrossPromData { CurProductName = "Emily", PromType = "Applist", PromVStage = "ProductShown" }, true)).Wait(30000);
+                    client.SendDatasAsync(new Queue<IxtelinBigDataEvent>(new[] { new IxtelinBigDataEvent("Uninstall", "Done", null, 0) })).Wait(30000);
 
-                    Assert.True(server.WaitForRecords(3, 10000));
+                    Assert.True(server.WaitForRecords(5, 10000));
                     Assert.Contains("\"EventCategory\":\"Install\"", server.Records[0].Data);
                     Assert.Contains("\"AppVersion\":\"9.9.9\"", server.Records[0].Data);
                     Assert.Contains("\"Promoted\":[\"Ixtelin Wolf\",\"Cortex\"]", server.Records[1].Data);
                     Assert.Contains("\"EventCategory\":\"Install\"", server.Records[2].Data);
+                    Assert.Contains("\"EventLabel\":\"" + LaunchSource.LaunchFromWUD + "\"", server.Records[3].Data);
+                    Assert.Equal("RZR_0000000000000000000000000000", server.Records[4].PartitionKey);
                     Assert.Equal("lwi_unauth_prod", server.Records[0].StreamName);
                     Assert.Equal("YOUR_PROD_API_KEY", server.CredentialRequests[0]["apiKey"].ToString());
                 }
