@@ -7,6 +7,12 @@ using log4net;
 
 namespace Ixtelin.Tests.Installer
 {
+    /// <summary>Tests that set the installer's settings (IXTELIN_... environment variables) run one at a time.</summary>
+    [Xunit.CollectionDefinition("InstallerSettings")]
+    public class InstallerSettingsCollection
+    {
+    }
+
     /// <summary>
     /// A temp folder with the update server stand-in's data folder, the stand-in started on a free
     /// loopback port, and a folder for downloads.

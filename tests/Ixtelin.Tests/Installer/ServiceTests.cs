@@ -12,6 +12,7 @@ using Xunit;
 
 namespace Ixtelin.Tests.Installer
 {
+    [Collection("InstallerSettings")]
     public class ServiceTests : IClassFixture<InstallerFixture>
     {
         private readonly InstallerFixture fixture;
