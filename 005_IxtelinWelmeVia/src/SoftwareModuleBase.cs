@@ -260,7 +260,8 @@ namespace Ixtelin.WelmeVia
                 return image;
             }
 
-            string fileName = Path.GetFileName(new Uri(image, UriKind.RelativeOrAbsolute).IsAbsoluteUri ? new Uri(image).LocalPath : image);
+            string fileName = image.Split('?')[0];
+            fileName = fileName.Substring(fileName.LastIndexOfAny(new[] { '/', '\\' }) + 1);
             string asset = Path.Combine(assetsFolder, fileName);
             return File.Exists(asset) ? asset : image;
         }
