@@ -41,7 +41,7 @@ namespace Ixtelin.UpdateManager
                 // is missing, nothing is run and the method returns quietly.
                 if (!Directory.Exists(uninstallPath))
                 {
-                    _logger.Debug("{0}: uninstallPath = [{1}] does exist. Exiting.",
+                    _logger.Debug("{0}: uninstallPath = [{1}] does not exist. Exiting.",
                         MethodBase.GetCurrentMethod().Name,
                         uninstallPath);
                     return;

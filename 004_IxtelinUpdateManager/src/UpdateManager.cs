@@ -174,9 +174,9 @@ namespace Ixtelin.UpdateManager {
        public event EventHandler<ProgressEventArgs> SetDownloadProgressEventHandler;
        protected virtual void SetDownloadProgress(Object sender, ProgressEventArgs e)
        {
-           if (SetProgressEventHandler != null)
+           if (SetDownloadProgressEventHandler != null)
            {
-               SetProgressEventHandler(sender, e);     // broadcast the message
+               SetDownloadProgressEventHandler(sender, e);     // broadcast the message
            }
        }
 
@@ -439,7 +439,7 @@ namespace Ixtelin.UpdateManager {
                 // InstallerRebootExitCode, then the kRestartExitCode resource, then this built-in
                 // value.
                 int rebootExitCode = 0x0000b007; // exit code requesting a reboot
-                if (!getRebootCode(itemUpdate.InstallerRebootExitCode, out rebootExitCode))
+                if (!getRebootCode(itemUpdate.InstallerRebootExitCode ?? "", out rebootExitCode))
                 {
                     if (!getRebootCode(Properties.Resources.kRestartExitCode, out rebootExitCode))
                     {

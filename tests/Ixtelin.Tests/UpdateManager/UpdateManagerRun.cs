@@ -1,0 +1,60 @@
+using System;
+using System.CodeDom.Compiler;
+using System.Diagnostics;
+using System.IO;
+using Microsoft.CSharp;
+using Xunit;
+
+namespace Ixtelin.Tests.UpdateManager
+{
+    /// <summary>
+    /// Starts the built update manager under Mono, and builds the tiny programs the runs install,
+    /// uninstall or relaunch: each writes its arguments to a file and exits with a given code.
+    /// </summary>
+    internal static class UpdateManagerRun
+    {
+        public static string Exe
+        {
+            get { return typeof(Ixtelin.UpdateManager.RzProcess).Assembly.Location; }
+        }
+
+        public static string TempFolder()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "um-test-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            return dir;
+        }
+
+        /// <summary>Runs the update manager with these arguments in workDir; returns its standard output.</summary>
+        public static string Start(string workDir, string arguments, int timeoutMs = 60000)
+        {
+            var psi = new ProcessStartInfo("mono", "\"" + Exe + "\" " + arguments)
+            {
+                WorkingDirectory = workDir,
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+            };
+            psi.EnvironmentVariables["MONO_IOMAP"] = "all";
+            using (Process p = Process.Start(psi))
+            {
+                var output = p.StandardOutput.ReadToEndAsync();
+                Assert.True(p.WaitForExit(timeoutMs), "the update manager did not end");
+                return output.Result;
+            }
+        }
+
+        /// <summary>
+        /// Builds an exe that appends its arguments (one line) to the file "marker" and exits with
+        /// exitCode.
+        /// </summary>
+        public static string TinyProgram(string path, string marker, int exitCode = 0)
+        {
+            string source = "class P { static int Main(string[] a) { System.IO.File.AppendAllText(@\"" + marker.Replace("\"", "\"\"") +
+                "\", string.Join(\" \", a) + \"\\n\"); return " + exitCode + "; } }";
+            var options = new CompilerParameters { GenerateExecutable = true, OutputAssembly = path };
+            CompilerResults results = new CSharpCodeProvider().CompileAssemblyFromSource(options, source);
+            Assert.False(results.Errors.HasErrors, "tiny program does not compile");
+            return path;
+        }
+    }
+}
