@@ -25,8 +25,8 @@ namespace Ixtelin.Tests.UpdateManager
             return dir;
         }
 
-        /// <summary>Runs the update manager with these arguments in workDir; returns its standard output.</summary>
-        public static string Start(string workDir, string arguments, int timeoutMs = 60000)
+        /// <summary>Starts the update manager with these arguments in workDir.</summary>
+        public static Process Launch(string workDir, string arguments)
         {
             var psi = new ProcessStartInfo("mono", "\"" + Exe + "\" " + arguments)
             {
@@ -35,7 +35,14 @@ namespace Ixtelin.Tests.UpdateManager
                 RedirectStandardOutput = true,
             };
             psi.EnvironmentVariables["MONO_IOMAP"] = "all";
-            using (Process p = Process.Start(psi))
+            psi.EnvironmentVariables["LANG"] = "en_US.UTF-8";
+            return Process.Start(psi);
+        }
+
+        /// <summary>Runs the update manager to its end; returns its standard output.</summary>
+        public static string Start(string workDir, string arguments, int timeoutMs = 60000)
+        {
+            using (Process p = Launch(workDir, arguments))
             {
                 var output = p.StandardOutput.ReadToEndAsync();
                 Assert.True(p.WaitForExit(timeoutMs), "the update manager did not end");
