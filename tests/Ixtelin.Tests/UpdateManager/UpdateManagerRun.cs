@@ -15,7 +15,8 @@ namespace Ixtelin.Tests.UpdateManager
     {
         public static string Exe
         {
-            get { return typeof(Ixtelin.UpdateManager.RzProcess).Assembly.Location; }
+            // the test's own folder: xunit runs shadow copies of the assemblies elsewhere
+            get { return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Ixtelin.UpdateManager.exe"); }
         }
 
         public static string TempFolder()
@@ -33,6 +34,7 @@ namespace Ixtelin.Tests.UpdateManager
                 WorkingDirectory = workDir,
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
+                RedirectStandardError = true,
             };
             psi.EnvironmentVariables["MONO_IOMAP"] = "all";
             psi.EnvironmentVariables["LANG"] = "en_US.UTF-8";
@@ -45,8 +47,9 @@ namespace Ixtelin.Tests.UpdateManager
             using (Process p = Launch(workDir, arguments))
             {
                 var output = p.StandardOutput.ReadToEndAsync();
+                var errors = p.StandardError.ReadToEndAsync();
                 Assert.True(p.WaitForExit(timeoutMs), "the update manager did not end");
-                return output.Result;
+                return output.Result + errors.Result;
             }
         }
 
