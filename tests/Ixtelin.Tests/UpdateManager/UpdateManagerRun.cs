@@ -27,7 +27,7 @@ namespace Ixtelin.Tests.UpdateManager
         }
 
         /// <summary>Starts the update manager with these arguments in workDir.</summary>
-        public static Process Launch(string workDir, string arguments)
+        public static Process Launch(string workDir, string arguments, string dataHome = null)
         {
             var psi = new ProcessStartInfo("mono", "\"" + Exe + "\" " + arguments)
             {
@@ -38,19 +38,35 @@ namespace Ixtelin.Tests.UpdateManager
             };
             psi.EnvironmentVariables["MONO_IOMAP"] = "all";
             psi.EnvironmentVariables["LANG"] = "en_US.UTF-8";
+            if (dataHome != null)
+            {
+                // where Mono puts LocalApplicationData, and so the project's storage
+                psi.EnvironmentVariables["XDG_DATA_HOME"] = dataHome;
+            }
             return Process.Start(psi);
         }
 
         /// <summary>Runs the update manager to its end; returns its standard output.</summary>
-        public static string Start(string workDir, string arguments, int timeoutMs = 60000)
+        public static string Start(string workDir, string arguments, string dataHome = null, int timeoutMs = 60000)
         {
-            using (Process p = Launch(workDir, arguments))
+            using (Process p = Launch(workDir, arguments, dataHome))
             {
                 var output = p.StandardOutput.ReadToEndAsync();
                 var errors = p.StandardError.ReadToEndAsync();
                 Assert.True(p.WaitForExit(timeoutMs), "the update manager did not end");
                 return output.Result + errors.Result;
             }
+        }
+
+        /// <summary>The lines of a marker file once it has at least count of them (programs started without waiting).</summary>
+        public static string[] WaitForLines(string marker, int count)
+        {
+            var clock = Stopwatch.StartNew();
+            while (clock.ElapsedMilliseconds < 20000 && (!File.Exists(marker) || File.ReadAllLines(marker).Length < count))
+            {
+                System.Threading.Thread.Sleep(100);
+            }
+            return File.Exists(marker) ? File.ReadAllLines(marker) : new string[0];
         }
 
         /// <summary>
