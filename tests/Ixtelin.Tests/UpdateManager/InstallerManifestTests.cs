@@ -1,0 +1,48 @@
+using System;
+using System.IO;
+using Ixtelin.Tests.UpdateClient;
+using OfficeOpenXml;
+using Xunit;
+
+namespace Ixtelin.Tests.UpdateManager
+{
+    [Collection("MainStorage")]
+    public class InstallerManifestTests
+    {
+        [Fact]
+        public void ManifestModeChecksForUpdatesAndGoesOnAsTheInstaller()
+        {
+            using (var server = new UpdateServerFixture())
+            {
+                string marker = Path.Combine(server.Root, "ran.txt");
+                UpdaterTests.AddModules(server, marker);
+                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Ixtelin_Application.ico"), Path.Combine(server.Root, "Setup.ico"));
+                File.WriteAllText(Path.Combine(server.Root, "InstallerManifest.xml"),
+                    "<InstallerManifest><SilentMode>true</SilentMode><Project>Synapse</Project><ProgramIcon>Setup.ico</ProgramIcon>" +
+                    "<LogName>Installer_Emily</LogName><LocalizerKey>Synapse</LocalizerKey><MessageFile>Messages.xlsx</MessageFile>" +
+                    "<Products><ManifestProduct><InstallIxtelinDevices>false</InstallIxtelinDevices><ProductName>Emily</ProductName></ManifestProduct></Products>" +
+                    "<Devices><ManifestDevice><DevicePID>1537</DevicePID></ManifestDevice></Devices></InstallerManifest>");
+                using (var package = new ExcelPackage(new FileInfo(Path.Combine(server.Root, "Messages.xlsx"))))
+                {
+                    ExcelWorksheet sheet = package.Workbook.Worksheets.Add("Messages");
+                    sheet.Cells["B1"].Value = "ENG";
+                    sheet.Cells["A2"].Value = "lblTitle";
+                    sheet.Cells["B2"].Value = "Emily Setup";
+                    sheet.Cells["A3"].Value = "CycleText";
+                    sheet.Cells["B3"].Value = "Installing Emily";
+                    package.Save();
+                }
+                // The configurator the installer reloads: Program Files is "" under Mono, so its
+                // path is relative to the current folder.
+                string synapse = Path.Combine(server.Root, "Ixtelin", "Synapse");
+                Directory.CreateDirectory(synapse);
+                UpdateManagerRun.TinyProgram(Path.Combine(synapse, "RzSynapse.exe"), marker);
+
+                UpdateManagerRun.Start(server.Root, "", Path.Combine(server.Root, "xdg"));
+
+                Assert.Equal(new[] { "/quiet", "/fromzip", "-update_completed Success -launch" }, UpdateManagerRun.WaitForLines(marker, 3));
+                Assert.Contains("Caption changed to: [Emily Setup]", File.ReadAllText(Path.Combine(server.Root, "Synapse.log")));
+            }
+        }
+    }
+}
