@@ -288,7 +288,7 @@ namespace Ixtelin.UpdateManager
             dialog.HideLanguage();
 
             // Only the Synapse project goes through the close-app and EULA steps. Other projects
-            // reach the dialog with no Yes handler attached here.
+            // check for updates straight from the Yes button.
             if (this.Project == Storage_Project.Synapse)
             {
                 if (Interop.SynapseIsRunning())
@@ -299,6 +299,10 @@ namespace Ixtelin.UpdateManager
                 {
                     readyForUpdates();
                 }
+            }
+            else
+            {
+                dialog.OnYesClick += new RzRestartWindow.YesClick(btnCheckForUpdates);
             }
             if (SilentMode)
             {
