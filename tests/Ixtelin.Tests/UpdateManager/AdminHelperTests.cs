@@ -31,6 +31,7 @@ namespace Ixtelin.Tests.UpdateManager
                 server.Disconnect();
                 Assert.True(helper.WaitForExit(30000), "the helper did not end when the pipe closed");
             }
+            Directory.Delete(dir, true);
         }
     }
 }

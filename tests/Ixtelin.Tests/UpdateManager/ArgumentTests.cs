@@ -1,3 +1,4 @@
+using System.IO;
 using Xunit;
 
 namespace Ixtelin.Tests.UpdateManager
@@ -12,6 +13,7 @@ namespace Ixtelin.Tests.UpdateManager
             Assert.Contains("Bad project name", UpdateManagerRun.Start(dir, "-project NoSuchProject"));
             Assert.Contains("Missing project name", UpdateManagerRun.Start(dir, "-caption Title -check-mutex"));
             Assert.Contains("Missing project name", UpdateManagerRun.Start(dir, "-project"));
+            Directory.Delete(dir, true);
         }
     }
 }

@@ -1,6 +1,9 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Windows.Forms;
 using Ixtelin.Tests.UpdateClient;
+using Ixtelin.UpdateManager;
 using OfficeOpenXml;
 using Xunit;
 
@@ -42,6 +45,41 @@ namespace Ixtelin.Tests.UpdateManager
 
                 Assert.Equal(new[] { "/quiet", "/fromzip", "-update_completed Success -launch" }, UpdateManagerRun.WaitForLines(marker, 3));
                 Assert.Contains("Caption changed to: [Emily Setup]", File.ReadAllText(Path.Combine(server.Root, "Synapse.log")));
+            }
+        }
+
+        [Fact]
+        public void ManifestOfAnotherProjectChecksForUpdatesFromTheYesButton()
+        {
+            using (var server = new UpdateServerFixture())
+            {
+                server.AddModule("Emily", "EmilySetup", "1.0.0", "EmilySetup.exe", "setup");
+                string icon = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Ixtelin_Application.ico");
+                string manifestFile = Path.Combine(server.Root, "InstallerManifest.xml");
+                File.WriteAllText(manifestFile,
+                    "<InstallerManifest><SilentMode>false</SilentMode><Project>SETUP_FACTORY</Project><ProgramIcon>" + icon + "</ProgramIcon>" +
+                    "<LogName>Installer_Test</LogName><LocalizerKey>Synapse</LocalizerKey><MessageFile>none.xlsx</MessageFile>" +
+                    "<Products><ManifestProduct><InstallIxtelinDevices>false</InstallIxtelinDevices><ProductName>Emily</ProductName></ManifestProduct></Products>" +
+                    "<Devices /></InstallerManifest>");
+                InstallerManifest manifest = InstallerManifest.Load(manifestFile);
+
+                // The user presses Yes once the dialog shows; after 10 s it is closed, which fails the test.
+                int ticks = 0;
+                var user = new Timer { Interval = 200 };
+                user.Tick += (s, e) =>
+                {
+                    RzRestartWindow dialog = Application.OpenForms.OfType<RzRestartWindow>().FirstOrDefault(f => f.Visible);
+                    if (dialog != null && ticks++ == 0)
+                        dialog.btnYes.PerformClick();
+                    else if (dialog != null && ticks > 50)
+                        dialog.Close();
+                };
+                user.Start();
+                bool updating = manifest.Execute();
+                user.Stop();
+
+                Assert.True(updating);
+                Assert.Equal(new[] { "-project", "SETUP_FACTORY" }, manifest.UpdaterArguments.Skip(1));
             }
         }
     }

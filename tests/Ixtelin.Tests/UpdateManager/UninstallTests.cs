@@ -24,6 +24,7 @@ namespace Ixtelin.Tests.UpdateManager
             Assert.Equal(2, ran.Length);
             Assert.Contains("/S /a", ran);
             Assert.Contains("", ran);
+            Directory.Delete(root, true);
         }
     }
 }
