@@ -7,6 +7,9 @@ using Xunit;
 
 namespace Ixtelin.Tests.UpdateManagerUI
 {
+    // Mono's WinForms copes with one thread's windows at a time: these run in the collection of the
+    // other tests that open windows in this process.
+    [Collection("MainStorage")]
     public class UpdaterMainFormTests
     {
         // A caller's engine, as 004's UpdateManager is: it only raises the interface's events.
