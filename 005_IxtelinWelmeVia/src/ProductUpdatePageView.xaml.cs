@@ -72,7 +72,6 @@ namespace Ixtelin.WelmeVia
             // Visibility to pick the toggle text and expanded state.
             InitItemVisibilities();
             SetShowAllStatus();
-            ((ProductUpdatePageViewModel)ViewModel).SelectionChanged += ProductPageView_SelectionChanged;
         }
 
         /// <summary>
