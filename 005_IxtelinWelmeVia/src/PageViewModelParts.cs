@@ -15,16 +15,6 @@ namespace Ixtelin.WelmeVia
     }
 
     /// <summary>
-    /// What ProductUpdatePageView reads from its concrete view model (it casts to this class).
-    /// </summary>
-    public partial class ProductUpdatePageViewModel
-    {
-        public HashSet<string> PreselectModules { get; set; }
-
-        public event EventHandler<List<ISoftwareModuleViewModel>> SelectionChanged;
-    }
-
-    /// <summary>
     /// One installed app that the finished page offers to launch.
     /// </summary>
     public partial class LaunchAppsViewModel : IViewModel

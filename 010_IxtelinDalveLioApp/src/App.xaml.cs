@@ -1,4 +1,6 @@
 using System.Windows;
+using Ixtelin.WelmeVia;
+using Unity;
 
 namespace Ixtelin.DalveLioApp
 {
@@ -16,6 +18,7 @@ namespace Ixtelin.DalveLioApp
             ResourceDictionaryInitializer.Initialize();
 
             var container = Bootstrapper.CreateContainer();
+            container.Resolve<InstallerSession>().ExitRequested += (sender, args) => Dispatcher.BeginInvoke(new System.Action(Shutdown));
             var window = new MainWindow();
             MainWindow = window;
             var navigator = new PageNavigator(container, window, window.PageHost);

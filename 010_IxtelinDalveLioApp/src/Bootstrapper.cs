@@ -58,6 +58,19 @@ namespace Ixtelin.DalveLioApp
             container.RegisterFactory<KinesisBigDataClient>(c => new KinesisBigDataClient(), new ContainerControlledLifetimeManager());
 
             container.RegisterType<IDummyViewModel, DummyViewModel>();
+            // What the pages hand on to each other during the run.
+            container.RegisterInstance(new InstallerSession());
+            container.RegisterType<IProductInitializationViewModel, ProductInitializationViewModel>();
+            container.RegisterType<INetworkErrorViewModel, NetworkErrorViewModel>();
+            container.RegisterType<IProductInfoViewModel, ProductInfoViewModel>();
+            container.RegisterType<IProductPageViewModel, ProductPageViewModel>();
+            container.RegisterType<IProductUpdatePageViewModel, ProductUpdatePageViewModel>();
+            container.RegisterType<IInstallationPageViewModel, InstallationPageViewModel>();
+            container.RegisterType<IFinishedInstallationViewModel, FinishedInstallationViewModel>();
+            container.RegisterType<IFailedInstallationViewModel, FailedInstallationViewModel>();
+            container.RegisterType<IUninstallSelectionViewModel, UninstallSelectionViewModel>();
+            container.RegisterType<IProductUninstallPageViewModel, ProductUninstallPageViewModel>();
+            container.RegisterType<IUninstallAllViewModel, UninstallAllViewModel>();
             return container;
         }
 

@@ -38,6 +38,10 @@ namespace Ixtelin.DalveLioApp
         /// A module of the installation page ended with an error.
         /// </summary>
         public bool InstallationFailed { get; set; }
+        /// <summary>
+        /// What the uninstall selection page chose.
+        /// </summary>
+        public MaintenanceChoice Choice { get; set; }
     }
 
     /// <summary>
@@ -76,6 +80,11 @@ namespace Ixtelin.DalveLioApp
                 case InstallerPage.Installation:
                     return state.InstallationFailed ? InstallerPage.FailedInstallation : InstallerPage.FinishedInstallation;
                 case InstallerPage.UninstallSelection:
+                    if (state.Choice == MaintenanceChoice.Repair || state.Choice == MaintenanceChoice.UninstallAll)
+                    {
+                        return state.Choice == MaintenanceChoice.Repair ? InstallerPage.Installation : InstallerPage.UninstallAll;
+                    }
+
                     return state.AnyUpdateAvailable ? InstallerPage.ProductUpdatePage : InstallerPage.ProductUninstallPage;
                 case InstallerPage.ProductUninstallPage:
                     return InstallerPage.UninstallAll;

@@ -108,6 +108,7 @@ namespace Ixtelin.DalveLioApp
                 AnyModuleInstalled = modules.Any(m => m.IsModuleInstalled()),
                 AnyUpdateAvailable = modules.Any(m => m.IsModuleInstalled() && m.IsServerVersionNewer()),
                 InstallationFailed = installation?.Modules != null && installation.Modules.Any(m => m.IsErrorVisible),
+                Choice = container.Resolve<InstallerSession>().Choice,
             };
         }
 

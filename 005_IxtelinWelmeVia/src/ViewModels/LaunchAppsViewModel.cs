@@ -3,7 +3,7 @@ namespace Ixtelin.WelmeVia
     /// <summary>
     /// An installed app the finished page offers to start when the installer closes.
     /// </summary>
-    public class LaunchAppsViewModel : ViewModelBase
+    public partial class LaunchAppsViewModel : ViewModelBase
     {
         private bool isSelected = true;
 

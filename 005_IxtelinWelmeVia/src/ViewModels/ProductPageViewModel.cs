@@ -17,7 +17,7 @@ namespace Ixtelin.WelmeVia
     /// install folder and the space it has. Install hands the chosen modules, dependencies first, to
     /// the installation page.
     /// </summary>
-    public class ProductPageViewModel : CancellationPromptViewModel, IProductPageViewModel
+    public partial class ProductPageViewModel : CancellationPromptViewModel, IProductPageViewModel
     {
         public static readonly string DefaultInstallLocation = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles), "Ixtelin");
 
@@ -30,6 +30,7 @@ namespace Ixtelin.WelmeVia
 
         public ProductPageViewModel(SoftwareModulesList softwareModulesList, InstallerSession session, IEventAggregator eventAggregator) : base(session, eventAggregator)
         {
+            PreselectModules = session.PreselectModules;
             ErrorMessagePromptRequest = new InteractionRequest<Confirmation>();
             CommandInstall = new DelegateCommand(Install, () => AllowInstallation);
             CommandSelectAll = new DelegateCommand(SelectAll);
@@ -68,11 +69,11 @@ namespace Ixtelin.WelmeVia
         public event EventHandler CustomizeLocationShouldInvisible;
 
         /// <summary>
-        /// Raised with the selected modules whenever a module is selected or unselected.
+        /// The list is built once, in the constructor, so it never changes.
         /// </summary>
-        public event EventHandler<List<ISoftwareModuleViewModel>> SelectionChanged;
-
+#pragma warning disable CS0067
         public event EventHandler SoftwareModulesChanged;
+#pragma warning restore CS0067
 
         public bool AllowInstallation => SoftwareModules.Any(m => m.IsSelected && !m.SoftwareModule.IsHiddenModule) && RequiredSpace <= AvailableSpace;
 
@@ -121,11 +122,6 @@ namespace Ixtelin.WelmeVia
         }
 
         public bool IsResetInstallFolderVisible => !string.Equals(InstallLocation, DefaultInstallLocation, StringComparison.OrdinalIgnoreCase);
-
-        /// <summary>
-        /// The product page's view reads these once loaded, to keep preselected modules in view.
-        /// </summary>
-        public HashSet<string> PreselectModules => Session.PreselectModules;
 
         public long RequiredSpace
         {

@@ -19,7 +19,7 @@ namespace Ixtelin.WelmeVia
             SoftwareModulesFlattened = new ObservableCollection<ISoftwareModuleViewModel>();
             foreach (var module in softwareModulesList.Where(m => m.IsModuleInstalled()))
             {
-                var viewModel = new SoftwareModuleViewModel(module, SoftwareModulesFlattened, true);
+                var viewModel = new UninstallSwModViewModel(module, SoftwareModulesFlattened);
                 viewModel.PropertyChanged += ModuleOnPropertyChanged;
                 SoftwareModulesFlattened.Add(viewModel);
             }

@@ -5,16 +5,13 @@ using System.Linq;
 namespace Ixtelin.WelmeVia
 {
     /// <summary>
-    /// One module in a product page's list. Selecting a module selects the modules it depends on;
-    /// unselecting it unselects the modules that depend on it. Required modules are always selected,
-    /// and a primary module can't be unselected while a selected module depends on it. In a removal list
-    /// (forRemoval) it runs the other way: removing a module removes the modules that depend on it.
+    /// One installed module in the removal list; selected means "to be removed". Removing a module
+    /// removes the modules that depend on it (Children); keeping it keeps the modules it depends on
+    /// (Parents).
     /// </summary>
-    public class SoftwareModuleViewModel : ViewModelBase, IUninstallSwModViewModel
+    public class UninstallSwModViewModel : ViewModelBase, IUninstallSwModViewModel
     {
         private readonly ObservableCollection<ISoftwareModuleViewModel> allModules;
-        private readonly bool forRemoval;
-        private bool allowSelect;
         private bool highlightUpdateVersion;
         private string installLocation;
         private bool isInstalled;
@@ -22,24 +19,16 @@ namespace Ixtelin.WelmeVia
         private ISoftwareModule softwareModule;
 
         /// <param name="softwareModule">The module shown</param>
-        /// <param name="allModules">The page's list, where dependencies are looked up by module id</param>
-        /// <param name="forRemoval">Selected means "to be removed"</param>
-        public SoftwareModuleViewModel(ISoftwareModule softwareModule, ObservableCollection<ISoftwareModuleViewModel> allModules, bool forRemoval = false)
+        /// <param name="allModules">The page's list, where the links are looked up by module id</param>
+        public UninstallSwModViewModel(ISoftwareModule softwareModule, ObservableCollection<ISoftwareModuleViewModel> allModules)
         {
             this.allModules = allModules;
-            this.forRemoval = forRemoval;
             this.softwareModule = softwareModule;
             OptionalSoftwareModules = new ObservableCollection<ISoftwareModuleViewModel>();
             isInstalled = softwareModule.IsModuleInstalled();
-            isSelected = softwareModule.IsRequired && !forRemoval;
-            allowSelect = !softwareModule.IsRequired || forRemoval;
         }
 
-        public bool AllowSelect
-        {
-            get { return allowSelect; }
-            private set { SetProperty(ref allowSelect, value, "AllowSelect"); }
-        }
+        public bool AllowSelect => true;
 
         public int CalculatedDownloadSize => IsSelected ? Size : 0;
 
@@ -81,21 +70,15 @@ namespace Ixtelin.WelmeVia
             get { return isSelected; }
             set
             {
-                if (value == isSelected || (!value && !AllowSelect))
+                if (value == isSelected)
                 {
                     return;
                 }
 
                 ForceSelect(value);
-                // What a module needs comes with it; what needs a module goes with it.
-                foreach (var linked in (value != forRemoval ? Parents : Children).Where(m => m.IsSelected != value))
+                foreach (var linked in (value ? Children : Parents).Where(m => m.IsSelected != value))
                 {
                     linked.IsSelected = value;
-                }
-
-                foreach (var module in allModules)
-                {
-                    module.RecheckPrimaryModuleAllowSelect();
                 }
             }
         }
@@ -174,10 +157,11 @@ namespace Ixtelin.WelmeVia
             }
         }
 
+        /// <summary>
+        /// Any installed module may be removed.
+        /// </summary>
         public void RecheckPrimaryModuleAllowSelect()
         {
-            AllowSelect = forRemoval || (!SoftwareModule.IsRequired &&
-                          !(SoftwareModule.IsPrimaryModule && IsSelected && Children.Any(m => m.IsSelected)));
         }
 
         private static bool DependsOn(ISoftwareModuleViewModel module, string moduleId)
