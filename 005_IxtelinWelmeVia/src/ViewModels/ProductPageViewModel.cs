@@ -232,7 +232,8 @@ namespace Ixtelin.WelmeVia
         /// </summary>
         protected void UpdateSpace()
         {
-            TotalDownloadSize = SoftwareModules.Sum(m => m.CalculatedDownloadSize);
+            // A row's own size counts its hidden dependencies too, so the total adds each chosen module once.
+            TotalDownloadSize = (int)SoftwareModules.Where(m => m.IsSelected).Sum(m => m.SoftwareModule.SizeBytes);
             RequiredSpace = SoftwareModules.Where(m => m.IsSelected).Sum(m => Math.Max(m.SoftwareModule.InstalledSizeBytes, m.SoftwareModule.SizeBytes));
             AvailableSpace = GetAvailableSpace(InstallLocation);
             IsAllSelected = SoftwareModules.All(m => m.IsSelected);

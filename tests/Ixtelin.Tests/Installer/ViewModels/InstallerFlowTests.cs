@@ -1,0 +1,202 @@
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Ixtelin.DalveLioApp;
+using Ixtelin.WelmeVia;
+using Unity;
+using Xunit;
+
+namespace Ixtelin.Tests.Installer.ViewModels
+{
+    /// <summary>
+    /// The installer's flows through its pages' view models, from the splash page to the last page,
+    /// against the update server stand-in.
+    /// </summary>
+    public class InstallerFlowTests
+    {
+        private const string Synapse = "<IsProductPrimaryModule>true</IsProductPrimaryModule><ModuleDependencies><ModuleDependency>natasha</ModuleDependency></ModuleDependencies>";
+        private const string Natasha = "<IsRequired>true</IsRequired>";
+
+        private static InstallerShell ShellWithProduct(string synapseVersion = "1.0")
+        {
+            var shell = new InstallerShell();
+            shell.AddModule("Synapse", "synapse", synapseVersion, "synapse installer", Synapse);
+            shell.AddModule("Synapse", "natasha", "1.0", "natasha installer", Natasha);
+            return shell;
+        }
+
+        private static void Wait(Task task)
+        {
+            Assert.True(task.Wait(30000), "the page's work didn't end");
+        }
+
+        [Fact]
+        public void InstallDownloadsTheChosenAndTheRequiredModuleAndRunsTheirInstallers()
+        {
+            using (var shell = ShellWithProduct())
+            {
+                shell.Start();
+                var info = shell.WaitFor<IProductInfoViewModel>(InstallerPage.ProductInfo);
+                Assert.Equal("synapse", info.ProductInfo.DisplayName);
+                info.CommandGoToNext.Execute(null);
+
+                var product = shell.WaitFor<IProductPageViewModel>(InstallerPage.ProductPage);
+                var rows = product.SoftwareModules.ToDictionary(m => m.ModuleId);
+                Assert.True(rows["natasha"].IsSelected);
+                Assert.False(rows["natasha"].AllowSelect);
+                Assert.True(rows["synapse"].IsSelected);
+                Assert.Equal("synapse installer".Length + "natasha installer".Length, product.TotalDownloadSize);
+                Assert.True(product.AllowInstallation);
+                product.CommandInstall.Execute();
+
+                var installation = (InstallationPageViewModel)shell.ViewModel;
+                Wait(installation.Running);
+                Assert.Equal(new[] { "natasha", "synapse" }, installation.Modules.Select(m => m.SoftwareModule.ModuleId));
+                Assert.True(Directory.Exists(shell.Session.InstallLocation));
+                foreach (var module in new[] { "natasha", "synapse" })
+                {
+                    Assert.Equal(module + " installer", File.ReadAllText(Path.Combine(shell.Root, "downloads", module, module + ".exe")));
+                }
+
+                // Off Windows no installer passes the signature check, so the installer is never run.
+                Assert.All(installation.Modules, m => Assert.True(m.IsErrorVisible));
+                Assert.All(installation.Modules, m => Assert.Equal(InstallerErrorCodes.InstallErrorInvalildSignature, m.InstallItem.ErrorCode));
+                shell.WaitFor<IFailedInstallationViewModel>(InstallerPage.FailedInstallation);
+            }
+        }
+
+        [Fact]
+        public void UpdateInstallsOnlyTheModuleWithANewerVersion()
+        {
+            using (var shell = ShellWithProduct("2.0"))
+            {
+                shell.SetInstalled("synapse", "1.0");
+                shell.SetInstalled("natasha", "1.0");
+                shell.Start();
+                var selection = shell.WaitFor<IUninstallSelectionViewModel>(InstallerPage.UninstallSelection);
+                Assert.True(selection.AreUpdatesAvailable);
+                selection.CommandModify.Execute(null);
+
+                var update = shell.WaitFor<IProductUpdatePageViewModel>(InstallerPage.ProductUpdatePage);
+                Assert.Equal(new[] { "synapse" }, update.SoftwareModules.Select(m => m.ModuleId));
+                Assert.True(update.SoftwareModules[0].IsSelected);
+                update.CommandUpdate.Execute();
+
+                var installation = (InstallationPageViewModel)shell.ViewModel;
+                Wait(installation.Running);
+                Assert.Equal("synapse", installation.Modules.Single().SoftwareModule.ModuleId);
+                Assert.Equal("synapse installer", File.ReadAllText(Path.Combine(shell.Root, "downloads", "synapse", "synapse.exe")));
+            }
+        }
+
+        [Fact]
+        public void UninstallRemovesTheChosenModuleAndKeepsTheOther()
+        {
+            using (var shell = ShellWithProduct())
+            {
+                shell.SetInstalled("synapse", "1.0");
+                shell.SetInstalled("natasha", "1.0");
+                shell.Start();
+                shell.WaitFor<IUninstallSelectionViewModel>(InstallerPage.UninstallSelection).CommandModify.Execute(null);
+
+                var removal = shell.WaitFor<IProductUninstallPageViewModel>(InstallerPage.ProductUninstallPage);
+                Assert.False(removal.CommandUninstall.CanExecute());
+                removal.SoftwareModulesFlattened.Single(m => m.ModuleId == "synapse").IsSelected = true;
+                Assert.False(removal.SoftwareModulesFlattened.Single(m => m.ModuleId == "natasha").IsSelected);
+                removal.CommandUninstall.Execute();
+
+                var uninstall = (UninstallAllViewModel)shell.WaitFor<IUninstallAllViewModel>(InstallerPage.UninstallAll);
+                Wait(uninstall.Running);
+                Assert.True(uninstall.IsFinishedUninstalling);
+                Assert.True(uninstall.StackPanelFinishingUninstalling);
+                Assert.Null(shell.InstalledVersion("synapse"));
+                Assert.Equal("1.0", shell.InstalledVersion("natasha"));
+            }
+        }
+
+        [Fact]
+        public void RemovingAModuleRemovesTheModulesThatDependOnIt()
+        {
+            using (var shell = ShellWithProduct())
+            {
+                shell.SetInstalled("synapse", "1.0");
+                shell.SetInstalled("natasha", "1.0");
+                shell.Start();
+                shell.WaitFor<IUninstallSelectionViewModel>(InstallerPage.UninstallSelection).CommandModify.Execute(null);
+
+                var rows = shell.WaitFor<IProductUninstallPageViewModel>(InstallerPage.ProductUninstallPage).SoftwareModulesFlattened.ToDictionary(m => m.ModuleId);
+                rows["natasha"].IsSelected = true;
+                Assert.True(rows["synapse"].IsSelected);
+                rows["synapse"].IsSelected = false;
+                Assert.False(rows["natasha"].IsSelected);
+            }
+        }
+
+        [Fact]
+        public void NetworkDownLeadsToTheNetworkErrorPageAndRetryToTheSplash()
+        {
+            using (var shell = ShellWithProduct())
+            {
+                shell.Server.Dispose();
+                shell.Start();
+                var error = shell.WaitFor<INetworkErrorViewModel>(InstallerPage.NetworkError);
+                Assert.Empty(shell.Container.Resolve<SoftwareModulesList>());
+
+                error.CommandRetry.Execute(null);
+                shell.WaitFor<INetworkErrorViewModel>(InstallerPage.NetworkError);
+                error.CommandCancelInstallation.Execute(null);
+                Assert.True(shell.Exited.WaitOne(0));
+            }
+        }
+
+        [Fact]
+        public void AFailedDownloadLeadsToTheFailedPageWhoseRetryRunsTheInstallationAgain()
+        {
+            using (var shell = ShellWithProduct())
+            {
+                shell.Start();
+                shell.WaitFor<IProductInfoViewModel>(InstallerPage.ProductInfo).CommandGoToNext.Execute(null);
+                var product = shell.WaitFor<IProductPageViewModel>(InstallerPage.ProductPage);
+                // The file changes on the server after the manifest: its checksum no longer matches.
+                File.WriteAllText(Path.Combine(shell.Data, "Synapse", "synapse", "1.0", "synapse.exe"), "corrupted installer");
+                product.CommandInstall.Execute();
+
+                var installation = (InstallationPageViewModel)shell.ViewModel;
+                Wait(installation.Running);
+                var synapse = installation.Modules.Single(m => m.SoftwareModule.ModuleId == "synapse");
+                Assert.True(synapse.IsErrorVisible);
+                Assert.True(installation.IsErrorVisible);
+                Assert.Equal(synapse.StatusMessage, installation.ErrorPromptMessage);
+                Assert.False(File.Exists(Path.Combine(shell.Root, "downloads", "synapse", "synapse.exe")));
+
+                var failed = (FailedInstallationViewModel)shell.WaitFor<IFailedInstallationViewModel>(InstallerPage.FailedInstallation);
+                failed.CommandRetry.Execute(null);
+                var again = (InstallationPageViewModel)shell.WaitFor<IInstallationPageViewModel>(InstallerPage.Installation);
+                Wait(again.Running);
+                Assert.Equal(new[] { "natasha", "synapse" }, again.Modules.Select(m => m.SoftwareModule.ModuleId));
+            }
+        }
+
+        [Fact]
+        public void CancelDuringTheInstallationStopsItAndEndsTheProgram()
+        {
+            using (var shell = ShellWithProduct())
+            {
+                shell.Start();
+                shell.WaitFor<IProductInfoViewModel>(InstallerPage.ProductInfo).CommandGoToNext.Execute(null);
+                shell.WaitFor<IProductPageViewModel>(InstallerPage.ProductPage).CommandInstall.Execute();
+
+                var installation = (InstallationPageViewModel)shell.ViewModel;
+                installation.CommandShowCancelPrompt.Execute();
+                Assert.True(installation.IsCancellationPromptVisible);
+                installation.CommandCancel.Execute();
+                Wait(installation.Running);
+
+                Assert.True(shell.Exited.WaitOne(0));
+                Assert.Equal(InstallerPage.Installation, shell.Page);
+                Assert.All(installation.Modules, m => Assert.True(m.IsErrorVisible));
+                Assert.False(File.Exists(Path.Combine(shell.Root, "downloads", "synapse", "synapse.exe")));
+            }
+        }
+    }
+}

@@ -1,0 +1,191 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Ixtelin.DalveLioApp;
+using Ixtelin.Stubs;
+using Ixtelin.WelmeVia;
+using Microsoft.Practices.Prism.Events;
+using Microsoft.Practices.Prism.Regions;
+using Microsoft.Win32;
+using Unity;
+using Xunit;
+
+namespace Ixtelin.Tests.Installer.ViewModels
+{
+    /// <summary>
+    /// The installer as DalveLio joins it, without its WPF window: the app's container (Bootstrapper),
+    /// its page order (PageFlow) and, in place of PageNavigator, a navigator that resolves each page's
+    /// view model the way the page's constructor gets it. The update server stand-in runs on a free
+    /// loopback port with a temp data folder; modules keep their installed version under a registry
+    /// key of their own.
+    /// </summary>
+    public sealed class InstallerShell : IDisposable
+    {
+        private static readonly Dictionary<InstallerPage, Type> PageViewModels = new Dictionary<InstallerPage, Type>
+        {
+            { InstallerPage.Initialization, typeof(IProductInitializationViewModel) },
+            { InstallerPage.NetworkError, typeof(INetworkErrorViewModel) },
+            { InstallerPage.ProductInfo, typeof(IProductInfoViewModel) },
+            { InstallerPage.ProductPage, typeof(IProductPageViewModel) },
+            { InstallerPage.ProductUpdatePage, typeof(IProductUpdatePageViewModel) },
+            { InstallerPage.Installation, typeof(IInstallationPageViewModel) },
+            { InstallerPage.FinishedInstallation, typeof(IFinishedInstallationViewModel) },
+            { InstallerPage.FailedInstallation, typeof(IFailedInstallationViewModel) },
+            { InstallerPage.UninstallSelection, typeof(IUninstallSelectionViewModel) },
+            { InstallerPage.ProductUninstallPage, typeof(IProductUninstallPageViewModel) },
+            { InstallerPage.UninstallAll, typeof(IUninstallAllViewModel) },
+        };
+
+        private readonly Stack<InstallerPage> history = new Stack<InstallerPage>();
+        private readonly object pageLock = new object();
+
+        public InstallerShell()
+        {
+            Root = Path.Combine(Path.GetTempPath(), "ixtelin-vm-" + Guid.NewGuid().ToString("N"));
+            Data = Path.Combine(Root, "server");
+            Directory.CreateDirectory(Data);
+            RegistryKey = @"HKEY_CURRENT_USER\Software\IxtelinTests\" + Path.GetFileName(Root);
+            Server = new UpdateServer(0, Data);
+            Server.Start();
+
+            Container = Bootstrapper.CreateContainer();
+            Container.RegisterInstance(new InstallerConfiguration { ServerRoot = Server.BaseUrl + "update" });
+            Container.RegisterInstance<IInstallFilePathFactory>(new InstallFilePathFactory(Path.Combine(Root, "app"), Path.Combine(Root, "downloads")));
+            Session = Container.Resolve<InstallerSession>();
+            Session.InstallLocation = Path.Combine(Root, "install");
+            Session.ExitRequested += (s, e) => Exited.Set();
+            Container.Resolve<IEventAggregator>().GetEvent<NavigatePageEvent>().Subscribe(args => Navigate(args.Direction));
+        }
+
+        public IUnityContainer Container { get; private set; }
+        public string Data { get; private set; }
+        public ManualResetEvent Exited { get; } = new ManualResetEvent(false);
+        public string RegistryKey { get; private set; }
+        public string Root { get; private set; }
+        public UpdateServer Server { get; private set; }
+        public InstallerSession Session { get; private set; }
+        public InstallerPage Page { get; private set; }
+        public object ViewModel { get; private set; }
+
+        /// <summary>
+        /// Puts a module of the product on the server; its installed version is kept under RegistryKey\module.
+        /// </summary>
+        public void AddModule(string product, string module, string version, string content, string fields)
+        {
+            string folder = Path.Combine(Data, product, module, version);
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, module + ".exe"), content);
+            File.WriteAllText(Path.Combine(folder, "module.xml"),
+                "<Module><CurrentVersionRegistryKey>" + RegistryKey + "\\" + module + "</CurrentVersionRegistryKey>" +
+                "<CurrentVersionRegistryValue>Version</CurrentVersionRegistryValue>" + fields + "</Module>");
+        }
+
+        /// <summary>
+        /// Marks a module installed at version, as its installer would.
+        /// </summary>
+        public void SetInstalled(string module, string version)
+        {
+            Registry.SetValue(RegistryKey + "\\" + module, "Version", version);
+        }
+
+        public string InstalledVersion(string module)
+        {
+            return Registry.GetValue(RegistryKey + "\\" + module, "Version", null) as string;
+        }
+
+        public void Start()
+        {
+            Show(PageFlow.FirstPage, null);
+        }
+
+        /// <summary>
+        /// Waits until the shell shows page, and returns its view model.
+        /// </summary>
+        public T WaitFor<T>(InstallerPage page)
+        {
+            for (int i = 0; i < 600; i++)
+            {
+                lock (pageLock)
+                {
+                    if (Page == page && ViewModel is T)
+                    {
+                        return (T)ViewModel;
+                    }
+                }
+
+                Thread.Sleep(50);
+            }
+
+            throw new TimeoutException(string.Format("still on {0}, waiting for {1}", Page, page));
+        }
+
+        public void Dispose()
+        {
+            Server.Dispose();
+            try
+            {
+                Registry.CurrentUser.DeleteSubKeyTree(@"Software\IxtelinTests\" + Path.GetFileName(Root), false);
+            }
+            catch (Exception)
+            {
+            }
+
+            try { Directory.Delete(Root, true); } catch (IOException) { }
+        }
+
+        private void Navigate(NavigationDirection direction)
+        {
+            lock (pageLock)
+            {
+                if (direction == NavigationDirection.Backward)
+                {
+                    if (history.Count > 0)
+                    {
+                        Show(history.Pop(), ViewModel);
+                    }
+
+                    return;
+                }
+
+                var next = PageFlow.Forward(Page, GetFlowState());
+                if (next != Page)
+                {
+                    history.Push(Page);
+                    Show(next, ViewModel);
+                }
+            }
+        }
+
+        /// <summary>
+        /// As PageNavigator reads it.
+        /// </summary>
+        private FlowState GetFlowState()
+        {
+            var modules = Container.Resolve<SoftwareModulesList>();
+            var installation = ViewModel as IInstallationPageViewModel;
+            return new FlowState
+            {
+                ManifestLoaded = modules.Count > 0,
+                AnyModuleInstalled = modules.Any(m => m.IsModuleInstalled()),
+                AnyUpdateAvailable = modules.Any(m => m.IsModuleInstalled() && m.IsServerVersionNewer()),
+                InstallationFailed = installation?.Modules != null && installation.Modules.Any(m => m.IsErrorVisible),
+                Choice = Session.Choice,
+            };
+        }
+
+        private void Show(InstallerPage page, object from)
+        {
+            var context = new NavigationContext(new Uri(page.ToString(), UriKind.Relative));
+            (from as INavigationAware)?.OnNavigatedFrom(context);
+            lock (pageLock)
+            {
+                ViewModel = Container.Resolve(PageViewModels[page]);
+                Page = page;
+            }
+
+            (ViewModel as INavigationAware)?.OnNavigatedTo(context);
+        }
+    }
+}
