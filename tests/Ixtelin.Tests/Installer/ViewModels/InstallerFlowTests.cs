@@ -90,6 +90,27 @@ namespace Ixtelin.Tests.Installer.ViewModels
         }
 
         [Fact]
+        public void RepairOfARequiredModuleAtTheServersVersionEndsOnTheFinishedPage()
+        {
+            using (var shell = ShellWithProduct())
+            {
+                shell.SetInstalled("natasha", "1.0");
+                shell.Start();
+                var selection = shell.WaitFor<IUninstallSelectionViewModel>(InstallerPage.UninstallSelection);
+                Assert.False(selection.AreUpdatesAvailable);
+                selection.CommandRepair.Execute();
+
+                var installation = (InstallationPageViewModel)shell.ViewModel;
+                Wait(installation.Running);
+                Assert.True(installation.Modules.Single().IsSuccessfulVisible);
+                var finished = shell.WaitFor<IFinishedInstallationViewModel>(InstallerPage.FinishedInstallation);
+                Assert.False(finished.IsLaunchAppsVisible);
+                finished.CommandExitApplication.Execute();
+                Assert.True(shell.Exited.WaitOne(0));
+            }
+        }
+
+        [Fact]
         public void UninstallRemovesTheChosenModuleAndKeepsTheOther()
         {
             using (var shell = ShellWithProduct())
