@@ -111,27 +111,33 @@ namespace Ixtelin.Tests.Installer.ViewModels
         }
 
         [Fact]
-        public void UninstallRemovesTheChosenModuleAndKeepsTheOther()
+        public void UninstallRemovesTheChosenModuleKeepsTheOthersAndTellsTheUpdateService()
         {
             using (var shell = ShellWithProduct())
             {
+                shell.AddModule("Synapse", "chroma", "1.0", "chroma installer", "<IsOptionalModule>true</IsOptionalModule>");
                 shell.SetInstalled("synapse", "1.0");
                 shell.SetInstalled("natasha", "1.0");
+                shell.SetInstalled("chroma", "1.0");
                 shell.Start();
                 shell.WaitFor<IUninstallSelectionViewModel>(InstallerPage.UninstallSelection).CommandModify.Execute(null);
 
                 var removal = shell.WaitFor<IProductUninstallPageViewModel>(InstallerPage.ProductUninstallPage);
                 Assert.False(removal.CommandUninstall.CanExecute());
-                removal.SoftwareModulesFlattened.Single(m => m.ModuleId == "synapse").IsSelected = true;
-                Assert.False(removal.SoftwareModulesFlattened.Single(m => m.ModuleId == "natasha").IsSelected);
+                removal.SoftwareModulesFlattened.Single(m => m.ModuleId == "chroma").IsSelected = true;
                 removal.CommandUninstall.Execute();
 
                 var uninstall = (UninstallAllViewModel)shell.WaitFor<IUninstallAllViewModel>(InstallerPage.UninstallAll);
                 Wait(uninstall.Running);
                 Assert.True(uninstall.IsFinishedUninstalling);
                 Assert.True(uninstall.StackPanelFinishingUninstalling);
-                Assert.Null(shell.InstalledVersion("synapse"));
+                Assert.Null(shell.InstalledVersion("chroma"));
+                Assert.Equal("1.0", shell.InstalledVersion("synapse"));
                 Assert.Equal("1.0", shell.InstalledVersion("natasha"));
+                var removed = shell.Service.Calls.Single();
+                Assert.Equal("RemoveModule", removed.Name);
+                Assert.Equal("Synapse", removed.Values["product"]);
+                Assert.Equal("chroma", removed.Values["module"]);
             }
         }
 

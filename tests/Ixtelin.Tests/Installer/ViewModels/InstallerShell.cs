@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.ServiceProcess;
 using System.Threading;
 using Ixtelin.DalveLioApp;
 using Ixtelin.Stubs;
@@ -18,7 +19,7 @@ namespace Ixtelin.Tests.Installer.ViewModels
     /// The installer as DalveLio joins it, without its WPF window: the app's container (Bootstrapper),
     /// its page order (PageFlow) and, in place of PageNavigator, a navigator that resolves each page's
     /// view model the way the page's constructor gets it. The update server stand-in runs on a free
-    /// loopback port with a temp data folder; modules keep their installed version under a registry
+    /// loopback port with a temp data folder, the update service's stand-in beside it; modules keep their installed version under a registry
     /// key of their own.
     /// </summary>
     public sealed class InstallerShell : IDisposable
@@ -49,9 +50,13 @@ namespace Ixtelin.Tests.Installer.ViewModels
             RegistryKey = @"HKEY_CURRENT_USER\Software\IxtelinTests\" + Path.GetFileName(Root);
             Server = new UpdateServer(0, Data);
             Server.Start();
+            Service = new UpdateService(0);
+            Service.Start();
 
             Container = Bootstrapper.CreateContainer();
             Container.RegisterInstance(new InstallerConfiguration { ServerRoot = Server.BaseUrl + "update" });
+            Container.RegisterInstance<UpdateUtility.IUpdateUtil>(new UpdateUtility.UpdateUtil(Service.BaseUrl));
+            Container.RegisterInstance<IServicesHelper>(new UpdateServiceInstalled());
             Container.RegisterInstance<IInstallFilePathFactory>(new InstallFilePathFactory(Path.Combine(Root, "app"), Path.Combine(Root, "downloads")));
             Session = Container.Resolve<InstallerSession>();
             Session.InstallLocation = Path.Combine(Root, "install");
@@ -65,6 +70,7 @@ namespace Ixtelin.Tests.Installer.ViewModels
         public string RegistryKey { get; private set; }
         public string Root { get; private set; }
         public UpdateServer Server { get; private set; }
+        public UpdateService Service { get; private set; }
         public InstallerSession Session { get; private set; }
         public InstallerPage Page { get; private set; }
         public object ViewModel { get; private set; }
@@ -118,12 +124,13 @@ namespace Ixtelin.Tests.Installer.ViewModels
                 Thread.Sleep(50);
             }
 
-            throw new TimeoutException(string.Format("still on {0}, waiting for {1}", Page, page));
+            throw new System.TimeoutException(string.Format("still on {0}, waiting for {1}", Page, page));
         }
 
         public void Dispose()
         {
             Server.Dispose();
+            Service.Dispose();
             try
             {
                 Registry.CurrentUser.DeleteSubKeyTree(@"Software\IxtelinTests\" + Path.GetFileName(Root), false);
@@ -186,6 +193,23 @@ namespace Ixtelin.Tests.Installer.ViewModels
             }
 
             (ViewModel as INavigationAware)?.OnNavigatedTo(context);
+        }
+    
+        /// <summary>
+        /// The local update service as the Windows service list would show it installed.
+        /// </summary>
+        private sealed class UpdateServiceInstalled : IServicesHelper
+        {
+            public ServiceControllerStatus GetServiceStatus(string serviceName) => ServiceControllerStatus.Running;
+            public bool IsServiceInstalled(string serviceName) => serviceName == VarNames.NatashaServiceName;
+            public bool PauseService(string serviceName) => throw new NotSupportedException();
+            public bool PauseService(string serviceName, int timeoutMilliSec) => throw new NotSupportedException();
+            public bool RestartService(string serviceName) => throw new NotSupportedException();
+            public bool RestartService(string serviceName, int timeoutMilliSec) => throw new NotSupportedException();
+            public bool StartService(string serviceName) => throw new NotSupportedException();
+            public bool StartService(string serviceName, int timeoutMilliSec) => throw new NotSupportedException();
+            public bool StopService(string serviceName) => throw new NotSupportedException();
+            public bool StopService(string serviceName, int timeoutMilliSec) => throw new NotSupportedException();
         }
     }
 }
