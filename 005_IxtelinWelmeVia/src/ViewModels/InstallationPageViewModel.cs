@@ -28,6 +28,7 @@ namespace Ixtelin.WelmeVia
         private readonly IInstallFilePathFactory installFilePathFactory;
         private readonly InstallerConfiguration installerConfiguration;
         private readonly IInstallItemFactory installItemFactory;
+        private readonly KinesisBigDataClient analytics;
         private readonly ILog logger;
         private readonly IModuleInstallViewModelFactory moduleInstallViewModelFactory;
         private readonly IModuleRegistrationHelper moduleRegistrationHelper;
@@ -48,8 +49,9 @@ namespace Ixtelin.WelmeVia
 
         public InstallationPageViewModel(IDownloadItemFactory downloadItemFactory, IInstallItemFactory installItemFactory, IModuleInstallViewModelFactory moduleInstallViewModelFactory,
             IInstallFilePathFactory installFilePathFactory, IModuleRegistrationHelper moduleRegistrationHelper, InstallerConfiguration installerConfiguration,
-            SoftwareModulesList softwareModulesList, InstallerSession session, IEventAggregator eventAggregator, ILog logger) : base(session, eventAggregator)
+            SoftwareModulesList softwareModulesList, KinesisBigDataClient analytics, InstallerSession session, IEventAggregator eventAggregator, ILog logger) : base(session, eventAggregator)
         {
+            this.analytics = analytics;
             this.downloadItemFactory = downloadItemFactory;
             this.installItemFactory = installItemFactory;
             this.moduleInstallViewModelFactory = moduleInstallViewModelFactory;
@@ -228,6 +230,7 @@ namespace Ixtelin.WelmeVia
                     }
 
                     Status = row.SoftwareModule.DisplayName;
+                    InstallerEvents.Send(analytics, logger, "DownloadStart", row.SoftwareModule);
                     InstallationTimeLeft = EstimateTimeLeft(rows.Skip(downloaded.Count));
                     if (Download(row))
                     {
@@ -241,10 +244,13 @@ namespace Ixtelin.WelmeVia
                 for (int i = 0; i < downloaded.Count && !IsCanceled(); i++)
                 {
                     Status = Strings.InstallingMessage;
-                    if (Install(downloaded[i], i == downloaded.Count - 1))
+                    bool succeeded = Install(downloaded[i], i == downloaded.Count - 1);
+                    if (succeeded)
                     {
                         installed.Add(downloaded[i].InstallItem);
                     }
+
+                    InstallerEvents.Send(analytics, logger, succeeded ? "InstallDone" : "InstallFailed", downloaded[i].SoftwareModule);
 
                     SetProgress(++done, steps);
                 }

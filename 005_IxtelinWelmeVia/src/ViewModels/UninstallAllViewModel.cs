@@ -24,6 +24,7 @@ namespace Ixtelin.WelmeVia
         private readonly IInstallFilePathFactory installFilePathFactory;
         private readonly InstallerConfiguration installerConfiguration;
         private readonly IInstallItemFactory installItemFactory;
+        private readonly KinesisBigDataClient analytics;
         private readonly ILog logger;
         private readonly IModuleRegistrationHelper moduleRegistrationHelper;
         private readonly InstallerSession session;
@@ -39,8 +40,9 @@ namespace Ixtelin.WelmeVia
         private double uninstallProgress;
 
         public UninstallAllViewModel(IInstallItemFactory installItemFactory, IInstallFilePathFactory installFilePathFactory, IModuleRegistrationHelper moduleRegistrationHelper,
-            InstallerConfiguration installerConfiguration, SoftwareModulesList softwareModulesList, InstallerSession session, IEventAggregator eventAggregator, ILog logger)
+            InstallerConfiguration installerConfiguration, SoftwareModulesList softwareModulesList, KinesisBigDataClient analytics, InstallerSession session, IEventAggregator eventAggregator, ILog logger)
         {
+            this.analytics = analytics;
             this.installItemFactory = installItemFactory;
             this.installFilePathFactory = installFilePathFactory;
             this.moduleRegistrationHelper = moduleRegistrationHelper;
@@ -168,10 +170,13 @@ namespace Ixtelin.WelmeVia
                 for (int i = 0; i < modules.Count && !IsCanceled(); i++)
                 {
                     var item = installItemFactory.Create(installFilePathFactory.GetFilePath(modules[i]), installLocation, modules[i]);
-                    if (Uninstall(item, i == modules.Count - 1))
+                    bool succeeded = Uninstall(item, i == modules.Count - 1);
+                    if (succeeded)
                     {
                         uninstalled.Add(item);
                     }
+
+                    InstallerEvents.Send(analytics, logger, succeeded ? "UninstallDone" : "UninstallFailed", modules[i], true);
 
                     UninstallProgress = 100.0 * (i + 1) / modules.Count;
                 }

@@ -12,6 +12,7 @@ namespace Ixtelin.Tests.Installer.ViewModels
     /// The installer's flows through its pages' view models, from the splash page to the last page,
     /// against the update server stand-in.
     /// </summary>
+    [Collection("InstallerShell")]
     public class InstallerFlowTests
     {
         private const string Synapse = "<IsProductPrimaryModule>true</IsProductPrimaryModule><ModuleDependencies><ModuleDependency>natasha</ModuleDependency></ModuleDependencies>";
@@ -62,6 +63,9 @@ namespace Ixtelin.Tests.Installer.ViewModels
                 Assert.All(installation.Modules, m => Assert.True(m.IsErrorVisible));
                 Assert.All(installation.Modules, m => Assert.Equal(InstallerErrorCodes.InstallErrorInvalildSignature, m.InstallItem.ErrorCode));
                 shell.WaitFor<IFailedInstallationViewModel>(InstallerPage.FailedInstallation);
+                Assert.True(shell.Analytics.WaitForRecords(4, 10000));
+                Assert.Equal(2, shell.Analytics.Records.Count(r => r.Data.Contains("\"EventCategory\":\"Download\",\"EventAction\":\"Start\"")));
+                Assert.Equal(2, shell.Analytics.Records.Count(r => r.Data.Contains("\"EventAction\":\"Failed\"")));
             }
         }
 
@@ -138,6 +142,8 @@ namespace Ixtelin.Tests.Installer.ViewModels
                 Assert.Equal("RemoveModule", removed.Name);
                 Assert.Equal("Synapse", removed.Values["product"]);
                 Assert.Equal("chroma", removed.Values["module"]);
+                Assert.True(shell.Analytics.WaitForRecords(1, 10000));
+                Assert.Contains("\"EventCategory\":\"Uninstall\"", shell.Analytics.Records.Single().Data);
             }
         }
 

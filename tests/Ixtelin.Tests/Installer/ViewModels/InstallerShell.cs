@@ -15,12 +15,18 @@ using Xunit;
 
 namespace Ixtelin.Tests.Installer.ViewModels
 {
+    [CollectionDefinition("InstallerShell", DisableParallelization = true)]
+    public class InstallerShellCollection
+    {
+    }
+
     /// <summary>
     /// The installer as DalveLio joins it, without its WPF window: the app's container (Bootstrapper),
     /// its page order (PageFlow) and, in place of PageNavigator, a navigator that resolves each page's
     /// view model the way the page's constructor gets it. The update server stand-in runs on a free
     /// loopback port with a temp data folder, the update service's stand-in beside it; modules keep their installed version under a registry
-    /// key of their own.
+    /// key of their own. The analytics servers' stand-in is named by the process-wide settings, so
+    /// these tests run alone (InstallerShell collection).
     /// </summary>
     public sealed class InstallerShell : IDisposable
     {
@@ -52,6 +58,10 @@ namespace Ixtelin.Tests.Installer.ViewModels
             Server.Start();
             Service = new UpdateService(0);
             Service.Start();
+            Analytics = new AnalyticsServer(0);
+            Analytics.Start();
+            Environment.SetEnvironmentVariable("IXTELIN_BigDataCredentialUrl", Analytics.CredentialUrl);
+            Environment.SetEnvironmentVariable("IXTELIN_KinesisServiceUrl", Analytics.StreamUrl);
 
             Container = Bootstrapper.CreateContainer();
             Container.RegisterInstance(new InstallerConfiguration { ServerRoot = Server.BaseUrl + "update" });
@@ -71,6 +81,7 @@ namespace Ixtelin.Tests.Installer.ViewModels
         public string Root { get; private set; }
         public UpdateServer Server { get; private set; }
         public UpdateService Service { get; private set; }
+        public AnalyticsServer Analytics { get; private set; }
         public InstallerSession Session { get; private set; }
         public InstallerPage Page { get; private set; }
         public object ViewModel { get; private set; }
@@ -131,6 +142,9 @@ namespace Ixtelin.Tests.Installer.ViewModels
         {
             Server.Dispose();
             Service.Dispose();
+            Analytics.Dispose();
+            Environment.SetEnvironmentVariable("IXTELIN_BigDataCredentialUrl", null);
+            Environment.SetEnvironmentVariable("IXTELIN_KinesisServiceUrl", null);
             try
             {
                 Registry.CurrentUser.DeleteSubKeyTree(@"Software\IxtelinTests\" + Path.GetFileName(Root), false);
