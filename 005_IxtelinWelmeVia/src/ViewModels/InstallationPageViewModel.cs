@@ -258,6 +258,12 @@ namespace Ixtelin.WelmeVia
                 InstallationTimeLeft = TimeSpan.Zero;
                 if (IsCanceled())
                 {
+                    // A row whose download had just started when the cancel came shows it now.
+                    foreach (var row in rows)
+                    {
+                        row.InstallationCanceled();
+                    }
+
                     RollBack(rows, installed);
                     Status = Strings.UserCanceledMessage;
                     Session.RequestExit();
@@ -301,12 +307,15 @@ namespace Ixtelin.WelmeVia
             {
                 EventHandler<DownloadStatusEventArgs> handler = (s, e) => { result = e; finished.Set(); };
                 row.DownloadItem.DownloadFinishedEvent += handler;
+                bool started;
                 lock (myLock)
                 {
+                    // A cancel either comes before (nothing starts) or finds the download to stop.
                     currentDownload = row.DownloadItem;
+                    started = !cancelRequested && row.DownloadItem.Start(true);
                 }
 
-                if (row.DownloadItem.Start(true))
+                if (started)
                 {
                     finished.WaitOne();
                 }
@@ -339,18 +348,31 @@ namespace Ixtelin.WelmeVia
             {
                 EventHandler<InstallationStatusEventArgs> handler = (s, e) => { result = e; finished.Set(); };
                 row.InstallItem.InstallationFinishedEvent += handler;
+                bool started;
                 lock (myLock)
                 {
                     currentInstall = row.InstallItem;
+                    started = !cancelRequested;
+                    if (started)
+                    {
+                        row.InstallItem.Install(false, true, isLastModule);
+                    }
                 }
 
-                row.InstallItem.Install(false, true, isLastModule);
-                finished.WaitOne();
+                if (started)
+                {
+                    finished.WaitOne();
+                }
                 row.InstallItem.InstallationFinishedEvent -= handler;
                 lock (myLock)
                 {
                     currentInstall = null;
                 }
+            }
+
+            if (result == null)
+            {
+                return false;
             }
 
             if (result.ErrorCode == InstallerErrorCodes.RestartRequired)

@@ -213,8 +213,11 @@ namespace Ixtelin.Tests.Installer.ViewModels
         [Fact]
         public void CancelDuringTheInstallationStopsItAndEndsTheProgram()
         {
-            using (var shell = ShellWithProduct())
+            using (var shell = new InstallerShell())
             {
+                // Large enough that the cancel comes while it downloads.
+                shell.AddModule("Synapse", "natasha", "1.0", new string('n', 20000000), Natasha);
+                shell.AddModule("Synapse", "synapse", "1.0", "synapse installer", Synapse);
                 shell.Start();
                 shell.WaitFor<IProductInfoViewModel>(InstallerPage.ProductInfo).CommandGoToNext.Execute(null);
                 shell.WaitFor<IProductPageViewModel>(InstallerPage.ProductPage).CommandInstall.Execute();
@@ -228,7 +231,8 @@ namespace Ixtelin.Tests.Installer.ViewModels
                 Assert.True(shell.Exited.WaitOne(0));
                 Assert.Equal(InstallerPage.Installation, shell.Page);
                 Assert.All(installation.Modules, m => Assert.True(m.IsErrorVisible));
-                Assert.False(File.Exists(Path.Combine(shell.Root, "downloads", "synapse", "synapse.exe")));
+                Assert.False(File.Exists(Path.Combine(shell.Root, "downloads", "natasha", "natasha.exe")));
+                Assert.Null(shell.InstalledVersion("natasha"));
             }
         }
     }
