@@ -32,7 +32,7 @@ namespace Ixtelin.Tests.Installer.ViewModels
         }
 
         [Fact]
-        public void InstallDownloadsTheChosenAndTheRequiredModuleAndRunsTheirInstallers()
+        public void InstallDownloadsTheChosenAndTheRequiredModuleAndHandsThemToTheirInstallers()
         {
             using (var shell = ShellWithProduct())
             {
