@@ -1,4 +1,3 @@
-using System.Linq;
 using System.Windows.Input;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.Events;
@@ -33,8 +32,6 @@ namespace Ixtelin.WelmeVia
 
         private void Retry()
         {
-            var installed = session.InstalledItems.SelectMany(i => i.GetAllModuleIds()).ToList();
-            session.ModulesToInstall.RemoveAll(m => installed.Contains(m.ModuleId));
             eventAggregator.GetEvent<NavigatePageEvent>().Publish(new NavigatePageEventArgs(NavigationDirection.Forward));
         }
 

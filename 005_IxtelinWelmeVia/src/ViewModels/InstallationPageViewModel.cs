@@ -18,9 +18,10 @@ namespace Ixtelin.WelmeVia
 {
     /// <summary>
     /// Downloads, then installs, the modules the product page chose, one row (ModuleInstallViewModel)
-    /// per module, and registers what got installed with the update service. A cancel stops the
-    /// running step, removes what this run installed and ends the program. When all is done it moves
-    /// on; the shell picks the finished or the failed page from the rows.
+    /// per module, and registers what got installed with the update service. A failed download stops
+    /// the run before any install and shows the network error prompt (retry, cancel). A cancel stops
+    /// the running step, removes what this run installed and ends the program. When all is done it
+    /// moves on; the shell picks the finished or the failed page from the rows.
     /// </summary>
     public class InstallationPageViewModel : CancellationPromptViewModel, IInstallationPageViewModel, INavigationAware
     {
@@ -203,10 +204,13 @@ namespace Ixtelin.WelmeVia
             IsErrorVisible = false;
             string installLocation = Session.InstallLocation ?? ProductPageViewModel.DefaultInstallLocation;
             Modules.Clear();
-            foreach (ISoftwareModule module in Session.ModulesToInstall)
+            // Again after an error: what this run's earlier tries installed stays as it is.
+            var installedIds = Session.InstalledItems.SelectMany(i => i.GetAllModuleIds()).ToList();
+            foreach (ISoftwareModule module in Session.ModulesToInstall.Where(m => !installedIds.Contains(m.ModuleId)))
             {
+                // A module without a file has nothing to download; its install only records it.
                 string filePath = installFilePathFactory.GetFilePath(module);
-                IDownloadItem downloadItem = downloadItemFactory.Create(module, filePath);
+                IDownloadItem downloadItem = filePath != null ? downloadItemFactory.Create(module, filePath) : null;
                 IInstallItem installItem = installItemFactory.Create(filePath, installLocation, module);
                 Modules.Add(moduleInstallViewModelFactory.Create(downloadItem, installItem, module));
             }
@@ -240,8 +244,11 @@ namespace Ixtelin.WelmeVia
                     SetProgress(++done, steps);
                 }
 
+                // Without all its files the run installs nothing: the network error prompt offers
+                // to try again.
+                bool allDownloaded = downloaded.Count == rows.Count;
                 done = rows.Count;
-                for (int i = 0; i < downloaded.Count && !IsCanceled(); i++)
+                for (int i = 0; i < downloaded.Count && allDownloaded && !IsCanceled(); i++)
                 {
                     Status = Strings.InstallingMessage;
                     bool succeeded = Install(downloaded[i], i == downloaded.Count - 1);
@@ -285,7 +292,7 @@ namespace Ixtelin.WelmeVia
                 ReportTaskbarProgress(1);
             }
 
-            if (!IsCanceled())
+            if (!IsCanceled() && !IsErrorVisible)
             {
                 Navigate(NavigationDirection.Forward);
             }

@@ -62,10 +62,16 @@ namespace Ixtelin.Tests.Installer.ViewModels
                 // Off Windows no installer passes the signature check, so the installer is never run.
                 Assert.All(installation.Modules, m => Assert.True(m.IsErrorVisible));
                 Assert.All(installation.Modules, m => Assert.Equal(InstallerErrorCodes.InstallErrorInvalildSignature, m.InstallItem.ErrorCode));
-                shell.WaitFor<IFailedInstallationViewModel>(InstallerPage.FailedInstallation);
+                var failed = (FailedInstallationViewModel)shell.WaitFor<IFailedInstallationViewModel>(InstallerPage.FailedInstallation);
                 Assert.True(shell.Analytics.WaitForRecords(4, 10000));
                 Assert.Equal(2, shell.Analytics.Records.Count(r => r.Data.Contains("\"EventCategory\":\"Download\",\"EventAction\":\"Start\"")));
                 Assert.Equal(2, shell.Analytics.Records.Count(r => r.Data.Contains("\"EventAction\":\"Failed\"")));
+
+                // Retry runs the installation page again for what isn't installed.
+                failed.CommandRetry.Execute(null);
+                var again = (InstallationPageViewModel)shell.WaitFor<IInstallationPageViewModel>(InstallerPage.Installation);
+                Wait(again.Running);
+                Assert.Equal(new[] { "natasha", "synapse" }, again.Modules.Select(m => m.SoftwareModule.ModuleId));
             }
         }
 
@@ -183,7 +189,7 @@ namespace Ixtelin.Tests.Installer.ViewModels
         }
 
         [Fact]
-        public void AFailedDownloadLeadsToTheFailedPageWhoseRetryRunsTheInstallationAgain()
+        public void AFailedDownloadStopsTheRunAtTheNetworkErrorPromptWhoseRetryDownloadsAgain()
         {
             using (var shell = ShellWithProduct())
             {
@@ -191,7 +197,8 @@ namespace Ixtelin.Tests.Installer.ViewModels
                 shell.WaitFor<IProductInfoViewModel>(InstallerPage.ProductInfo).CommandGoToNext.Execute(null);
                 var product = shell.WaitFor<IProductPageViewModel>(InstallerPage.ProductPage);
                 // The file changes on the server after the manifest: its checksum no longer matches.
-                File.WriteAllText(Path.Combine(shell.Data, "Synapse", "synapse", "1.0", "synapse.exe"), "corrupted installer");
+                string file = Path.Combine(shell.Data, "Synapse", "synapse", "1.0", "synapse.exe");
+                File.WriteAllText(file, "corrupted installer");
                 product.CommandInstall.Execute();
 
                 var installation = (InstallationPageViewModel)shell.ViewModel;
@@ -201,12 +208,15 @@ namespace Ixtelin.Tests.Installer.ViewModels
                 Assert.True(installation.IsErrorVisible);
                 Assert.Equal(synapse.StatusMessage, installation.ErrorPromptMessage);
                 Assert.False(File.Exists(Path.Combine(shell.Root, "downloads", "synapse", "synapse.exe")));
+                Assert.All(installation.Modules, m => Assert.Equal(InstallerErrorCodes.None, m.InstallItem.ErrorCode));
+                Assert.Equal(InstallerPage.Installation, shell.Page);
 
-                var failed = (FailedInstallationViewModel)shell.WaitFor<IFailedInstallationViewModel>(InstallerPage.FailedInstallation);
-                failed.CommandRetry.Execute(null);
-                var again = (InstallationPageViewModel)shell.WaitFor<IInstallationPageViewModel>(InstallerPage.Installation);
-                Wait(again.Running);
-                Assert.Equal(new[] { "natasha", "synapse" }, again.Modules.Select(m => m.SoftwareModule.ModuleId));
+                File.WriteAllText(file, "synapse installer");
+                installation.CommandRetry.Execute(null);
+                Wait(installation.Running);
+                Assert.False(installation.IsErrorVisible);
+                Assert.Equal("synapse installer", File.ReadAllText(Path.Combine(shell.Root, "downloads", "synapse", "synapse.exe")));
+                shell.WaitFor<IFailedInstallationViewModel>(InstallerPage.FailedInstallation);
             }
         }
 
