@@ -197,6 +197,7 @@ namespace Ixtelin.WelmeVia
                     return;
                 }
 
+                isRunning = true;
                 cancelRequested = false;
             }
 

@@ -126,8 +126,8 @@ namespace Ixtelin.WelmeVia
                 softwareModules.Add(module);
             }
 
-            var primary = softwareModules.Cast<ISoftwareModule>().FirstOrDefault(m => m.IsPrimaryModule && !m.IsHiddenModule)
-                          ?? softwareModules.Cast<ISoftwareModule>().FirstOrDefault();
+            var primary = softwareModules.FirstOrDefault(m => m.IsPrimaryModule && !m.IsHiddenModule)
+                          ?? softwareModules.FirstOrDefault();
             if (primary != null && session.ProductInfo == null)
             {
                 session.ProductInfo = new ProductInfo { DisplayName = primary.DisplayName, Description = primary.Description, ImageSource = primary.MarketingImage, BulletPoints = new BulletPointList() };
