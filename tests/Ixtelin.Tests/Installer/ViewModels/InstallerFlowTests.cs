@@ -3,6 +3,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Ixtelin.DalveLioApp;
 using Ixtelin.WelmeVia;
+using Microsoft.Practices.Prism.Interactivity.InteractionRequest;
 using Unity;
 using Xunit;
 
@@ -72,6 +73,28 @@ namespace Ixtelin.Tests.Installer.ViewModels
                 var again = (InstallationPageViewModel)shell.WaitFor<IInstallationPageViewModel>(InstallerPage.Installation);
                 Wait(again.Running);
                 Assert.Equal(new[] { "natasha", "synapse" }, again.Modules.Select(m => m.SoftwareModule.ModuleId));
+            }
+        }
+
+        [Fact]
+        public void AnInstallFolderThatCantBeMadeIsReportedAndTheProductPageStays()
+        {
+            using (var shell = ShellWithProduct())
+            {
+                shell.Start();
+                shell.WaitFor<IProductInfoViewModel>(InstallerPage.ProductInfo).CommandGoToNext.Execute(null);
+                var product = shell.WaitFor<IProductPageViewModel>(InstallerPage.ProductPage);
+                string file = Path.Combine(shell.Root, "a-file");
+                File.WriteAllText(file, "");
+                product.InstallLocation = Path.Combine(file, "Ixtelin");
+                Confirmation shown = null;
+                product.ErrorMessagePromptRequest.Raised += (s, e) => shown = (Confirmation)e.Context;
+
+                product.CommandInstall.Execute();
+
+                Assert.NotNull(shown);
+                Assert.StartsWith(Ixtelin.WelmeVia.Resources.Strings.CreateDirectoryForDestinationFailedErrorMessageFormat.Split('{')[0], (string)shown.Content);
+                Assert.Equal(InstallerPage.ProductPage, shell.Page);
             }
         }
 
