@@ -66,7 +66,6 @@ namespace Ixtelin.WelmeVia
             // Visibility to pick the toggle text and expanded state.
             InitItemVisibilities();
             SetShowAllStatus();
-            ((ProductUpdatePageViewModel)ViewModel).SelectionChanged += ProductPageView_SelectionChanged;
         }
 
         /// <summary>
