@@ -136,9 +136,9 @@ namespace Ixtelin.Tests.Installer
 
             Assert.True(item.CanLaunch());
             item.Launch();
-            InstallerFixture.Wait(() => File.Exists(noted) ? File.ReadAllText(noted) : null);
+            string launchedWith = InstallerFixture.Wait(() => File.Exists(noted) && new FileInfo(noted).Length > 0 ? File.ReadAllText(noted) : null);
 
-            Assert.Equal("--from-installer", File.ReadAllText(noted).Trim());
+            Assert.Equal("--from-installer", launchedWith.Trim());
         }
 
         [Fact]
