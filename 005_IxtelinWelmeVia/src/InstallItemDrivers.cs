@@ -164,7 +164,7 @@ namespace Ixtelin.WelmeVia
                 // If there is no launch app, then have the entire progress bar denote the extraction
                 int extractMultiplier = string.IsNullOrEmpty(softwareModule.UpdateModule.CompressedLaunchApp) ? 100 : dwExtractPercentage;
 
-                string strExtractPath = ExpandVariables(softwareModule.UpdateModule.CompressedExtractPath);
+                string strExtractPath = Ixtelin.Emily.Common.SpecialFolder.ExpandVariables(softwareModule.UpdateModule.CompressedExtractPath);
                 // An empty extract path, including one that expands to empty, falls back to a
                 // fixed folder under the user's temp directory.
                 if (string.IsNullOrEmpty(strExtractPath))
