@@ -35,11 +35,6 @@ namespace Ixtelin.Toolkit.Controls
             set { SetValue(ContentProperty, value); }
         }
 
-        public bool IsShown
-        {
-            get { return _popup.IsOpen; }
-        }
-
         protected override IEnumerator LogicalChildren
         {
             get { return new object[] { _popup }.GetEnumerator(); }

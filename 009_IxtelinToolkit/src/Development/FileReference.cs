@@ -15,18 +15,6 @@ namespace Ixtelin.Toolkit.Development
             _fullPath = fullPath;
         }
 
-        public string FullPath
-        {
-            get
-            {
-                return _fullPath;
-            }
-            set
-            {
-                _fullPath = value;
-            }
-        }
-
         /// <summary>
         /// The folder that holds the referenced file.
         /// </summary>

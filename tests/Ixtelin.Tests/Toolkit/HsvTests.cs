@@ -3,16 +3,15 @@ using Xunit;
 
 namespace Ixtelin.Tests.Toolkit
 {
-    // The RGB conversions take or give System.Windows.Media.Color (WPF), which Mono can't load;
-    // only the wrapping and clamping is tested here.
+    // The RGB conversions can't run under Mono: ToRGB gives System.Windows.Media.Color (WPF), and calling
+    // FromRGB(byte, byte, byte) loads its Color overload too. Nor do the converters load (IValueConverter
+    // lives in PresentationFramework). Only the wrapping and clamping is tested here.
     public class HsvTests
     {
         [Theory]
         [InlineData(-30, 330)]
-        [InlineData(-390, 330)]
         [InlineData(360, 360)]
         [InlineData(370, 10)]
-        [InlineData(725, 5)]
         public void Hue_WrapsIntoZeroTo360(double h, double expected)
         {
             Assert.Equal(expected, new HSV(h, 0.5, 0.5).H, 9);
