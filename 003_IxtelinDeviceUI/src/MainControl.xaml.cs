@@ -295,7 +295,7 @@ namespace Ixtelin.Device.UI
                 UserNavigationModel objUserNavigationModel = new UserNavigationModel()
                 {
                     MenuItem = UtilityFunctions.pluginListDictionary.Where(p => p.Value == 3).Select(p => p.Key).FirstOrDefault(),
-                    SubMenuItem = (objTabItem.Header as Label)?.Content.ToString() ?? objTabItem.Header.ToString(),
+                    SubMenuItem = ((Label)objTabItem.Header).Content.ToString(),
                     SubMenuItemIndex = tbPluginSubMenu.SelectedIndex,
                     IsCurrent = true,
                     DeviceName = PluginModelObject.Name
