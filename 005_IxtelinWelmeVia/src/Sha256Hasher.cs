@@ -15,7 +15,7 @@ namespace Ixtelin.WelmeVia
             this.logger = logger;
         }
 
-        public byte[] GetHashBytesFromFile(string filepath)
+        private byte[] GetHashBytesFromFile(string filepath)
         {
             try
             {
@@ -29,14 +29,6 @@ namespace Ixtelin.WelmeVia
             {
                 logger?.Error("Error getting hash bytes from file", e);
                 return new byte[0];
-            }
-        }
-
-        public string GetHashString(byte[] data)
-        {
-            using (SHA256 sha256 = SHA256.Create())
-            {
-                return BuildHashString(sha256.ComputeHash(data));
             }
         }
 
