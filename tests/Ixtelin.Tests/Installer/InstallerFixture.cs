@@ -7,12 +7,6 @@ using log4net;
 
 namespace Ixtelin.Tests.Installer
 {
-    /// <summary>Tests that set the installer's settings (IXTELIN_... environment variables) run one at a time.</summary>
-    [Xunit.CollectionDefinition("InstallerSettings")]
-    public class InstallerSettingsCollection
-    {
-    }
-
     /// <summary>
     /// A temp folder with the update server stand-in's data folder, the stand-in started on a free
     /// loopback port, and a folder for downloads.
@@ -90,5 +84,20 @@ namespace Ixtelin.Tests.Installer
 
             return value;
         }
+    }
+
+    /// <summary>The local update service as the Windows service list would show it installed.</summary>
+    internal sealed class UpdateServiceInstalled : IServicesHelper
+    {
+        public System.ServiceProcess.ServiceControllerStatus GetServiceStatus(string serviceName) => System.ServiceProcess.ServiceControllerStatus.Running;
+        public bool IsServiceInstalled(string serviceName) => serviceName == VarNames.NatashaServiceName;
+        public bool PauseService(string serviceName) => throw new NotSupportedException();
+        public bool PauseService(string serviceName, int timeoutMilliSec) => throw new NotSupportedException();
+        public bool RestartService(string serviceName) => throw new NotSupportedException();
+        public bool RestartService(string serviceName, int timeoutMilliSec) => throw new NotSupportedException();
+        public bool StartService(string serviceName) => throw new NotSupportedException();
+        public bool StartService(string serviceName, int timeoutMilliSec) => throw new NotSupportedException();
+        public bool StopService(string serviceName) => throw new NotSupportedException();
+        public bool StopService(string serviceName, int timeoutMilliSec) => throw new NotSupportedException();
     }
 }

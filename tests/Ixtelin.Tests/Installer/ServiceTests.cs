@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
-using System.ServiceProcess;
 using System.Xml.Serialization;
 using Ixtelin.Stubs;
 using Ixtelin.WelmeVia;
@@ -12,7 +11,6 @@ using Xunit;
 
 namespace Ixtelin.Tests.Installer
 {
-    [Collection("InstallerSettings")]
     public class ServiceTests : IClassFixture<InstallerFixture>
     {
         private readonly InstallerFixture fixture;
@@ -187,21 +185,6 @@ namespace Ixtelin.Tests.Installer
 
             Assert.StartsWith("<?xml", xml);
             Assert.Equal("10", read.Platform.OSVer);
-        }
-
-        /// <summary>The local update service as the Windows service list would show it installed.</summary>
-        private sealed class UpdateServiceInstalled : IServicesHelper
-        {
-            public ServiceControllerStatus GetServiceStatus(string serviceName) => ServiceControllerStatus.Running;
-            public bool IsServiceInstalled(string serviceName) => serviceName == VarNames.NatashaServiceName;
-            public bool PauseService(string serviceName) => throw new NotSupportedException();
-            public bool PauseService(string serviceName, int timeoutMilliSec) => throw new NotSupportedException();
-            public bool RestartService(string serviceName) => throw new NotSupportedException();
-            public bool RestartService(string serviceName, int timeoutMilliSec) => throw new NotSupportedException();
-            public bool StartService(string serviceName) => throw new NotSupportedException();
-            public bool StartService(string serviceName, int timeoutMilliSec) => throw new NotSupportedException();
-            public bool StopService(string serviceName) => throw new NotSupportedException();
-            public bool StopService(string serviceName, int timeoutMilliSec) => throw new NotSupportedException();
         }
     }
 }
