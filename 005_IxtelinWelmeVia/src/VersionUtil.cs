@@ -10,14 +10,7 @@ namespace Ixtelin.WelmeVia
         /// </summary>
         public static string GetLwiVersionString()
         {
-            try
-            {
-                return "IxtelinLWI/" + Assembly.GetExecutingAssembly().GetName().Version;
-            }
-            catch (Exception)
-            {
-                return "IxtelinLWI/1.20";
-            }
+            return "IxtelinLWI/" + Assembly.GetExecutingAssembly().GetName().Version;
         }
     }
 
