@@ -11,12 +11,9 @@ namespace Ixtelin.UpdateClient
     {
         protected InstallerGroup(string project)
         {
-            Project = project;
             DownloadFolder = Path.Combine(Path.GetTempPath(), "RzUpdater", project ?? "");
             Items = new List<InstallerItem>();
         }
-
-        public string Project { get; private set; }
 
         public string DownloadFolder { get; private set; }
 
