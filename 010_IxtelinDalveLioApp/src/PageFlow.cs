@@ -1,4 +1,6 @@
+using System.Linq;
 using Ixtelin.WelmeVia;
+using Unity;
 
 namespace Ixtelin.DalveLioApp
 {
@@ -54,6 +56,24 @@ namespace Ixtelin.DalveLioApp
     public static class PageFlow
     {
         public const InstallerPage FirstPage = InstallerPage.Initialization;
+
+        /// <summary>
+        /// The facts come from the modules list that the splash page fills from the server's manifest,
+        /// and from the rows of the installation page when it is the page shown.
+        /// </summary>
+        public static FlowState GetState(IUnityContainer container, object shownViewModel)
+        {
+            var modules = container.Resolve<SoftwareModulesList>();
+            var installation = shownViewModel as IInstallationPageViewModel;
+            return new FlowState
+            {
+                ManifestLoaded = modules.Count > 0,
+                AnyModuleInstalled = modules.Any(m => m.IsModuleInstalled()),
+                AnyUpdateAvailable = modules.Any(m => m.IsModuleInstalled() && m.IsServerVersionNewer()),
+                InstallationFailed = installation?.Modules != null && installation.Modules.Any(m => m.IsErrorVisible),
+                Choice = container.Resolve<InstallerSession>().Choice,
+            };
+        }
 
         /// <summary>
         /// The page after current; current itself where the flow ends (its page exits the program).

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Shell;
@@ -50,13 +49,6 @@ namespace Ixtelin.DalveLioApp
             var events = container.Resolve<IEventAggregator>();
             // Publishers may be on any thread; pages change on the window's.
             events.GetEvent<NavigatePageEvent>().Subscribe(args => OnUiThread(() => Navigate(args.Direction)));
-            events.GetEvent<CloseSplashScreenEvent>().Subscribe(args => OnUiThread(() =>
-            {
-                if (current == InstallerPage.Initialization)
-                {
-                    Navigate(NavigationDirection.Forward);
-                }
-            }));
             events.GetEvent<TaskbarProgressEvent>().Subscribe(args => OnUiThread(() =>
             {
                 window.TaskbarItemInfo.ProgressState = args.State;
@@ -87,30 +79,12 @@ namespace Ixtelin.DalveLioApp
                 return;
             }
 
-            var next = PageFlow.Forward(current, GetFlowState());
+            var next = PageFlow.Forward(current, PageFlow.GetState(container, (host.Content as IView)?.ViewModel));
             if (next != current)
             {
                 history.Push(current);
                 Show(next);
             }
-        }
-
-        /// <summary>
-        /// The facts come from the modules list that the splash page fills from the server's manifest,
-        /// and from the rows of the installation page.
-        /// </summary>
-        private FlowState GetFlowState()
-        {
-            var modules = container.Resolve<SoftwareModulesList>();
-            var installation = (host.Content as IView)?.ViewModel as IInstallationPageViewModel;
-            return new FlowState
-            {
-                ManifestLoaded = modules.Count > 0,
-                AnyModuleInstalled = modules.Any(m => m.IsModuleInstalled()),
-                AnyUpdateAvailable = modules.Any(m => m.IsModuleInstalled() && m.IsServerVersionNewer()),
-                InstallationFailed = installation?.Modules != null && installation.Modules.Any(m => m.IsErrorVisible),
-                Choice = container.Resolve<InstallerSession>().Choice,
-            };
         }
 
         private void Show(InstallerPage page)

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.ServiceProcess;
 using System.Threading;
 using Ixtelin.DalveLioApp;
@@ -23,7 +22,7 @@ namespace Ixtelin.Tests.Installer.ViewModels
     /// <summary>
     /// The installer as DalveLio joins it, without its WPF window: the app's container (Bootstrapper),
     /// its page order (PageFlow) and, in place of PageNavigator, a navigator that resolves each page's
-    /// view model the way the page's constructor gets it. The update server stand-in runs on a free
+    /// view model the way the page's constructor gets it, and keeps it for when the page is shown again. The update server stand-in runs on a free
     /// loopback port with a temp data folder, the update service's stand-in beside it; modules keep their installed version under a registry
     /// key of their own. The analytics servers' stand-in is named by the process-wide settings, so
     /// these tests run alone (InstallerShell collection).
@@ -47,6 +46,7 @@ namespace Ixtelin.Tests.Installer.ViewModels
 
         private readonly Stack<InstallerPage> history = new Stack<InstallerPage>();
         private readonly object pageLock = new object();
+        private readonly Dictionary<InstallerPage, object> viewModels = new Dictionary<InstallerPage, object>();
 
         public InstallerShell()
         {
@@ -170,7 +170,7 @@ namespace Ixtelin.Tests.Installer.ViewModels
                     return;
                 }
 
-                var next = PageFlow.Forward(Page, GetFlowState());
+                var next = PageFlow.Forward(Page, PageFlow.GetState(Container, ViewModel));
                 if (next != Page)
                 {
                     history.Push(Page);
@@ -179,30 +179,21 @@ namespace Ixtelin.Tests.Installer.ViewModels
             }
         }
 
-        /// <summary>
-        /// As PageNavigator reads it.
-        /// </summary>
-        private FlowState GetFlowState()
-        {
-            var modules = Container.Resolve<SoftwareModulesList>();
-            var installation = ViewModel as IInstallationPageViewModel;
-            return new FlowState
-            {
-                ManifestLoaded = modules.Count > 0,
-                AnyModuleInstalled = modules.Any(m => m.IsModuleInstalled()),
-                AnyUpdateAvailable = modules.Any(m => m.IsModuleInstalled() && m.IsServerVersionNewer()),
-                InstallationFailed = installation?.Modules != null && installation.Modules.Any(m => m.IsErrorVisible),
-                Choice = Session.Choice,
-            };
-        }
-
         private void Show(InstallerPage page, object from)
         {
             var context = new NavigationContext(new Uri(page.ToString(), UriKind.Relative));
             (from as INavigationAware)?.OnNavigatedFrom(context);
             lock (pageLock)
             {
-                ViewModel = Container.Resolve(PageViewModels[page]);
+                // As PageNavigator, a page shown before is shown again unless its view model declines.
+                object viewModel;
+                if (!viewModels.TryGetValue(page, out viewModel) || (viewModel as INavigationAware)?.IsNavigationTarget(context) == false)
+                {
+                    viewModel = Container.Resolve(PageViewModels[page]);
+                    viewModels[page] = viewModel;
+                }
+
+                ViewModel = viewModel;
                 Page = page;
             }
 
