@@ -24,14 +24,6 @@ namespace Microsoft.Practices.Prism.Events
             }
         }
 
-        public void Unsubscribe(Action<TPayload> action)
-        {
-            lock (subscribers)
-            {
-                subscribers.Remove(action);
-            }
-        }
-
         public void Publish(TPayload payload)
         {
             Action<TPayload>[] current;

@@ -1,5 +1,5 @@
 // Stand-in for the Windows API Code Pack's CommonOpenFileDialog, which no package source serves:
-// it hands on to the WinForms folder and file dialogs.
+// it hands on to the WinForms folder dialog (its one caller picks a folder).
 using System.Windows.Forms;
 
 namespace Microsoft.WindowsAPICodePack.Dialogs
@@ -21,7 +21,7 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
         public bool EnsureReadOnly { get; set; }
         public bool EnsureValidNames { get; set; }
         /// <summary>
-        /// The chosen folder or file once ShowDialog returned Ok.
+        /// The chosen folder once ShowDialog returned Ok.
         /// </summary>
         public string FileName { get; private set; }
         public string InitialDirectory { get; set; }
@@ -35,29 +35,14 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
         public CommonFileDialogResult ShowDialog()
         {
             string start = !string.IsNullOrEmpty(InitialDirectory) ? InitialDirectory : DefaultDirectory;
-            if (IsFolderPicker)
+            using (var dialog = new FolderBrowserDialog { Description = Title, SelectedPath = start ?? string.Empty, ShowNewFolderButton = true })
             {
-                using (var dialog = new FolderBrowserDialog { Description = Title, SelectedPath = start ?? string.Empty, ShowNewFolderButton = true })
+                if (dialog.ShowDialog() != DialogResult.OK)
                 {
-                    if (dialog.ShowDialog() != DialogResult.OK)
-                    {
-                        return CommonFileDialogResult.Cancel;
-                    }
-
-                    FileName = dialog.SelectedPath;
+                    return CommonFileDialogResult.Cancel;
                 }
-            }
-            else
-            {
-                using (var dialog = new OpenFileDialog { Title = Title, InitialDirectory = start ?? string.Empty, CheckFileExists = EnsureFileExists, CheckPathExists = EnsurePathExists })
-                {
-                    if (dialog.ShowDialog() != DialogResult.OK)
-                    {
-                        return CommonFileDialogResult.Cancel;
-                    }
 
-                    FileName = dialog.FileName;
-                }
+                FileName = dialog.SelectedPath;
             }
 
             return CommonFileDialogResult.Ok;
