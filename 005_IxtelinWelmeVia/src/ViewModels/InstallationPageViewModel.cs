@@ -44,7 +44,6 @@ namespace Ixtelin.WelmeVia
         private bool isErrorVisible;
         private bool isRunning;
         private int marketingMaterialItemNumber;
-        private double overallProgress;
         private MarketingMaterial selectedMarketingMaterial;
         private string status;
 
@@ -119,15 +118,6 @@ namespace Ixtelin.WelmeVia
 
         public ObservableCollection<MarketingMaterial> MarketingMaterials { get; set; }
         public ObservableCollection<IModuleInstallViewModel> Modules { get; set; }
-
-        /// <summary>
-        /// Share of the run done, 0 to 1: downloads and installs count alike.
-        /// </summary>
-        public double OverallProgress
-        {
-            get { return overallProgress; }
-            private set { SetProperty(ref overallProgress, value, "OverallProgress"); }
-        }
 
         public string ProgressButton { get; private set; }
         public string ProgressHeader { get; private set; }
@@ -486,10 +476,12 @@ namespace Ixtelin.WelmeVia
             return TimeSpan.FromSeconds(bytes / last.DownloadItem.DownloadBytesPerSecond);
         }
 
+        /// <summary>
+        /// Share of the run done, 0 to 1: downloads and installs count alike.
+        /// </summary>
         private void SetProgress(int done, int steps)
         {
-            OverallProgress = steps == 0 ? 1 : (double)done / steps;
-            ReportTaskbarProgress(OverallProgress);
+            ReportTaskbarProgress(steps == 0 ? 1 : (double)done / steps);
         }
 
         private void ShowMarketingMaterial(int number)

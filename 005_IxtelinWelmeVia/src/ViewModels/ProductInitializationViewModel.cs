@@ -52,11 +52,6 @@ namespace Ixtelin.WelmeVia
 
         public InteractionRequest<Confirmation> ErrorMessagePromptRequest { get; private set; }
 
-        /// <summary>
-        /// The running load, so a caller can wait for it.
-        /// </summary>
-        public Task Loading { get; private set; }
-
         public bool IsNavigationTarget(NavigationContext navigationContext)
         {
             return true;
@@ -69,7 +64,7 @@ namespace Ixtelin.WelmeVia
         public void OnNavigatedTo(NavigationContext navigationContext)
         {
             NavigateToStartingEvent?.Invoke(this, EventArgs.Empty);
-            Loading = Task.Factory.StartNew(Load);
+            Task.Factory.StartNew(Load);
         }
 
         private void Load()

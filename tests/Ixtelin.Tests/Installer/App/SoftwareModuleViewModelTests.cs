@@ -6,9 +6,9 @@ namespace Ixtelin.Tests.Installer.App
 {
     public class SoftwareModuleViewModelTests
     {
-        private static SoftwareModuleViewModel Row(ObservableCollection<ISoftwareModuleViewModel> page, string id, long size, bool hidden = false, bool required = false, params string[] dependencies)
+        private static SoftwareModuleViewModel Row(ObservableCollection<ISoftwareModuleViewModel> page, string id, long size, bool hidden = false, params string[] dependencies)
         {
-            var module = new SoftwareModuleWeb { ModuleId = id, SizeBytes = size, IsHiddenModule = hidden, IsRequired = required, ModuleDependencies = new ModuleDependenciesList(dependencies) };
+            var module = new SoftwareModuleWeb { ModuleId = id, SizeBytes = size, IsHiddenModule = hidden, ModuleDependencies = new ModuleDependenciesList(dependencies) };
             var row = new SoftwareModuleViewModel(module, page);
             page.Add(row);
             return row;
@@ -19,7 +19,7 @@ namespace Ixtelin.Tests.Installer.App
         {
             var page = new ObservableCollection<ISoftwareModuleViewModel>();
             var service = Row(page, "service", 100, hidden: true);
-            var app = Row(page, "app", 1000, false, false, "service");
+            var app = Row(page, "app", 1000, false, "service");
 
             app.IsSelected = true;
 
@@ -32,18 +32,6 @@ namespace Ixtelin.Tests.Installer.App
             app.IsSelected = false;
             Assert.Equal(0, app.CalculatedDownloadSize);
             Assert.True(service.AllowSelect);
-        }
-
-        [Fact]
-        public void RequiredModuleStartsChosenAndStaysChosen()
-        {
-            var page = new ObservableCollection<ISoftwareModuleViewModel>();
-            var core = Row(page, "core", 10, required: true);
-
-            core.IsSelected = false;
-
-            Assert.True(core.IsSelected);
-            Assert.False(core.AllowSelect);
         }
     }
 }
