@@ -3,7 +3,7 @@ namespace Ixtelin.WelmeVia
     /// <summary>
     /// An installed app the finished page offers to start when the installer closes.
     /// </summary>
-    public partial class LaunchAppsViewModel : ViewModelBase
+    public class LaunchAppsViewModel : ViewModelBase
     {
         private bool isSelected = true;
 

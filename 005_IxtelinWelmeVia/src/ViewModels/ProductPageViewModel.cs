@@ -17,7 +17,7 @@ namespace Ixtelin.WelmeVia
     /// install folder and the space it has. Install hands the chosen modules, dependencies first, to
     /// the installation page.
     /// </summary>
-    public partial class ProductPageViewModel : CancellationPromptViewModel, IProductPageViewModel
+    public class ProductPageViewModel : CancellationPromptViewModel, IProductPageViewModel
     {
         public static readonly string DefaultInstallLocation = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles), "Ixtelin");
 
@@ -69,6 +69,11 @@ namespace Ixtelin.WelmeVia
         public event EventHandler CustomizeLocationShouldInvisible;
 
         /// <summary>
+        /// ProductPageView follows the selection through the concrete class.
+        /// </summary>
+        public event EventHandler<List<ISoftwareModuleViewModel>> SelectionChanged;
+
+        /// <summary>
         /// The list is built once, in the constructor, so it never changes.
         /// </summary>
 #pragma warning disable CS0067
@@ -76,6 +81,11 @@ namespace Ixtelin.WelmeVia
 #pragma warning restore CS0067
 
         public bool AllowInstallation => SoftwareModules.Any(m => m.IsSelected && !m.SoftwareModule.IsHiddenModule) && RequiredSpace <= AvailableSpace;
+
+        /// <summary>
+        /// Module ids that start selected; ProductPageView keeps them shown in the collapsed list.
+        /// </summary>
+        public HashSet<string> PreselectModules { get; set; }
 
         public long AvailableSpace
         {
