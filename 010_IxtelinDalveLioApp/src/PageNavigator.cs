@@ -5,16 +5,13 @@ using System.Windows.Controls;
 using System.Windows.Shell;
 using Ixtelin.WelmeVia;
 using Microsoft.Practices.Prism.Events;
-using Microsoft.Practices.Prism.Regions;
 using Unity;
 
 namespace Ixtelin.DalveLioApp
 {
     /// <summary>
-    /// Shows one page at a time in the main window's content area. The page's view model publishes
-    /// NavigatePageEvent: Forward goes to the page PageFlow names, Backward to the page shown before.
-    /// Each page is created by the container (which hands it its view model) and kept for when it is
-    /// shown again; a view model that is INavigationAware hears OnNavigatedFrom/OnNavigatedTo.
+    /// Shows one page at a time in the main window's content area: the page's view model publishes
+    /// NavigatePageEvent, PageNavigation picks the page. The task bar follows the progress events.
     /// </summary>
     public class PageNavigator
     {
@@ -34,21 +31,21 @@ namespace Ixtelin.DalveLioApp
         };
 
         private readonly IUnityContainer container;
-        private readonly Stack<InstallerPage> history = new Stack<InstallerPage>();
         private readonly ContentControl host;
-        private readonly Dictionary<InstallerPage, object> views = new Dictionary<InstallerPage, object>();
+        private readonly PageNavigation navigation;
         private readonly Window window;
-        private InstallerPage current;
 
         public PageNavigator(IUnityContainer container, Window window, ContentControl host)
         {
             this.container = container;
             this.window = window;
             this.host = host;
+            // Each page is created by the container, which hands it its view model.
+            navigation = new PageNavigation(container, page => container.Resolve(PageViews[page]), view => (view as IView)?.ViewModel, view => host.Content = view);
 
             var events = container.Resolve<IEventAggregator>();
             // Publishers may be on any thread; pages change on the window's.
-            events.GetEvent<NavigatePageEvent>().Subscribe(args => OnUiThread(() => Navigate(args.Direction)));
+            events.GetEvent<NavigatePageEvent>().Subscribe(args => OnUiThread(() => navigation.Navigate(args.Direction)));
             events.GetEvent<TaskbarProgressEvent>().Subscribe(args => OnUiThread(() =>
             {
                 window.TaskbarItemInfo.ProgressState = args.State;
@@ -64,47 +61,7 @@ namespace Ixtelin.DalveLioApp
         public void Start()
         {
             host.Content = container.Resolve<DummyView>();
-            Show(PageFlow.FirstPage);
-        }
-
-        private void Navigate(NavigationDirection direction)
-        {
-            if (direction == NavigationDirection.Backward)
-            {
-                if (history.Count > 0)
-                {
-                    Show(history.Pop());
-                }
-
-                return;
-            }
-
-            var next = PageFlow.Forward(current, PageFlow.GetState(container, (host.Content as IView)?.ViewModel));
-            if (next != current)
-            {
-                history.Push(current);
-                Show(next);
-            }
-        }
-
-        private void Show(InstallerPage page)
-        {
-            var context = new NavigationContext(new Uri(PageViews[page].Name, UriKind.Relative));
-            ((host.Content as IView)?.ViewModel as INavigationAware)?.OnNavigatedFrom(context);
-
-            // As in region navigation, a page shown before is shown again unless its view model
-            // declines (IsNavigationTarget); then a new one is created.
-            object view;
-            if (!views.TryGetValue(page, out view) ||
-                (((view as IView)?.ViewModel as INavigationAware)?.IsNavigationTarget(context) == false))
-            {
-                view = container.Resolve(PageViews[page]);
-                views[page] = view;
-            }
-
-            current = page;
-            host.Content = view;
-            ((view as IView)?.ViewModel as INavigationAware)?.OnNavigatedTo(context);
+            navigation.Show(PageFlow.FirstPage);
         }
 
         private void OnUiThread(Action action)

@@ -111,6 +111,10 @@ namespace Ixtelin.Tests.Installer.ViewModels
                 selection.CommandModify.Execute(null);
 
                 var update = shell.WaitFor<IProductUpdatePageViewModel>(InstallerPage.ProductUpdatePage);
+                // Back goes to the choice; the update page shown again is the one shown before.
+                update.CommandGoBack.Execute(null);
+                shell.WaitFor<IUninstallSelectionViewModel>(InstallerPage.UninstallSelection).CommandModify.Execute(null);
+                Assert.Same(update, shell.WaitFor<IProductUpdatePageViewModel>(InstallerPage.ProductUpdatePage));
                 Assert.Equal(new[] { "synapse" }, update.SoftwareModules.Select(m => m.ModuleId));
                 Assert.True(update.SoftwareModules[0].IsSelected);
                 update.CommandUpdate.Execute();

@@ -7,7 +7,6 @@ using Ixtelin.DalveLioApp;
 using Ixtelin.Stubs;
 using Ixtelin.WelmeVia;
 using Microsoft.Practices.Prism.Events;
-using Microsoft.Practices.Prism.Regions;
 using Microsoft.Win32;
 using Unity;
 using Xunit;
@@ -20,11 +19,11 @@ namespace Ixtelin.Tests.Installer.ViewModels
     }
 
     /// <summary>
-    /// The installer as DalveLio joins it, without its WPF window: the app's container (Bootstrapper),
-    /// its page order (PageFlow) and, in place of PageNavigator, a navigator that resolves each page's
-    /// view model the way the page's constructor gets it, and keeps it for when the page is shown again. The update server stand-in runs on a free
-    /// loopback port with a temp data folder, the update service's stand-in beside it; modules keep their installed version under a registry
-    /// key of their own. The analytics servers' stand-in is named by the process-wide settings, so
+    /// The installer as DalveLio joins it, without its WPF window: the app's container (Bootstrapper)
+    /// and page navigation (PageNavigation, PageFlow), with each page's view model, resolved the way the
+    /// page's constructor gets it, in place of the page. The update server stand-in runs on a free
+    /// loopback port with a temp data folder, the update service's stand-in beside it; modules keep
+    /// their installed version under a registry key of their own. The analytics servers' stand-in is named by the process-wide settings, so
     /// these tests run alone (InstallerShell collection).
     /// </summary>
     public sealed class InstallerShell : IDisposable
@@ -44,9 +43,8 @@ namespace Ixtelin.Tests.Installer.ViewModels
             { InstallerPage.UninstallAll, typeof(IUninstallAllViewModel) },
         };
 
-        private readonly Stack<InstallerPage> history = new Stack<InstallerPage>();
+        private readonly PageNavigation navigation;
         private readonly object pageLock = new object();
-        private readonly Dictionary<InstallerPage, object> viewModels = new Dictionary<InstallerPage, object>();
 
         public InstallerShell()
         {
@@ -71,7 +69,14 @@ namespace Ixtelin.Tests.Installer.ViewModels
             Session = Container.Resolve<InstallerSession>();
             Session.InstallLocation = Path.Combine(Root, "install");
             Session.ExitRequested += (s, e) => Exited.Set();
-            Container.Resolve<IEventAggregator>().GetEvent<NavigatePageEvent>().Subscribe(args => Navigate(args.Direction));
+            navigation = new PageNavigation(Container, page => Container.Resolve(PageViewModels[page]), viewModel => viewModel, viewModel => { });
+            Container.Resolve<IEventAggregator>().GetEvent<NavigatePageEvent>().Subscribe(args =>
+            {
+                lock (pageLock)
+                {
+                    navigation.Navigate(args.Direction);
+                }
+            });
         }
 
         public IUnityContainer Container { get; private set; }
@@ -83,8 +88,8 @@ namespace Ixtelin.Tests.Installer.ViewModels
         public UpdateService Service { get; private set; }
         public AnalyticsServer Analytics { get; private set; }
         public InstallerSession Session { get; private set; }
-        public InstallerPage Page { get; private set; }
-        public object ViewModel { get; private set; }
+        public InstallerPage Page => navigation.Current;
+        public object ViewModel => navigation.CurrentViewModel;
 
         /// <summary>
         /// Puts a module of the product on the server; its installed version is kept under RegistryKey\module.
@@ -114,7 +119,10 @@ namespace Ixtelin.Tests.Installer.ViewModels
 
         public void Start()
         {
-            Show(PageFlow.FirstPage, null);
+            lock (pageLock)
+            {
+                navigation.Show(PageFlow.FirstPage);
+            }
         }
 
         /// <summary>
@@ -156,50 +164,6 @@ namespace Ixtelin.Tests.Installer.ViewModels
             try { Directory.Delete(Root, true); } catch (IOException) { }
         }
 
-        private void Navigate(NavigationDirection direction)
-        {
-            lock (pageLock)
-            {
-                if (direction == NavigationDirection.Backward)
-                {
-                    if (history.Count > 0)
-                    {
-                        Show(history.Pop(), ViewModel);
-                    }
-
-                    return;
-                }
-
-                var next = PageFlow.Forward(Page, PageFlow.GetState(Container, ViewModel));
-                if (next != Page)
-                {
-                    history.Push(Page);
-                    Show(next, ViewModel);
-                }
-            }
-        }
-
-        private void Show(InstallerPage page, object from)
-        {
-            var context = new NavigationContext(new Uri(page.ToString(), UriKind.Relative));
-            (from as INavigationAware)?.OnNavigatedFrom(context);
-            lock (pageLock)
-            {
-                // As PageNavigator, a page shown before is shown again unless its view model declines.
-                object viewModel;
-                if (!viewModels.TryGetValue(page, out viewModel) || (viewModel as INavigationAware)?.IsNavigationTarget(context) == false)
-                {
-                    viewModel = Container.Resolve(PageViewModels[page]);
-                    viewModels[page] = viewModel;
-                }
-
-                ViewModel = viewModel;
-                Page = page;
-            }
-
-            (ViewModel as INavigationAware)?.OnNavigatedTo(context);
-        }
-    
         /// <summary>
         /// The local update service as the Windows service list would show it installed.
         /// </summary>
