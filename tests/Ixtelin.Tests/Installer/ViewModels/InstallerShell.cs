@@ -1,14 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.ServiceProcess;
 using System.Threading;
 using Ixtelin.DalveLioApp;
 using Ixtelin.Stubs;
 using Ixtelin.WelmeVia;
 using Microsoft.Practices.Prism.Events;
-using Microsoft.Practices.Prism.Regions;
 using Microsoft.Win32;
 using Unity;
 using Xunit;
@@ -21,11 +19,11 @@ namespace Ixtelin.Tests.Installer.ViewModels
     }
 
     /// <summary>
-    /// The installer as DalveLio joins it, without its WPF window: the app's container (Bootstrapper),
-    /// its page order (PageFlow) and, in place of PageNavigator, a navigator that resolves each page's
-    /// view model the way the page's constructor gets it. The update server stand-in runs on a free
-    /// loopback port with a temp data folder, the update service's stand-in beside it; modules keep their installed version under a registry
-    /// key of their own. The analytics servers' stand-in is named by the process-wide settings, so
+    /// The installer as DalveLio joins it, without its WPF window: the app's container (Bootstrapper)
+    /// and page navigation (PageNavigation, PageFlow), with each page's view model, resolved the way the
+    /// page's constructor gets it, in place of the page. The update server stand-in runs on a free
+    /// loopback port with a temp data folder, the update service's stand-in beside it; modules keep
+    /// their installed version under a registry key of their own. The analytics servers' stand-in is named by the process-wide settings, so
     /// these tests run alone (InstallerShell collection).
     /// </summary>
     public sealed class InstallerShell : IDisposable
@@ -45,7 +43,7 @@ namespace Ixtelin.Tests.Installer.ViewModels
             { InstallerPage.UninstallAll, typeof(IUninstallAllViewModel) },
         };
 
-        private readonly Stack<InstallerPage> history = new Stack<InstallerPage>();
+        private readonly PageNavigation navigation;
         private readonly object pageLock = new object();
 
         public InstallerShell()
@@ -71,7 +69,14 @@ namespace Ixtelin.Tests.Installer.ViewModels
             Session = Container.Resolve<InstallerSession>();
             Session.InstallLocation = Path.Combine(Root, "install");
             Session.ExitRequested += (s, e) => Exited.Set();
-            Container.Resolve<IEventAggregator>().GetEvent<NavigatePageEvent>().Subscribe(args => Navigate(args.Direction));
+            navigation = new PageNavigation(Container, page => Container.Resolve(PageViewModels[page]), viewModel => viewModel, viewModel => { });
+            Container.Resolve<IEventAggregator>().GetEvent<NavigatePageEvent>().Subscribe(args =>
+            {
+                lock (pageLock)
+                {
+                    navigation.Navigate(args.Direction);
+                }
+            });
         }
 
         public IUnityContainer Container { get; private set; }
@@ -83,8 +88,8 @@ namespace Ixtelin.Tests.Installer.ViewModels
         public UpdateService Service { get; private set; }
         public AnalyticsServer Analytics { get; private set; }
         public InstallerSession Session { get; private set; }
-        public InstallerPage Page { get; private set; }
-        public object ViewModel { get; private set; }
+        public InstallerPage Page => navigation.Current;
+        public object ViewModel => navigation.CurrentViewModel;
 
         /// <summary>
         /// Puts a module of the product on the server; its installed version is kept under RegistryKey\module.
@@ -114,7 +119,10 @@ namespace Ixtelin.Tests.Installer.ViewModels
 
         public void Start()
         {
-            Show(PageFlow.FirstPage, null);
+            lock (pageLock)
+            {
+                navigation.Show(PageFlow.FirstPage);
+            }
         }
 
         /// <summary>
@@ -156,59 +164,6 @@ namespace Ixtelin.Tests.Installer.ViewModels
             try { Directory.Delete(Root, true); } catch (IOException) { }
         }
 
-        private void Navigate(NavigationDirection direction)
-        {
-            lock (pageLock)
-            {
-                if (direction == NavigationDirection.Backward)
-                {
-                    if (history.Count > 0)
-                    {
-                        Show(history.Pop(), ViewModel);
-                    }
-
-                    return;
-                }
-
-                var next = PageFlow.Forward(Page, GetFlowState());
-                if (next != Page)
-                {
-                    history.Push(Page);
-                    Show(next, ViewModel);
-                }
-            }
-        }
-
-        /// <summary>
-        /// As PageNavigator reads it.
-        /// </summary>
-        private FlowState GetFlowState()
-        {
-            var modules = Container.Resolve<SoftwareModulesList>();
-            var installation = ViewModel as IInstallationPageViewModel;
-            return new FlowState
-            {
-                ManifestLoaded = modules.Count > 0,
-                AnyModuleInstalled = modules.Any(m => m.IsModuleInstalled()),
-                AnyUpdateAvailable = modules.Any(m => m.IsModuleInstalled() && m.IsServerVersionNewer()),
-                InstallationFailed = installation?.Modules != null && installation.Modules.Any(m => m.IsErrorVisible),
-                Choice = Session.Choice,
-            };
-        }
-
-        private void Show(InstallerPage page, object from)
-        {
-            var context = new NavigationContext(new Uri(page.ToString(), UriKind.Relative));
-            (from as INavigationAware)?.OnNavigatedFrom(context);
-            lock (pageLock)
-            {
-                ViewModel = Container.Resolve(PageViewModels[page]);
-                Page = page;
-            }
-
-            (ViewModel as INavigationAware)?.OnNavigatedTo(context);
-        }
-    
         /// <summary>
         /// The local update service as the Windows service list would show it installed.
         /// </summary>
