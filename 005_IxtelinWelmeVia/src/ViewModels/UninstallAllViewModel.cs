@@ -20,6 +20,7 @@ namespace Ixtelin.WelmeVia
     /// </summary>
     public class UninstallAllViewModel : ViewModelBase, IUninstallAllViewModel
     {
+        private readonly ICleaner cleaner;
         private readonly IEventAggregator eventAggregator;
         private readonly IInstallFilePathFactory installFilePathFactory;
         private readonly InstallerConfiguration installerConfiguration;
@@ -40,8 +41,9 @@ namespace Ixtelin.WelmeVia
         private double uninstallProgress;
 
         public UninstallAllViewModel(IInstallItemFactory installItemFactory, IInstallFilePathFactory installFilePathFactory, IModuleRegistrationHelper moduleRegistrationHelper,
-            InstallerConfiguration installerConfiguration, SoftwareModulesList softwareModulesList, KinesisBigDataClient analytics, InstallerSession session, IEventAggregator eventAggregator, ILog logger)
+            InstallerConfiguration installerConfiguration, SoftwareModulesList softwareModulesList, KinesisBigDataClient analytics, InstallerSession session, IEventAggregator eventAggregator, ILog logger, ICleaner cleaner)
         {
+            this.cleaner = cleaner;
             this.analytics = analytics;
             this.installItemFactory = installItemFactory;
             this.installFilePathFactory = installFilePathFactory;
@@ -55,7 +57,7 @@ namespace Ixtelin.WelmeVia
             ErrorMessagePromptRequest = new InteractionRequest<Confirmation>();
             CommandUninstallAll = new DelegateCommand(() => Start());
             CommandCancelUninstallation = new DelegateCommand(CancelUninstallation);
-            CommandExit = new DelegateCommand(session.RequestExit);
+            CommandExit = new DelegateCommand(Exit);
             CommandStartProcessAgain = new DelegateCommand(() => eventAggregator.GetEvent<NavigatePageEvent>().Publish(new NavigatePageEventArgs(NavigationDirection.Backward)));
             CommandLaunchUrl = new DelegateCommand<string>(CancellationPromptViewModel.LaunchUrl);
             DownloadLinkText = Strings.ResourceManager.GetString("IxtelinSoftwareUrl");
@@ -202,6 +204,26 @@ namespace Ixtelin.WelmeVia
 
             NotifyPropertyChanged("IsUninstalling");
             IsFinishedUninstalling = true;
+        }
+
+        /// <summary>
+        /// Once no module of the product is left, the installer removes its own files as it ends.
+        /// </summary>
+        private void Exit()
+        {
+            if (IsFinishedUninstalling && !softwareModulesList.Any(m => m.IsModuleInstalled()))
+            {
+                try
+                {
+                    cleaner.CleanUp();
+                }
+                catch (Exception ex)
+                {
+                    logger?.Error("Self-cleanup failed: " + ex.Message, ex);
+                }
+            }
+
+            session.RequestExit();
         }
 
         private bool Uninstall(IInstallItem item, bool isLastModule)

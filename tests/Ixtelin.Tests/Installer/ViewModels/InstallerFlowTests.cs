@@ -181,6 +181,32 @@ namespace Ixtelin.Tests.Installer.ViewModels
         }
 
         [Fact]
+        public void UninstallAllRemovesEveryModuleAndTheInstallerCleansUpAsItEnds()
+        {
+            string list = Path.Combine(Path.GetTempPath(), "DalveLioFiles.xml");
+            File.Delete(list);
+            using (var shell = ShellWithProduct())
+            {
+                Directory.CreateDirectory(Path.Combine(shell.Root, "app"));
+                Directory.CreateDirectory(Path.Combine(shell.Root, "downloads"));
+                shell.SetInstalled("synapse", "1.0");
+                shell.SetInstalled("natasha", "1.0");
+                shell.Start();
+                shell.WaitFor<IUninstallSelectionViewModel>(InstallerPage.UninstallSelection).CommandUninstallAll.Execute();
+
+                var uninstall = (UninstallAllViewModel)shell.WaitFor<IUninstallAllViewModel>(InstallerPage.UninstallAll);
+                uninstall.CommandUninstallAll.Execute(null);
+                Wait(uninstall.Running);
+                Assert.Null(shell.InstalledVersion("synapse"));
+                Assert.Null(shell.InstalledVersion("natasha"));
+
+                uninstall.CommandExit.Execute(null);
+                Assert.True(shell.Exited.WaitOne(0));
+                Assert.True(File.Exists(list));
+            }
+        }
+
+        [Fact]
         public void RemovingAModuleRemovesTheModulesThatDependOnIt()
         {
             using (var shell = ShellWithProduct())
