@@ -163,22 +163,5 @@ namespace Ixtelin.Tests.Installer.ViewModels
 
             try { Directory.Delete(Root, true); } catch (IOException) { }
         }
-
-        /// <summary>
-        /// The local update service as the Windows service list would show it installed.
-        /// </summary>
-        private sealed class UpdateServiceInstalled : IServicesHelper
-        {
-            public ServiceControllerStatus GetServiceStatus(string serviceName) => ServiceControllerStatus.Running;
-            public bool IsServiceInstalled(string serviceName) => serviceName == VarNames.NatashaServiceName;
-            public bool PauseService(string serviceName) => throw new NotSupportedException();
-            public bool PauseService(string serviceName, int timeoutMilliSec) => throw new NotSupportedException();
-            public bool RestartService(string serviceName) => throw new NotSupportedException();
-            public bool RestartService(string serviceName, int timeoutMilliSec) => throw new NotSupportedException();
-            public bool StartService(string serviceName) => throw new NotSupportedException();
-            public bool StartService(string serviceName, int timeoutMilliSec) => throw new NotSupportedException();
-            public bool StopService(string serviceName) => throw new NotSupportedException();
-            public bool StopService(string serviceName, int timeoutMilliSec) => throw new NotSupportedException();
-        }
     }
 }
