@@ -5,32 +5,20 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
-using System.Threading;
 
 namespace Ixtelin.Stubs
 {
-    public partial class AnalyticsServer : IDisposable
+    public partial class AnalyticsServer : StubHttpServer
     {
-        private readonly HttpListener _listener = new HttpListener();
         private readonly object _lock = new object();
 
         public AnalyticsServer(int port, string recordFile = null)
+            : base(port)
         {
-            if (port == 0)
-            {
-                var probe = new TcpListener(IPAddress.Loopback, 0);
-                probe.Start();
-                port = ((IPEndPoint)probe.LocalEndpoint).Port;
-                probe.Stop();
-            }
-            BaseUrl = string.Format("http://127.0.0.1:{0}/", port);
             RecordFile = recordFile;
-            _listener.Prefixes.Add(BaseUrl);
         }
 
-        public string BaseUrl { get; private set; }
 
         /// <summary>Address of the credentials endpoint (BigDataCredentialUrl).</summary>
         public string CredentialUrl { get { return BaseUrl + "sts"; } }
@@ -41,39 +29,7 @@ namespace Ixtelin.Stubs
         /// <summary>When set, each received request is also appended to this file, one line each.</summary>
         public string RecordFile { get; private set; }
 
-        public void Start()
-        {
-            _listener.Start();
-            new Thread(Listen) { IsBackground = true, Name = "AnalyticsServer" }.Start();
-        }
-
-        public void Dispose()
-        {
-            if (_listener.IsListening)
-            {
-                _listener.Stop();
-            }
-            _listener.Close();
-        }
-
-        private void Listen()
-        {
-            while (_listener.IsListening)
-            {
-                HttpListenerContext context;
-                try
-                {
-                    context = _listener.GetContext();
-                }
-                catch (Exception)
-                {
-                    return;
-                }
-                ThreadPool.QueueUserWorkItem(_ => Handle(context));
-            }
-        }
-
-        private void Handle(HttpListenerContext context)
+        protected override void Handle(HttpListenerContext context)
         {
             string body;
             using (var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))

@@ -1,7 +1,6 @@
 // Stand-in for the analytics servers (see AnalyticsServer.cs).
 // Usage: mono AnalyticsServer.exe <port> [record file]   (port 0 picks a free one)
 using System;
-using System.Threading;
 
 namespace Ixtelin.Stubs
 {
@@ -17,11 +16,7 @@ namespace Ixtelin.Stubs
             }
             using (var server = new AnalyticsServer(port, args.Length > 1 ? args[1] : null))
             {
-                var stop = new ManualResetEvent(false);
-                Console.CancelKeyPress += (s, e) => { e.Cancel = true; stop.Set(); };
-                server.Start();
-                Console.WriteLine("Analytics stand-in: IXTELIN_BigDataCredentialUrl={0} IXTELIN_KinesisServiceUrl={1}", server.CredentialUrl, server.StreamUrl);
-                stop.WaitOne();
+                server.RunUntilCancelled(string.Format("Analytics stand-in: IXTELIN_BigDataCredentialUrl={0} IXTELIN_KinesisServiceUrl={1}", server.CredentialUrl, server.StreamUrl));
             }
             return 0;
         }

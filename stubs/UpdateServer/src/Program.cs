@@ -1,7 +1,6 @@
 // Stand-in for the vendor's update/manifest server (see UpdateServer.cs).
 // Usage: mono UpdateServer.exe <port> <data folder>   (port 0 picks a free one)
 using System;
-using System.Threading;
 
 namespace Ixtelin.Stubs
 {
@@ -17,11 +16,7 @@ namespace Ixtelin.Stubs
             }
             using (var server = new UpdateServer(port, args[1]))
             {
-                var stop = new ManualResetEvent(false);
-                Console.CancelKeyPress += (s, e) => { e.Cancel = true; stop.Set(); };
-                server.Start();
-                Console.WriteLine("Update server on {0} (check: {0}update, files: {0}files/), data: {1}", server.BaseUrl, server.DataFolder);
-                stop.WaitOne();
+                server.RunUntilCancelled(string.Format("Update server on {0} (check: {0}update, files: {0}files/), data: {1}", server.BaseUrl, server.DataFolder));
             }
             return 0;
         }

@@ -17,37 +17,29 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
-using System.Threading;
 using System.Xml.Linq;
 
 namespace Ixtelin.Stubs
 {
-    public class UpdateServer : IDisposable
+    public class UpdateServer : StubHttpServer
     {
         private const string DescriptionFile = "module.xml";
         private static readonly string[] ComputedFields = { "Name", "Version", "FileName", "FileSize", "Checksum", "ChecksumAlgorithm", "DownloadURL" };
 
-        private readonly HttpListener _listener = new HttpListener();
         private readonly List<KeyValuePair<string, Action<HttpListenerContext>>> _routes = new List<KeyValuePair<string, Action<HttpListenerContext>>>();
-        private Thread _thread;
 
         public UpdateServer(int port, string dataFolder)
+            : base(port)
         {
-            Port = port == 0 ? FreePort() : port;
             DataFolder = Path.GetFullPath(dataFolder);
-            BaseUrl = string.Format("http://127.0.0.1:{0}/", Port);
-            _listener.Prefixes.Add(BaseUrl);
             AddRoute("/update", UpdateCheck);
             AddRoute("/files/", ServeFile);
             AddRoute("/deviceinfo", DeviceInfo);
         }
 
-        public int Port { get; private set; }
         public string DataFolder { get; private set; }
-        public string BaseUrl { get; private set; }
 
         /// <summary>Requests whose path starts with pathPrefix go to handler (first added wins).</summary>
         public void AddRoute(string pathPrefix, Action<HttpListenerContext> handler)
@@ -55,49 +47,7 @@ namespace Ixtelin.Stubs
             _routes.Add(new KeyValuePair<string, Action<HttpListenerContext>>(pathPrefix, handler));
         }
 
-        public void Start()
-        {
-            _listener.Start();
-            _thread = new Thread(Listen) { IsBackground = true, Name = "UpdateServer" };
-            _thread.Start();
-        }
-
-        public void Dispose()
-        {
-            if (_listener.IsListening)
-            {
-                _listener.Stop();
-            }
-            _listener.Close();
-        }
-
-        private static int FreePort()
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            return port;
-        }
-
-        private void Listen()
-        {
-            while (_listener.IsListening)
-            {
-                HttpListenerContext context;
-                try
-                {
-                    context = _listener.GetContext();
-                }
-                catch (Exception)
-                {
-                    return; // stopped
-                }
-                ThreadPool.QueueUserWorkItem(_ => Handle(context));
-            }
-        }
-
-        private void Handle(HttpListenerContext context)
+        protected override void Handle(HttpListenerContext context)
         {
             string path = context.Request.Url.AbsolutePath;
             try

@@ -9,9 +9,7 @@ using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
-using System.Threading;
 using System.Web;
 
 namespace Ixtelin.Stubs
@@ -27,65 +25,23 @@ namespace Ixtelin.Stubs
         }
     }
 
-    public class UpdateService : IDisposable
+    public class UpdateService : StubHttpServer
     {
-        private readonly HttpListener _listener = new HttpListener();
         private readonly object _lock = new object();
 
         public UpdateService(int port, string recordFile = null)
+            : base(port)
         {
-            if (port == 0)
-            {
-                var probe = new TcpListener(IPAddress.Loopback, 0);
-                probe.Start();
-                port = ((IPEndPoint)probe.LocalEndpoint).Port;
-                probe.Stop();
-            }
-            BaseUrl = string.Format("http://127.0.0.1:{0}/", port);
             RecordFile = recordFile;
-            _listener.Prefixes.Add(BaseUrl);
         }
 
-        public string BaseUrl { get; private set; }
         public string RecordFile { get; private set; }
         public List<UpdateServiceCall> Calls { get; } = new List<UpdateServiceCall>();
         public Dictionary<string, string> Products { get; } = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         public Dictionary<string, string> Modules { get; } = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         public List<string> Devices { get; } = new List<string>();
 
-        public void Start()
-        {
-            _listener.Start();
-            new Thread(Listen) { IsBackground = true, Name = "UpdateService" }.Start();
-        }
-
-        public void Dispose()
-        {
-            if (_listener.IsListening)
-            {
-                _listener.Stop();
-            }
-            _listener.Close();
-        }
-
-        private void Listen()
-        {
-            while (_listener.IsListening)
-            {
-                HttpListenerContext context;
-                try
-                {
-                    context = _listener.GetContext();
-                }
-                catch (Exception)
-                {
-                    return;
-                }
-                ThreadPool.QueueUserWorkItem(_ => Handle(context));
-            }
-        }
-
-        private void Handle(HttpListenerContext context)
+        protected override void Handle(HttpListenerContext context)
         {
             string body;
             using (var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
@@ -144,11 +100,7 @@ namespace Ixtelin.Stubs
             }
             using (var service = new UpdateService(port, args.Length > 1 ? args[1] : null))
             {
-                var stop = new ManualResetEvent(false);
-                Console.CancelKeyPress += (s, e) => { e.Cancel = true; stop.Set(); };
-                service.Start();
-                Console.WriteLine("Update service stand-in: IXTELIN_UpdateServiceUrl={0}", service.BaseUrl);
-                stop.WaitOne();
+                service.RunUntilCancelled("Update service stand-in: IXTELIN_UpdateServiceUrl=" + service.BaseUrl);
             }
             return 0;
         }
