@@ -1,5 +1,6 @@
 // Stand-in for Prism 4's Microsoft.Practices.Prism.Commands (DelegateCommand), which no package source serves.
 using System;
+using System.Threading;
 using System.Windows.Input;
 
 namespace Microsoft.Practices.Prism.Commands
@@ -11,6 +12,7 @@ namespace Microsoft.Practices.Prism.Commands
     {
         private readonly Action<T> executeMethod;
         private readonly Func<T, bool> canExecuteMethod;
+        private readonly SynchronizationContext context = SynchronizationContext.Current;
 
         public DelegateCommand(Action<T> executeMethod)
             : this(executeMethod, null)
@@ -41,11 +43,19 @@ namespace Microsoft.Practices.Prism.Commands
         }
 
         /// <summary>
-        /// Tells bound controls to ask CanExecute again.
+        /// Tells bound controls to ask CanExecute again, on the synchronization context the command was
+        /// made on (the UI thread's), where there is one and the caller is elsewhere.
         /// </summary>
         public void RaiseCanExecuteChanged()
         {
-            CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+            if (context != null && context != SynchronizationContext.Current)
+            {
+                context.Post(state => CanExecuteChanged?.Invoke(this, EventArgs.Empty), null);
+            }
+            else
+            {
+                CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+            }
         }
 
         bool ICommand.CanExecute(object parameter)

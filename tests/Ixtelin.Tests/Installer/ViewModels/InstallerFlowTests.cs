@@ -1,5 +1,8 @@
+using System;
+using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Ixtelin.DalveLioApp;
 using Ixtelin.WelmeVia;
@@ -32,6 +35,50 @@ namespace Ixtelin.Tests.Installer.ViewModels
             Assert.True(task.Wait(30000), "the page's work didn't end");
         }
 
+        /// <summary>
+        /// A synchronization context with one thread of its own, as a UI thread's is.
+        /// </summary>
+        private sealed class UiThread : SynchronizationContext
+        {
+            private readonly BlockingCollection<Action> queue = new BlockingCollection<Action>();
+
+            public UiThread()
+            {
+                new Thread(() =>
+                {
+                    SetSynchronizationContext(this);
+                    foreach (var action in queue.GetConsumingEnumerable())
+                    {
+                        action();
+                    }
+                }) { IsBackground = true }.Start();
+            }
+
+            public override void Post(SendOrPostCallback d, object state)
+            {
+                queue.Add(() => d(state));
+            }
+
+            /// <summary>
+            /// Runs action on the thread, after what was posted before it, and waits for it.
+            /// </summary>
+            public void Run(Action action)
+            {
+                Exception error = null;
+                using (var done = new ManualResetEvent(false))
+                {
+                    Post(state =>
+                    {
+                        try { action(); } catch (Exception ex) { error = ex; }
+                        done.Set();
+                    }, null);
+                    Assert.True(done.WaitOne(30000));
+                }
+
+                Assert.Null(error);
+            }
+        }
+
         [Fact]
         public void InstallDownloadsTheChosenAndTheRequiredModuleAndHandsThemToTheirInstallers()
         {
@@ -49,10 +96,20 @@ namespace Ixtelin.Tests.Installer.ViewModels
                 Assert.True(rows["synapse"].IsSelected);
                 Assert.Equal("synapse installer".Length + "natasha installer".Length, product.TotalDownloadSize);
                 Assert.True(product.AllowInstallation);
-                product.CommandInstall.Execute();
-
-                var installation = (InstallationPageViewModel)shell.ViewModel;
+                // As in the app, the page is made on the UI thread, whose buttons hear its commands there.
+                var ui = new UiThread();
+                InstallationPageViewModel installation = null;
+                var heardOn = new ConcurrentQueue<SynchronizationContext>();
+                ui.Run(() =>
+                {
+                    product.CommandInstall.Execute();
+                    installation = (InstallationPageViewModel)shell.ViewModel;
+                    installation.CommandStartDownloads.CanExecuteChanged += (s, e) => heardOn.Enqueue(SynchronizationContext.Current);
+                });
                 Wait(installation.Running);
+                ui.Run(() => { });
+                Assert.NotEmpty(heardOn);
+                Assert.All(heardOn, c => Assert.Same(ui, c));
                 Assert.Equal(new[] { "natasha", "synapse" }, installation.Modules.Select(m => m.SoftwareModule.ModuleId));
                 Assert.True(Directory.Exists(shell.Session.InstallLocation));
                 foreach (var module in new[] { "natasha", "synapse" })
