@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using Ixtelin.WelmeVia;
@@ -130,6 +131,18 @@ namespace Ixtelin.Tests.ValroZoEntryPoints
             Assert.Equal("http://127.0.0.1:5001", config.DiscoveryServerRoot);
             Assert.Equal("test", config.DiscoveryEndpointName);
             Assert.Null(config.Endpoint);
+
+            // A new process in that folder, with nothing else beside it, starts DalveLio as Windows does:
+            // its module initializer, then its container.
+            var start = new ProcessStartInfo("csharp", "-e \"var a = System.Reflection.Assembly.LoadFrom(\\\"DalveLio.exe\\\"); "
+                + "System.Runtime.CompilerServices.RuntimeHelpers.RunModuleConstructor(a.ManifestModule.ModuleHandle); "
+                + "System.Console.WriteLine(a.GetType(\\\"Ixtelin.DalveLioApp.Bootstrapper\\\").GetMethod(\\\"CreateContainer\\\").Invoke(null, null));\"")
+            { WorkingDirectory = app, UseShellExecute = false, RedirectStandardOutput = true };
+            using (Process process = Process.Start(start))
+            {
+                Assert.Equal("Unity.UnityContainer", process.StandardOutput.ReadToEnd().Trim());
+                process.WaitForExit();
+            }
 
             string current = Path.Combine(folder, "Current");
             Directory.CreateDirectory(current);
