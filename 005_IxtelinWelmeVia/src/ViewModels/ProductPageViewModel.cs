@@ -187,35 +187,42 @@ namespace Ixtelin.WelmeVia
                 return;
             }
 
-            var selected = SoftwareModules.Where(m => m.IsSelected).ToDictionary(m => m.ModuleId);
-            Session.ModulesToInstall.Clear();
-            foreach (var module in selected.Values)
-            {
-                AddWithDependencies(module, selected);
-            }
-
+            SetModulesToInstall(Session, SoftwareModules.Where(m => m.IsSelected).Select(m => m.SoftwareModule));
             Navigate(NavigationDirection.Forward);
         }
 
-        private void AddWithDependencies(ISoftwareModuleViewModel module, Dictionary<string, ISoftwareModuleViewModel> selected)
+        /// <summary>
+        /// Hands modules to the installation page, each after the modules it depends on (repair too).
+        /// </summary>
+        internal static void SetModulesToInstall(InstallerSession session, IEnumerable<ISoftwareModule> modules)
         {
-            if (Session.ModulesToInstall.Contains(module.SoftwareModule))
+            var selected = modules.ToDictionary(m => m.ModuleId);
+            session.ModulesToInstall.Clear();
+            foreach (var module in selected.Values)
+            {
+                AddWithDependencies(session.ModulesToInstall, module, selected);
+            }
+        }
+
+        private static void AddWithDependencies(List<ISoftwareModule> modulesToInstall, ISoftwareModule module, Dictionary<string, ISoftwareModule> selected)
+        {
+            if (modulesToInstall.Contains(module))
             {
                 return;
             }
 
-            foreach (string id in module.SoftwareModule.ModuleDependencies ?? new ModuleDependenciesList())
+            foreach (string id in module.ModuleDependencies ?? new ModuleDependenciesList())
             {
-                ISoftwareModuleViewModel dependency;
+                ISoftwareModule dependency;
                 if (id != module.ModuleId && selected.TryGetValue(id, out dependency))
                 {
-                    AddWithDependencies(dependency, selected);
+                    AddWithDependencies(modulesToInstall, dependency, selected);
                 }
             }
 
-            if (!Session.ModulesToInstall.Contains(module.SoftwareModule))
+            if (!modulesToInstall.Contains(module))
             {
-                Session.ModulesToInstall.Add(module.SoftwareModule);
+                modulesToInstall.Add(module);
             }
         }
 
@@ -231,10 +238,17 @@ namespace Ixtelin.WelmeVia
         private void SelectAll()
         {
             bool select = !IsAllSelected;
-            foreach (var module in SoftwareModules.Where(m => m.AllowSelect || select).ToList())
+            // Unticking a row frees the rows it depends on, so the rows change until none is left to change.
+            List<ISoftwareModuleViewModel> rows;
+            do
             {
-                module.IsSelected = select;
+                rows = SoftwareModules.Where(m => m.IsSelected != select && (m.AllowSelect || select)).ToList();
+                foreach (var module in rows)
+                {
+                    module.IsSelected = select;
+                }
             }
+            while (rows.Count > 0);
         }
 
         /// <summary>

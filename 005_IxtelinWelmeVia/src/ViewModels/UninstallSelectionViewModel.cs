@@ -59,8 +59,7 @@ namespace Ixtelin.WelmeVia
 
         private void Repair()
         {
-            session.ModulesToInstall.Clear();
-            session.ModulesToInstall.AddRange(softwareModulesList.Where(m => m.IsModuleInstalled()));
+            ProductPageViewModel.SetModulesToInstall(session, softwareModulesList.Where(m => m.IsModuleInstalled()));
             Choose(MaintenanceChoice.Repair);
         }
 

@@ -21,6 +21,7 @@ namespace Ixtelin.Tests.Installer.ViewModels
     {
         private const string Synapse = "<IsProductPrimaryModule>true</IsProductPrimaryModule><ModuleDependencies><ModuleDependency>natasha</ModuleDependency></ModuleDependencies>";
         private const string Natasha = "<IsRequired>true</IsRequired>";
+        private const string Audio = "<ModuleDependencies><ModuleDependency>chroma</ModuleDependency></ModuleDependencies>";
 
         private static InstallerShell ShellWithProduct(string synapseVersion = "1.0")
         {
@@ -138,9 +139,15 @@ namespace Ixtelin.Tests.Installer.ViewModels
         {
             using (var shell = ShellWithProduct())
             {
+                shell.AddModule("Synapse", "audio", "1.0", "audio installer", Audio);
+                shell.AddModule("Synapse", "chroma", "1.0", "chroma installer", "");
                 shell.Start();
                 shell.WaitFor<IProductInfoViewModel>(InstallerPage.ProductInfo).CommandGoToNext.Execute(null);
                 var product = shell.WaitFor<IProductPageViewModel>(InstallerPage.ProductPage);
+                // Select all, then unselect all: only the required module stays, not what audio depended on.
+                product.CommandSelectAll.Execute();
+                product.CommandSelectAll.Execute();
+                Assert.Equal(new[] { "natasha" }, product.SoftwareModules.Where(m => m.IsSelected).Select(m => m.ModuleId));
                 string file = Path.Combine(shell.Root, "a-file");
                 File.WriteAllText(file, "");
                 product.InstallLocation = Path.Combine(file, "Ixtelin");
@@ -184,11 +191,16 @@ namespace Ixtelin.Tests.Installer.ViewModels
         }
 
         [Fact]
-        public void RepairOfARequiredModuleAtTheServersVersionEndsOnTheFinishedPage()
+        public void RepairOfModulesAtTheServersVersionRunsDependenciesFirstAndEndsOnTheFinishedPage()
         {
             using (var shell = ShellWithProduct())
             {
+                // Required, so that at the server's version they are not run again.
+                shell.AddModule("Synapse", "audio", "1.0", "audio installer", Natasha + Audio);
+                shell.AddModule("Synapse", "chroma", "1.0", "chroma installer", Natasha);
                 shell.SetInstalled("natasha", "1.0");
+                shell.SetInstalled("audio", "1.0");
+                shell.SetInstalled("chroma", "1.0");
                 shell.Start();
                 var selection = shell.WaitFor<IUninstallSelectionViewModel>(InstallerPage.UninstallSelection);
                 Assert.False(selection.AreUpdatesAvailable);
@@ -196,7 +208,8 @@ namespace Ixtelin.Tests.Installer.ViewModels
 
                 var installation = (InstallationPageViewModel)shell.ViewModel;
                 Wait(installation.Running);
-                Assert.True(installation.Modules.Single().IsSuccessfulVisible);
+                Assert.Equal(new[] { "chroma", "audio", "natasha" }, installation.Modules.Select(m => m.SoftwareModule.ModuleId));
+                Assert.All(installation.Modules, m => Assert.True(m.IsSuccessfulVisible));
                 var finished = shell.WaitFor<IFinishedInstallationViewModel>(InstallerPage.FinishedInstallation);
                 Assert.False(finished.IsLaunchAppsVisible);
                 finished.CommandExitApplication.Execute();
