@@ -94,7 +94,7 @@ namespace WinRT.Simulation
         internal const int AdvertisementInterval = 100;
         internal const int ScanDuration = 1000;
 
-        // One radio: the watchers' events reach the caller one at a time.
+        // One radio: the watchers check and change their state under this lock, and raise their events after leaving it.
         internal static readonly object Air = new object();
 
         private static string _loadedPath = null;

@@ -129,9 +129,10 @@ namespace Windows.Devices.Bluetooth.Advertisement
                         {
                             return;
                         }
-
-                        Received?.Invoke(this, new BluetoothLEAdvertisementReceivedEventArgs(peripheral));
                     }
+
+                    // Raised outside the lock: a handler may connect, which takes it on another thread.
+                    Received?.Invoke(this, new BluetoothLEAdvertisementReceivedEventArgs(peripheral));
                 }
             }
             while (!_stop.WaitOne(SimulatedRadio.AdvertisementInterval));

@@ -120,9 +120,10 @@ namespace Windows.Devices.Enumeration
                     {
                         return;
                     }
-
-                    Added?.Invoke(this, Describe(peripheral));
                 }
+
+                // Raised outside the lock: a handler may connect, which takes it on another thread.
+                Added?.Invoke(this, Describe(peripheral));
             }
 
             if (_stop.WaitOne(SimulatedRadio.ScanDuration))
@@ -138,8 +139,9 @@ namespace Windows.Devices.Enumeration
                 }
 
                 Status = DeviceWatcherStatus.EnumerationCompleted;
-                EnumerationCompleted?.Invoke(this, null);
             }
+
+            EnumerationCompleted?.Invoke(this, null);
         }
 
         private DeviceInformation Describe(SimulatedPeripheral peripheral)

@@ -70,11 +70,14 @@ namespace Ixtelin.Tests.BLE
             Peripherals(Line("Ixtelin Stereo", Stereo, "0801AA", -50), Line("Other Speaker", "5c:f3:70:11:22:33", "0901", -40));
             BLEConnect ble = NewConnection();
             int raised = -1;
-            ble.OnValueChanged += (s, e) => raised = e.UpdatePacket;
+            ManualResetEvent heard = new ManualResetEvent(false);
+            ble.OnValueChanged += (s, e) => { raised = e.UpdatePacket; heard.Set(); };
 
             Assert.Equal(42, Find(ble, ble.FindDevice, 42));
 
             string id = SimulatedRadio.Peripherals[0].Id;
+            // The event follows the callback.
+            Assert.True(heard.WaitOne(TimeSpan.FromSeconds(10)));
             Assert.Equal(42, raised);
             Assert.True(File.Exists(IdFile));
             Assert.NotEqual(id, File.ReadAllText(IdFile));
