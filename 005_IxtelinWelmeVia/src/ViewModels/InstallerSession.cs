@@ -44,8 +44,9 @@ namespace Ixtelin.WelmeVia
         public ProductInfo ProductInfo { get; set; }
 
         /// <summary>
-        /// The folder the product page chose; null until then (the update page keeps the folder of the
-        /// installed modules).
+        /// The folder the product or update page chose; null until then, and the installation and
+        /// uninstall pages then use ProductPageViewModel.DefaultInstallLocation (so do update, repair
+        /// and uninstall: nothing keeps an installed product's folder).
         /// </summary>
         public string InstallLocation { get; set; }
 
