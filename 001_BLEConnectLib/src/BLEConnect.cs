@@ -35,7 +35,7 @@ namespace BLEConnectLib
         private GattCharacteristic _characteristicWrite = null;
         private GattDeviceService _devService = null;
         private byte[] _resultDataArray = null;
-        private static ManualResetEvent _notifyCompleteEvent = null;
+        private static ManualResetEvent _notifyCompleteEvent = new ManualResetEvent(false);
         private BluetoothLEAdvertisementWatcher advertisementWatcher = null;
         private List<BluetoothLEAdvertisementReceivedEventArgs> _advertisementList = new List<BluetoothLEAdvertisementReceivedEventArgs>();
         private string _filepath = @"Ixtelin\BTAudio";
@@ -857,12 +857,18 @@ namespace BLEConnectLib
                     LogWriter.Log("FromIdAsync failed");
                 }
             }
-            catch (TimeoutException ex)
+            catch (Exception ex)
             {
                 LogWriter.Log("Connect Device exception");
                 LogWriter.Log(ex.Message);
 
                 success = false;
+            }
+
+            if (!success && null != _devService)
+            {
+                _devService.Dispose();
+                _devService = null;
             }
 
             return success;
@@ -883,12 +889,12 @@ namespace BLEConnectLib
                 {
                     var writeData = byteArrayIn.AsBuffer();
 
+                    _notifyCompleteEvent.Reset();
+
                     var result = await _characteristicWrite.WriteValueWithResultAsync(writeData);
 
                     if (null != result && result.Status == GattCommunicationStatus.Success)
                     {
-                        _notifyCompleteEvent = new ManualResetEvent(false);
-
                         if (null != _notifyCompleteEvent)
                         {
                             _notifyCompleteEvent.WaitOne(_timeout);

@@ -27,9 +27,9 @@ namespace BLEConnectLib
                 // Path is resolved once, on first verbose write, then reused.
                 if (string.IsNullOrEmpty(m_exePath))
                 {
-                    m_exePath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-                    m_exePath += "\\Log";
-                    Directory.CreateDirectory(m_exePath);
+                    string exePath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\Log";
+                    Directory.CreateDirectory(exePath);
+                    m_exePath = exePath;
                 }
 
                 // Opens and closes the file per message, so each line is flushed immediately.

@@ -146,6 +146,21 @@ namespace Ixtelin.Tests.BLE
         }
 
         [Fact]
+        public void Connect_FailsAgainWhenTheServiceLacksItsReadCharacteristic_ConnectSendCommandSurvivesAFailingRadio()
+        {
+            Peripherals(Line("Ixtelin Stereo", Stereo, "0801", -50).Replace("416d0001", "416d0009"));
+            BLEConnect ble = NewConnection();
+            Assert.Equal(1, Find(ble, ble.FindDevice, 1));
+
+            Assert.False(ble.Connect());
+            Assert.False(ble.Connect());
+
+            // the radio's calls throw (the stand-in can't read its peripherals file)
+            Peripherals("Ixtelin Stereo | " + Stereo);
+            Assert.Empty(ble.ConnectSendCommand(new byte[] { 0x01 }));
+        }
+
+        [Fact]
         public void EncryptDecrypt_RoundTrip()
         {
             BLEConnect ble = new BLEConnect();
