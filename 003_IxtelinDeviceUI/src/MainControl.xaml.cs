@@ -256,8 +256,7 @@ namespace Ixtelin.Device.UI
                     && ((DataContext as DeviceViewModel).SelectedTabIndex != (sender as TabControl).SelectedIndex) && !isLoading)
                 {
                     // The flag guards against re-entry while the history update and the view model
-                    // change run. An exception before line 283 leaves it true, and later switches
-                    // are then ignored.
+                    // change run; the catch below clears it when either throws.
                     isLoading = true;
                     UpdatePluginHistory();
                     if (objDeviceVM.SelectedProfile != null)
@@ -270,6 +269,7 @@ namespace Ixtelin.Device.UI
             }
             catch (Exception ex)
             {
+                isLoading = false;
                 RzLogger.WriteLine("Exception:" + ex);
             }
 
@@ -309,9 +309,8 @@ namespace Ixtelin.Device.UI
             }
             catch (Exception ex)
             {
-                // CurrentDevice is dereferenced again here, so a null device throws out of this
-                // catch block.
-                RzLogger.WriteLogs("Device Name: " + ApplicationSetting.GetApplicationSettingInstance().CurrentDevice.Name + Environment.NewLine + "Stack Trace: " + Environment.NewLine + ex.StackTrace.ToString());
+                // CurrentDevice may be null, the usual cause of the failure above.
+                RzLogger.WriteLogs("Device Name: " + ApplicationSetting.GetApplicationSettingInstance().CurrentDevice?.Name + Environment.NewLine + "Stack Trace: " + Environment.NewLine + ex.StackTrace.ToString());
             }
         }
     }
