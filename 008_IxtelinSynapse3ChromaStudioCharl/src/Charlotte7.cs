@@ -53,11 +53,11 @@ namespace Ixtelin.Synapse3.ChromaStudio.Charlotte7
         Canvas Product_Charlotte7 = null;
 
         /// <summary>
-        /// This token source is static, so every instance of this control shares it. Each Loaded
-        /// replaces it with a fresh source, and each Unloaded cancels it, disposes it and sets it
-        /// to null. The frame loop stops when the token it was handed is cancelled.
+        /// This control's token source. Each Loaded cancels the previous one and replaces it with a
+        /// fresh source, and each Unloaded cancels it, disposes it and sets it to null. The frame
+        /// loop stops when the token it was handed is cancelled.
         /// </summary>
-        private static CancellationTokenSource _cancellationToken = new CancellationTokenSource();
+        private CancellationTokenSource _cancellationToken = new CancellationTokenSource();
 
         #endregion
 
@@ -94,19 +94,21 @@ namespace Ixtelin.Synapse3.ChromaStudio.Charlotte7
         {
             try
             {
+                _cancellationToken?.Cancel();
                 _cancellationToken = new CancellationTokenSource();
+                CancellationToken token = _cancellationToken.Token;
                 // The task only marshals the work back onto the dispatcher. Because the lambda is
                 // async, Invoke returns at the first await, and the frame loop then runs on the UI
                 // thread between awaits. That is required because it writes Fill and Opacity on
                 // WPF elements.
                 Task.Factory.StartNew(() =>
                 {
-                    // The field is read when this lambda runs, not when it is scheduled. Whichever
-                    // token source is current at that moment is the one the loop watches.
+                    // The loop watches the token of this load, taken before the work was queued, so
+                    // an Unloaded before it runs stops it at once.
                     Dispatcher.Invoke(new Action(async () =>
                     {
                         //Continuous loop to get keyboard colors.
-                        await GetFrame(_cancellationToken.Token);
+                        await GetFrame(token);
                     }));
                 });
             }
@@ -847,12 +849,15 @@ namespace Ixtelin.Synapse3.ChromaStudio.Charlotte7
                     else
                     {
                         // With Ctrl held, an LED toggled earlier in this drag but now outside the
-                        // area is deselected and unmarked. If it was selected before the drag
-                        // began, it stays deselected rather than returning to selected.
+                        // area is toggled back to its state before the drag and unmarked.
                         if (Convert.ToBoolean(obj.GetValue(LED.IsPartofSelection)))
                         {
-                            obj.SetValue(LED.IsSelectedProperty, false);
-                            if (Convert.ToBoolean(obj.GetValue(LED.IsMapped)))
+                            obj.SetValue(LED.IsSelectedProperty, !Convert.ToBoolean(obj.GetValue(LED.IsSelectedProperty)));
+                            if (Convert.ToBoolean(obj.GetValue(LED.IsSelectedProperty)))
+                            {
+                                Panel.SetZIndex(obj, 2);
+                            }
+                            else if (Convert.ToBoolean(obj.GetValue(LED.IsMapped)))
                             {
                                 Panel.SetZIndex(obj, 1);
                             }
