@@ -39,10 +39,10 @@ namespace Ixtelin.Synapse3.ChromaStudio.Taurus
         IEnumerable<Path> allDeviceLED_LEDProperty;
 
         /// <summary>
-        /// Static, so every instance of this view shares one source. Unloading any instance cancels
-        /// the preview loop that the others started, and a later Loaded replaces it.
+        /// This view's source of its preview loop: Loaded cancels the previous one and replaces it,
+        /// Unloaded cancels it.
         /// </summary>
-        private static CancellationTokenSource _cancellationToken = new CancellationTokenSource();
+        private CancellationTokenSource _cancellationToken = new CancellationTokenSource();
 
         private readonly LightingsHub _lighitngClient;
 
@@ -86,7 +86,9 @@ namespace Ixtelin.Synapse3.ChromaStudio.Taurus
             {
                 // A fresh source is needed on every load, because Unloaded disposes the previous
                 // one and sets it to null.
+                _cancellationToken?.Cancel();
                 _cancellationToken = new CancellationTokenSource();
+                CancellationToken token = _cancellationToken.Token;
                 // The background task only hands the work back to the dispatcher. GetFrame then
                 // runs on the UI thread, where it may set Fill on canvas shapes, and it yields at
                 // each await so the UI stays responsive.
@@ -97,7 +99,7 @@ namespace Ixtelin.Synapse3.ChromaStudio.Taurus
                         Dispatcher.Invoke(
                             async () =>
                             {
-                                await GetFrame(_cancellationToken.Token);
+                                await GetFrame(token);
                             });
                     });
             }
