@@ -20,6 +20,7 @@ internal class ContentControlIconPlugin : IIconPlugin {
   private int _cachedID;
   private Color? _cachedStrokeColor = null;
   private Color? _cachedFillColor = null;
+  private ImageSource _cachedIcon;
 
   public ContentControlIconPlugin(ContentControl contentControl) {
     if (contentControl == null)
@@ -65,11 +66,10 @@ internal class ContentControlIconPlugin : IIconPlugin {
       _cachedID = iconID;
       _cachedStrokeColor = null;
       _cachedFillColor = null;
-      icon = Icon.GetIcon(iconID);
+      icon = _cachedIcon = Icon.GetIcon(iconID);
     }
     else {
-      // With an unchanged ID the current content is reused and recoloured in place, so each pass
-      // tints the previous result.
+      // With an unchanged ID the current content is kept while the colours stay the same.
       icon = obj.Content as ImageSource;
     }
 
@@ -78,8 +78,10 @@ internal class ContentControlIconPlugin : IIconPlugin {
       _cachedStrokeColor = strokeColor;
       _cachedFillColor = fillColor;
 
-      // Decoded frames are frozen, so a writable copy is made before recolouring.
-      if (!(icon is WriteableBitmap) && (icon is BitmapSource)) {
+      // Each tint starts from a writable copy of the original icon (decoded frames are frozen), so
+      // a changed or cleared colour never builds on an earlier tint.
+      icon = _cachedIcon ?? icon;
+      if (icon is BitmapSource) {
 	icon = new WriteableBitmap((BitmapSource)icon);
       }
 
@@ -89,7 +91,7 @@ internal class ContentControlIconPlugin : IIconPlugin {
     }
 
     // Content is only reassigned when the source object changes, which avoids a needless layout
-    // pass after an in-place edit.
+    // pass when nothing changed.
     if (icon != (obj.Content as ImageSource)) {
       obj.Content = icon;
     }

@@ -16,6 +16,7 @@ internal class ImageIconPlugin : IIconPlugin {
   private int _cachedID;
   private Color? _cachedStrokeColor = null;
   private Color? _cachedFillColor = null;
+  private ImageSource _cachedIcon;
 
   public ImageIconPlugin(Image image) {
     if (image == null)
@@ -59,7 +60,7 @@ internal class ImageIconPlugin : IIconPlugin {
       _cachedID = iconID;
       _cachedStrokeColor = null;
       _cachedFillColor = null;
-      icon = Icon.GetIcon(iconID);
+      icon = _cachedIcon = Icon.GetIcon(iconID);
     }
     else {
       icon = obj.Source;
@@ -69,7 +70,10 @@ internal class ImageIconPlugin : IIconPlugin {
       _cachedStrokeColor = strokeColor;
       _cachedFillColor = fillColor;
 
-      if (!(icon is WriteableBitmap) && (icon is BitmapSource)) {
+      // Each tint starts from a writable copy of the original icon (decoded frames are frozen), so
+      // a changed or cleared colour never builds on an earlier tint.
+      icon = _cachedIcon ?? icon;
+      if (icon is BitmapSource) {
 	icon = new WriteableBitmap((BitmapSource)icon);
       }
 
