@@ -177,8 +177,9 @@ internal class ImageGraphicPlugin {
 	  if (pathCategory == PathCategories.File) {
 	    assembly = Assembly.GetEntryAssembly();
 	    pathCategory = GetPathCategory(assembly, correctedPath);
-	    // Clearing the directory makes a loose file resolve against the current working directory
-	    // rather than the base URI's directory.
+	    // Clearing the directory makes a content file resolve against the entry assembly's folder
+	    // and a loose file against the current working directory, rather than the base URI's
+	    // directory.
 	    assemblyPath = null;
 	  }
 	}
@@ -204,8 +205,9 @@ internal class ImageGraphicPlugin {
       else if (pathCategory == PathCategories.Content || pathCategory == PathCategories.File) {
 	string physicalPath;
 	if (string.IsNullOrEmpty(assemblyPath)) {
-	  // Relative to the process working directory, not the executable's folder.
-	  physicalPath = Path.GetFullPath(correctedPath);
+	  // The assembly here is the entry assembly: a content file of it sits in its folder, a loose
+	  // file is relative to the process working directory.
+	  physicalPath = pathCategory == PathCategories.Content ? Path.Combine(GetAssemblyPath(baseUri, assembly), correctedPath) : Path.GetFullPath(correctedPath);
 	}
 	else {
 	  physicalPath = Path.Combine(assemblyPath, correctedPath);
@@ -232,7 +234,7 @@ internal class ImageGraphicPlugin {
 
     /// <summary>
     /// Returns a directory for resolving content files and, for a pack base URI, the assembly named
-    /// in it. A file base URI is returned as it stands and leaves assembly null.
+    /// in it. A file base URI gives the directory of its local path and leaves assembly null.
     /// </summary>
     private static string GetLocalDirectoryFromBaseUri(Uri baseUri, out Assembly assembly) {
       assembly = null;
@@ -242,7 +244,7 @@ internal class ImageGraphicPlugin {
       }
 
       if (baseUri.IsAbsoluteUri && baseUri.Scheme == Uri.UriSchemeFile) {
-	return baseUri.OriginalString;
+	return Path.GetDirectoryName(baseUri.LocalPath);
       }
 
       var match = _pathRegex.Match(baseUri.OriginalString);
