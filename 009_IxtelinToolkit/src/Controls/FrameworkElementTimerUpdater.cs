@@ -51,6 +51,8 @@ namespace Ixtelin.Toolkit.Controls
     {
       var element = sender as FrameworkElement;
       element.Unloaded -= Element_Unloaded;
+      // A later Loaded, e.g. when a tab is shown again, registers the element anew.
+      element.Loaded += Element_Loaded;
 
       if (_timer != null)
       {
