@@ -685,5 +685,15 @@ namespace Ixtelin.Toolkit.Controls
     public class OnboardingPageCollection : System.Collections.ObjectModel.ObservableCollection<OnboardingPage>
     {
         public OnboardingPageCollection() { }
+
+        /// <summary>
+        /// Removes the pages one by one, so the section learns which pages leave and drops them as
+        /// its children; a reset notification would carry no old items.
+        /// </summary>
+        protected override void ClearItems()
+        {
+            while (Count > 0)
+                RemoveAt(Count - 1);
+        }
     }
 }
