@@ -161,6 +161,13 @@ namespace Ixtelin.Toolkit.Controls
                             if (p is Inline)
                             {
                                 paramInline = p as Inline;
+                                // An inline sits in the collection once only, so an index named
+                                // again shows that inline's text in a new run.
+                                if (inlines.Contains(paramInline))
+                                {
+                                    inlines.Add(new Run(new TextRange(paramInline.ContentStart, paramInline.ContentEnd).Text));
+                                    return;
+                                }
                                 inlines.Add(paramInline);
 
                                 // An inline with its own plugin rebuilds its content itself; plain
