@@ -124,8 +124,8 @@ namespace Ixtelin.Toolkit.Controls
             // would have no effect.
             MINMAXINFO lMmi = (MINMAXINFO)Marshal.PtrToStructure(lParam, typeof(MINMAXINFO));
 
-            // Both branches take their bounds from the primary monitor's work area, so the window
-            // maximizes to that area whichever monitor the cursor is on.
+            // The bounds are the work area of the monitor under the cursor, placed relative to that
+            // monitor's origin (the primary monitor's origin is 0, 0).
             if (lPrimaryScreen.Equals(lCurrentScreen) == true)
             {
                 lMmi.ptMaxPosition.x = lPrimaryScreenInfo.rcWork.left;
@@ -137,10 +137,15 @@ namespace Ixtelin.Toolkit.Controls
             }
             else
             {
-                lMmi.ptMaxPosition.x = lPrimaryScreenInfo.rcWork.left;
-                lMmi.ptMaxPosition.y = lPrimaryScreenInfo.rcWork.top;
-                lMmi.ptMaxSize.x = lPrimaryScreenInfo.rcWork.right - lPrimaryScreenInfo.rcWork.left;
-                lMmi.ptMaxSize.y = lPrimaryScreenInfo.rcWork.bottom - lPrimaryScreenInfo.rcWork.top;
+                MONITORINFO lCurrentScreenInfo = new MONITORINFO();
+                if (User32.GetMonitorInfo(lCurrentScreen, lCurrentScreenInfo) == false)
+                {
+                    return;
+                }
+                lMmi.ptMaxPosition.x = lCurrentScreenInfo.rcWork.left - lCurrentScreenInfo.rcMonitor.left;
+                lMmi.ptMaxPosition.y = lCurrentScreenInfo.rcWork.top - lCurrentScreenInfo.rcMonitor.top;
+                lMmi.ptMaxSize.x = lCurrentScreenInfo.rcWork.right - lCurrentScreenInfo.rcWork.left;
+                lMmi.ptMaxSize.y = lCurrentScreenInfo.rcWork.bottom - lCurrentScreenInfo.rcWork.top;
             }
 
             // The final argument frees the old data at lParam before copying; MINMAXINFO holds
