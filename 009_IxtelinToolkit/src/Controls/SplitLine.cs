@@ -10,7 +10,7 @@ namespace Ixtelin.Toolkit.Controls
     {
         public static readonly DependencyProperty OrientationProperty =
             DependencyProperty.Register("Orientation", typeof(Orientation), typeof(SplitLine),
-                new PropertyMetadata(Orientation.Horizontal, OrientationChanged));
+                new FrameworkPropertyMetadata(Orientation.Horizontal, FrameworkPropertyMetadataOptions.AffectsArrange | FrameworkPropertyMetadataOptions.AffectsRender, OrientationChanged));
 
         public Orientation Orientation
         {
