@@ -81,7 +81,7 @@ namespace Ixtelin.Toolkit.Converters
                 {
                     // With the default format, 1536 becomes "1.5KB": 1536 is at least 1024, and
                     // one division gives 1.5 at index 1. Values past the last unit stay in it.
-                    for (int i = 0; i < Units.Count; i++)  //0:B, 1:KB, 2:MB, ...
+                    for (int i = 0; i < Units.Count - 1; i++)  //0:B, 1:KB, 2:MB, ...
                     {
                         if (bysteSize < step)
                             return bysteSize.ToString(format, System.Globalization.CultureInfo.InvariantCulture) + Units[i];
