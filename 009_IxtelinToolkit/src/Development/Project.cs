@@ -153,7 +153,8 @@ namespace Ixtelin.Toolkit.Development
                         if (hintPath != null)
                         {
                             string hintVal = (!string.IsNullOrEmpty(hintPath.Value)) ? Path.Combine(dir, hintPath.Value) : string.Empty;
-                            hintVal = Path.GetFullPath(hintVal);
+                            if (hintVal.Length > 0)
+                                hintVal = Path.GetFullPath(hintVal);
                             var refFile = new FileReference(refName, hintVal);
                             refs.Add(refFile);
                         }
