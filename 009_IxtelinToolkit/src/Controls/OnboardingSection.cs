@@ -456,6 +456,21 @@ namespace Ixtelin.Toolkit.Controls
 
         private void Pages_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
+            // Pages inserted, removed or moved before the current page shift its index.
+            var index = Pages.IndexOf(CurrentPage);
+            if (index >= 0 && index != CurrentPageIndex)
+            {
+                try
+                {
+                    _innerChanging = true;
+                    SetCurrentValue(CurrentPageIndexProperty, index);
+                }
+                finally
+                {
+                    _innerChanging = false;
+                }
+            }
+
             // A move only reorders items that are already children, so nothing needs to be added
             // or removed.
             if (e.Action == NotifyCollectionChangedAction.Move)
