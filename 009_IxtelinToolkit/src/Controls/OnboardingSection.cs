@@ -456,6 +456,21 @@ namespace Ixtelin.Toolkit.Controls
 
         private void Pages_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
+            // Pages inserted, removed or moved before the current page shift its index.
+            var index = Pages.IndexOf(CurrentPage);
+            if (index >= 0 && index != CurrentPageIndex)
+            {
+                try
+                {
+                    _innerChanging = true;
+                    SetCurrentValue(CurrentPageIndexProperty, index);
+                }
+                finally
+                {
+                    _innerChanging = false;
+                }
+            }
+
             // A move only reorders items that are already children, so nothing needs to be added
             // or removed.
             if (e.Action == NotifyCollectionChangedAction.Move)
@@ -685,5 +700,15 @@ namespace Ixtelin.Toolkit.Controls
     public class OnboardingPageCollection : System.Collections.ObjectModel.ObservableCollection<OnboardingPage>
     {
         public OnboardingPageCollection() { }
+
+        /// <summary>
+        /// Removes the pages one by one, so the section learns which pages leave and drops them as
+        /// its children; a reset notification would carry no old items.
+        /// </summary>
+        protected override void ClearItems()
+        {
+            while (Count > 0)
+                RemoveAt(Count - 1);
+        }
     }
 }
