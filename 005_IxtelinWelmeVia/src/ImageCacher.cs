@@ -128,9 +128,10 @@ namespace Ixtelin.WelmeVia
         private string DownloadImage(string marketingImage, long contentLength, string etag, string fileName)
         {
             // The file is named after both ETag and file name, so a changed image on the server
-            // gets a new cache entry rather than reusing the old one.
+            // gets a new cache entry rather than reusing the old one. Only the ETag's last part is
+            // used, so a weak (W/) or slashed ETag keeps the file in the ImageCache folder.
             var downloadedFilePath = Path.Combine(installFilePathFactory.GetInstallerApplicationFolder(), "ImageCache",
-                string.Format("{0}_{1}", etag, fileName));
+                string.Format("{0}_{1}", Path.GetFileName(etag), fileName));
 
             // An existing file with the expected size counts as cached, so no download is
             // attempted.
@@ -229,13 +230,15 @@ namespace Ixtelin.WelmeVia
             try
             {
                 var offlineCacheFolder = Path.Combine(installFilePathFactory.GetInstallerApplicationFolder(), "ImageCache");
-                // Only the last path segment of the URL is matched against cached files.
-                var searchedFilenameToTest = Path.GetFileName(url);
+                // Only the last path segment of the URL, without its query, is matched against
+                // cached files.
+                var searchedFilenameToTest = new Uri(url).Segments.LastOrDefault();
                 if (!string.IsNullOrEmpty(searchedFilenameToTest))
                 {
-                    // Matching on the end of the name finds files saved with the ETag prefix; if
-                    // several match, the first enumerated is taken, whichever version it is.
-                    fileName = Directory.EnumerateFiles(offlineCacheFolder).FirstOrDefault(f => f.EndsWith(searchedFilenameToTest, StringComparison.CurrentCultureIgnoreCase));
+                    // Matching on the end of the name after the ETag's "_" finds files saved with
+                    // the ETag prefix; if several match, the first enumerated is taken, whichever
+                    // version it is.
+                    fileName = Directory.EnumerateFiles(offlineCacheFolder).FirstOrDefault(f => f.EndsWith("_" + searchedFilenameToTest, StringComparison.CurrentCultureIgnoreCase));
                     // False when nothing matched, since File.Exists returns false for a null path.
                     if (File.Exists(fileName))
                     {

@@ -82,13 +82,30 @@ namespace Ixtelin.Tests.Installer
             var productInfo = new ProductInfo { ImageSource = fixture.FileUrl("Pictures", "Banner", "1.0", "banner.png") };
             var modules = new SoftwareModulesList { new SoftwareModuleWeb { MarketingImage = productInfo.ImageSource, IconSources = new List<IconSource> { new IconSource { Url = productInfo.ImageSource } } } };
 
+            // A server giving a weak ETag (W/"...") for the same image.
+            fixture.Server.AddRoute("/weak/", context =>
+            {
+                context.Response.AddHeader("ETag", "W/\"bb8-1\"");
+                context.Response.ContentLength64 = image.Length;
+                if (context.Request.HttpMethod != "HEAD")
+                {
+                    context.Response.OutputStream.Write(image, 0, image.Length);
+                }
+
+                context.Response.Close();
+            });
+            var weak = new ProductInfo { ImageSource = fixture.Server.BaseUrl + "weak/banner.png" };
+
             cacher.CacheInternetImages(productInfo).Wait();
             cacher.CacheInternetImages(modules).Wait();
+            cacher.CacheInternetImages(weak).Wait();
 
             Assert.StartsWith(Path.Combine(appFolder, "ImageCache"), productInfo.ImageSource);
             Assert.Equal(image, File.ReadAllBytes(productInfo.ImageSource));
             Assert.Equal(productInfo.ImageSource, modules[0].MarketingImage);
             Assert.Equal(productInfo.ImageSource, modules[0].IconSources[0].Cache);
+            Assert.Equal(Path.Combine(appFolder, "ImageCache"), Path.GetDirectoryName(weak.ImageSource));
+            Assert.Equal(image, File.ReadAllBytes(weak.ImageSource));
         }
     }
 }
