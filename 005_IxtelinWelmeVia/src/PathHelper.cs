@@ -15,9 +15,18 @@ namespace Ixtelin.WelmeVia
 
             try
             {
-                return path
-                    .Replace("../", string.Empty)
-                    .Replace("..\\", string.Empty);
+                // Repeated until nothing changes, since a removal can join the parts around it
+                // into a new parent reference (....// becomes ../).
+                string previous;
+                do
+                {
+                    previous = path;
+                    path = path
+                        .Replace("../", string.Empty)
+                        .Replace("..\\", string.Empty);
+                } while (path != previous);
+
+                return path;
             }
             catch (Exception)
             {
