@@ -575,7 +575,7 @@ namespace Ixtelin.WelmeVia
                 } while (_isPaused);
 
                 // We put these down here for testing purposes. Tests don't care about being paused since they can just set IsPaused to false
-                var process = new Process();
+                using var process = new Process();
                 process.StartInfo.WorkingDirectory = fileDirectory;
                 process.StartInfo.FileName = fileName;
 
@@ -753,9 +753,10 @@ namespace Ixtelin.WelmeVia
                         }
                     }
 
-                    // Only the configured path is verified. Numbered variants found by the search
-                    // above run without their own signature check.
-                    if (!SecurityVerify.HasValidSignature(UninstallFilePath))
+                    // The configured path and each numbered variant found by the search above are
+                    // verified before any of them runs.
+                    if (!SecurityVerify.HasValidSignature(UninstallFilePath) ||
+                        programsToRunUninstallFrom.Any(f => !SecurityVerify.HasValidSignature(Path.Combine(fileDirectory, f))))
                     {
                         var errorMessage = string.Format(Strings.FailedToLaunchMessageFormat, UninstallFilePath, Strings.InvalidPathMessage);
 
@@ -862,7 +863,7 @@ namespace Ixtelin.WelmeVia
                         }
 
                         // We put these down here for testing purposes. Tests don't care about being paused since they can just set IsPaused to false
-                        var process = new Process();
+                        using var process = new Process();
                         process.StartInfo.WorkingDirectory = fileDirectory;
                         process.StartInfo.FileName = uninstallExeToRun;
 
@@ -1038,7 +1039,8 @@ namespace Ixtelin.WelmeVia
                         uninstallFilePath = uninstallFilePath.Trim('"');
                     }
                 }
-                else if (!string.IsNullOrEmpty(uninstallFilePath) && uninstallFilePath.Contains(" ") && string.IsNullOrEmpty(uninstallArguments)) // we're going to make a guess here
+                else if (!string.IsNullOrEmpty(uninstallFilePath) && uninstallFilePath.Contains(" ") && string.IsNullOrEmpty(uninstallArguments) &&
+                         !uninstallFilePath.StartsWith("MsiExec.exe", StringComparison.CurrentCultureIgnoreCase)) // we're going to make a guess here; MsiExec strings are split below
                 {
                     var firstSpace = uninstallFilePath.IndexOf(" ");
                     if (firstSpace < uninstallFilePath.Length - 1)
@@ -1101,11 +1103,11 @@ namespace Ixtelin.WelmeVia
                 {
                     // Falls back to the 64-bit HKLM view, because a 32-bit process reading through
                     // Registry.GetValue is redirected to WOW6432Node and misses 64-bit entries.
-                    var localMachine64 = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
+                    using var localMachine64 = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
 
                     // i expect something like "HKEY_LOCAL_MACHINE\Software\Ixtelin\Ixtelin Sidekick" coming in, but we need to strip out the HKLM for this uninstall
                     var pathWithoutHKLM = registryKey.Replace(@"HKEY_LOCAL_MACHINE\", "");
-                    var registryKeyHandle = localMachine64.OpenSubKey(pathWithoutHKLM);
+                    using var registryKeyHandle = localMachine64.OpenSubKey(pathWithoutHKLM);
                     if (registryKeyHandle?.GetValue(registryValue, string.Empty) != null)
                     {
                         value = registryKeyHandle.GetValue(registryValue, string.Empty) as string;
@@ -1131,11 +1133,11 @@ namespace Ixtelin.WelmeVia
             {
                 // The 32-bit view is used, so on 64-bit Windows this reads the WOW6432Node copy of
                 // the key.
-                var localMachine32 = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
-                localMachine32 = localMachine32.OpenSubKey(registryKey);
-                if (localMachine32 != null)
+                using var localMachine32 = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
+                using var dependencies = localMachine32.OpenSubKey(registryKey);
+                if (dependencies != null)
                 {
-                    retVal = localMachine32.GetValueNames().Any();
+                    retVal = dependencies.GetValueNames().Any();
                 }                
             }
             catch (Exception)

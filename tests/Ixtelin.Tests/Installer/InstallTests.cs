@@ -113,6 +113,8 @@ namespace Ixtelin.Tests.Installer
             var item = new InstallItem(null, folder, module, InstallerFixture.Log, new ProcessStarter());
             UninstallationStatusEventArgs finished = null;
             item.UninstallationFinishedEvent += (s, e) => finished = e;
+            Registry.SetValue(key, "MsiString", "MsiExec.exe /I{6F330B47-2577-43AD-9095-1861BA25889B}");
+            var msi = new UninstallCommand(new SoftwareModuleWeb { ModuleId = "Msi", UninstallFilePath = null, UninstallParameters = null, UninstallFilePathRegistryKey = key, UninstallFilePathRegistryValue = "MsiString" });
 
             item.Uninstall(false, false);
             InstallerFixture.Wait(() => finished);
@@ -122,6 +124,9 @@ namespace Ixtelin.Tests.Installer
             Assert.Equal(InstallerErrorCodes.UninstallErrorInvalildSignature, finished.ErrorCode);
             Assert.Contains(uninstaller, finished.ErrorMessage);
             Assert.False(File.Exists(Path.Combine(folder, "installed.txt")));
+            // An MSI uninstall string becomes a silent remove.
+            Assert.Equal("MsiExec.exe", msi.Program);
+            Assert.Equal("/X{6F330B47-2577-43AD-9095-1861BA25889B} /qn", msi.Arguments);
         }
 
         [Fact]
@@ -192,6 +197,18 @@ namespace Ixtelin.Tests.Installer
             item.InstallationFinishedEvent += (s, e) => finished = e;
             item.Install(false, false, false);
             return InstallerFixture.Wait(() => finished);
+        }
+
+        /// <summary>The uninstall command an item resolves.</summary>
+        private sealed class UninstallCommand : InstallItem
+        {
+            public UninstallCommand(ISoftwareModule module)
+                : base(null, null, module, InstallerFixture.Log, new ProcessStarter())
+            {
+            }
+
+            public string Program => UninstallFilePath;
+            public string Arguments => UninstallArguments;
         }
 
         /// <summary>A driver package: the installer stand-in, and the exit code it is to give.</summary>
