@@ -212,29 +212,30 @@ namespace Ixtelin.WelmeVia
                 } while (isPaused);
 
                 // Open and extract the zip file
-                ZipFile zip = ZipFile.Read(FilePath);
-
-                // Handle the update
-                zip.ExtractProgress += (sender, args) =>
+                using (ZipFile zip = ZipFile.Read(FilePath))
                 {
-                    // Ensure that we have the size
-                    if (softwareModule.SizeBytes > 0)
+                    // Handle the update
+                    zip.ExtractProgress += (sender, args) =>
                     {
-                        // Progress scales bytes written against the module's declared size; for
-                        // example, 30 MB of a 60 MB module with a launch app gives 0.5 × 50 = 25.
-                        // If the declared size is too small, the value can pass the multiplier.
-                        InstallProgress = (args.BytesTransferred / (double) softwareModule.SizeBytes) * extractMultiplier;
-                    }
-                    else
-                    {
-                        // With no known size there is nothing to scale against, so progress jumps
-                        // straight to the end of the extraction share.
-                        InstallProgress = extractMultiplier;
-                    }
-                };
+                        // Ensure that we have the size
+                        if (softwareModule.SizeBytes > 0)
+                        {
+                            // Progress scales bytes written against the module's declared size; for
+                            // example, 30 MB of a 60 MB module with a launch app gives 0.5 × 50 = 25.
+                            // If the declared size is too small, the value can pass the multiplier.
+                            InstallProgress = (args.BytesTransferred / (double) softwareModule.SizeBytes) * extractMultiplier;
+                        }
+                        else
+                        {
+                            // With no known size there is nothing to scale against, so progress jumps
+                            // straight to the end of the extraction share.
+                            InstallProgress = extractMultiplier;
+                        }
+                    };
 
-                // Extract all of the files, overwriting any that previously exist
-                zip.ExtractAll(strExtractPath, ExtractExistingFileAction.OverwriteSilently);
+                    // Extract all of the files, overwriting any that previously exist
+                    zip.ExtractAll(strExtractPath, ExtractExistingFileAction.OverwriteSilently);
+                }
 
                 // Check to see if we need to launch the app
                 if (!string.IsNullOrWhiteSpace(softwareModule.UpdateModule.CompressedLaunchApp))
@@ -285,7 +286,7 @@ namespace Ixtelin.WelmeVia
                     AdditionalWaitTime = 0;
 
                     // Start the process
-                    Process p = Process.Start(startInfo);
+                    using Process p = Process.Start(startInfo);
                     Logger?.Info($"Starting install: WorkingDirectory = {p.StartInfo.WorkingDirectory}, FileName = {p.StartInfo.FileName}, Arguments = {p.StartInfo.Arguments}");
 
                     // Wakes every Timeout to honour pauses and advance the estimated progress
@@ -441,7 +442,7 @@ namespace Ixtelin.WelmeVia
                     }
                 }
 
-                Process p = new Process();
+                using Process p = new Process();
                 p.StartInfo.WorkingDirectory = strWorkingDir;
                 p.StartInfo.FileName = strFilename;
                 p.StartInfo.Arguments = args;

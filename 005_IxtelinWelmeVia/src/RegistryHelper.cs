@@ -92,6 +92,9 @@ namespace Ixtelin.WelmeVia
                     rk.DeleteSubKey(registryKey);
                     retVal = true;
                 }
+
+                sk?.Dispose();
+                rk.Dispose();
             }
             catch (Exception)
             {
@@ -135,6 +138,9 @@ namespace Ixtelin.WelmeVia
                     sk.SetValue(registryName, registryValue);
                     retVal = true;
                 }
+
+                sk?.Dispose();
+                rk.Dispose();
             }
             catch (Exception)
             {

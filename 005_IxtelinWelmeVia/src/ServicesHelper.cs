@@ -28,7 +28,7 @@ namespace Ixtelin.WelmeVia
             ServiceControllerStatus result;
             try
             {
-                var serviceController = new ServiceController(serviceName);
+                using var serviceController = new ServiceController(serviceName);
                 result = serviceController.Status;
             }
             catch (Exception e)
@@ -48,7 +48,7 @@ namespace Ixtelin.WelmeVia
             {
                 // The constructor does not check the name; reading Status is what queries the
                 // service and throws when it is not installed.
-                var serviceController = new ServiceController(serviceName);
+                using var serviceController = new ServiceController(serviceName);
                 // The value itself is unused; the read is kept only for the exception it may
                 // raise.
                 var status = serviceController.Status;
@@ -75,7 +75,7 @@ namespace Ixtelin.WelmeVia
 
             try
             {
-                var service = new ServiceController(serviceName);
+                using var service = new ServiceController(serviceName);
                 // A service that cannot pause is not asked to, so the result is true only if it
                 // was already paused.
                 if (service.CanPauseAndContinue)
@@ -109,7 +109,7 @@ namespace Ixtelin.WelmeVia
 
             try
             {
-                var service = new ServiceController(serviceName);
+                using var service = new ServiceController(serviceName);
                 // A service that cannot stop is started without stopping first; if it is already
                 // running, Start throws and the method returns false.
                 if (service.CanStop)
@@ -144,7 +144,7 @@ namespace Ixtelin.WelmeVia
 
             try
             {
-                var service = new ServiceController(serviceName);
+                using var service = new ServiceController(serviceName);
                 // Skipping Start when already running makes the call idempotent, since Start on a
                 // running service throws.
                 if (service.Status != ServiceControllerStatus.Running)
@@ -175,7 +175,7 @@ namespace Ixtelin.WelmeVia
 
             try
             {
-                var service = new ServiceController(serviceName);
+                using var service = new ServiceController(serviceName);
                 // If the service cannot stop, success depends only on whether it is already
                 // stopped.
                 if (service.CanStop)
