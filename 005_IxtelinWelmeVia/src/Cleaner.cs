@@ -116,7 +116,7 @@ namespace Ixtelin.WelmeVia
                     byte[] resourceBytes = new byte[resourceStream.Length];
                     resourceStream.Read( resourceBytes, 0, resourceBytes.Length );
 
-                    using( Stream tempStream = new FileStream( cleanPath, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite ) )
+                    using( Stream tempStream = new FileStream( cleanPath, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite ) )
                     {
                         using( BinaryWriter writer = new BinaryWriter( tempStream ) )
                         {
