@@ -212,30 +212,30 @@ namespace Ixtelin.WelmeVia
                 } while (isPaused);
 
                 // Open and extract the zip file
-                using (ZipFile zip = ZipFile.Read(FilePath))
-                {
-                    // Handle the update
-                    zip.ExtractProgress += (sender, args) =>
-                    {
-                        // Ensure that we have the size
-                        if (softwareModule.SizeBytes > 0)
-                        {
-                            // Progress scales bytes written against the module's declared size; for
-                            // example, 30 MB of a 60 MB module with a launch app gives 0.5 × 50 = 25.
-                            // If the declared size is too small, the value can pass the multiplier.
-                            InstallProgress = (args.BytesTransferred / (double) softwareModule.SizeBytes) * extractMultiplier;
-                        }
-                        else
-                        {
-                            // With no known size there is nothing to scale against, so progress jumps
-                            // straight to the end of the extraction share.
-                            InstallProgress = extractMultiplier;
-                        }
-                    };
+                ZipFile zip = ZipFile.Read(FilePath);
 
-                    // Extract all of the files, overwriting any that previously exist
+                // Handle the update
+                zip.ExtractProgress += (sender, args) =>
+                {
+                    // Ensure that we have the size
+                    if (softwareModule.SizeBytes > 0)
+                    {
+                        // Progress scales bytes written against the module's declared size; for
+                        // example, 30 MB of a 60 MB module with a launch app gives 0.5 × 50 = 25.
+                        // If the declared size is too small, the value can pass the multiplier.
+                        InstallProgress = (args.BytesTransferred / (double) softwareModule.SizeBytes) * extractMultiplier;
+                    }
+                    else
+                    {
+                        // With no known size there is nothing to scale against, so progress jumps
+                        // straight to the end of the extraction share.
+                        InstallProgress = extractMultiplier;
+                    }
+                };
+
+                // Extract all of the files, overwriting any that previously exist
+                using (zip)
                     zip.ExtractAll(strExtractPath, ExtractExistingFileAction.OverwriteSilently);
-                }
 
                 // Check to see if we need to launch the app
                 if (!string.IsNullOrWhiteSpace(softwareModule.UpdateModule.CompressedLaunchApp))
