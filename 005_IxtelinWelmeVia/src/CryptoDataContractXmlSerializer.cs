@@ -144,7 +144,7 @@ namespace Ixtelin.WelmeVia
 				{
 					using (CryptoStream cstream = new CryptoStream(stream, aes.CreateDecryptor(), CryptoStreamMode.Read))
 					{
-						using (XmlReader xmlReader = XmlReader.Create(cstream))
+						using (XmlReader xmlReader = XmlReader.Create(new StreamReader(cstream)))
 						{
 							result = serializer.ReadObject(xmlReader) as TType;
 						}

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
@@ -13,9 +14,20 @@ namespace Ixtelin.WelmeVia
 	{
 		private readonly ILog logger;
 
+		// XmlSerializer keeps the code it generates only when built without extra types, so the
+		// serializers built with them are kept here, one per type and extra types.
+		private static readonly ConcurrentDictionary<string, XmlSerializer> serializers = new ConcurrentDictionary<string, XmlSerializer>();
+
 		public DefaultXmlSerializer(ILog logger)
 		{
 			this.logger = logger;
+		}
+
+		private static XmlSerializer GetSerializer(Type type, IEnumerable<Type> knownTypes)
+		{
+			Type[] extraTypes = knownTypes.ToArray();
+			string key = string.Join("|", new[] { type }.Concat(extraTypes).Select(t => t.AssemblyQualifiedName));
+			return serializers.GetOrAdd(key, _ => new XmlSerializer(type, extraTypes));
 		}
 
 		public TType DeserializeBytes<TType>(byte[] data) where TType : class
@@ -29,7 +41,7 @@ namespace Ixtelin.WelmeVia
 
 			try
 			{
-				XmlSerializer serializer = new XmlSerializer(typeof(TType), knownTypes.ToArray());
+				XmlSerializer serializer = GetSerializer(typeof(TType), knownTypes);
 				using (MemoryStream stream = new MemoryStream(data))
 				{
 					result = serializer.Deserialize(stream) as TType;
@@ -60,7 +72,7 @@ namespace Ixtelin.WelmeVia
 
 			try
 			{
-				XmlSerializer serializer = new XmlSerializer(typeof(TType), knownTypes.ToArray());
+				XmlSerializer serializer = GetSerializer(typeof(TType), knownTypes);
 				using (XmlReader reader = XmlReader.Create(path))
 				{
 					result = serializer.Deserialize(reader) as TType;
@@ -91,7 +103,7 @@ namespace Ixtelin.WelmeVia
 
 			try
 			{
-				XmlSerializer serializer = new XmlSerializer(typeof(TType), knownTypes.ToArray());
+				XmlSerializer serializer = GetSerializer(typeof(TType), knownTypes);
 				using (TextReader textReader = new StringReader(data))
 				{
 					using (XmlReader xmlReader = XmlReader.Create(textReader))
@@ -152,7 +164,7 @@ namespace Ixtelin.WelmeVia
 			// Use known types if specified, otherwise don't bother with them.
 			if (knownTypes != null && knownTypes.Any())
 			{
-				serializer = new XmlSerializer(typeof(TType), knownTypes.ToArray());
+				serializer = GetSerializer(typeof(TType), knownTypes);
 			}
 			else
 			{
@@ -185,7 +197,7 @@ namespace Ixtelin.WelmeVia
 			// Use known types if specified, otherwise don't bother with them.
 			if (knownTypes != null && knownTypes.Any())
 			{
-				serializer = new XmlSerializer(typeof(TType), knownTypes.ToArray());
+				serializer = GetSerializer(typeof(TType), knownTypes);
 			}
 			else
 			{

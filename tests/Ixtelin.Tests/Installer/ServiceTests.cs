@@ -167,6 +167,7 @@ namespace Ixtelin.Tests.Installer
 
                 Assert.DoesNotContain("SecretModule", File.ReadAllText(path));
                 Assert.Equal("SecretModule", read.Single().ModuleId);
+                Assert.Equal("SecretModule", serializer.DeserializeString<SoftwareModulesList>(serializer.Serialize(modules)).Single().ModuleId);
             }
             finally
             {
@@ -185,6 +186,18 @@ namespace Ixtelin.Tests.Installer
 
             Assert.StartsWith("<?xml", xml);
             Assert.Equal("10", read.Platform.OSVer);
+
+            // Each read reuses the serializer, not new generated code.
+            string path = Path.Combine(fixture.NewFolder("platform"), "platform.xml");
+            File.WriteAllText(path, xml);
+            int assemblies = AppDomain.CurrentDomain.GetAssemblies().Length;
+            for (int i = 0; i < 30; i++)
+            {
+                serializer.DeserializeString<PlatformRoot>(xml);
+                serializer.DeserializeBytes<PlatformRoot>(System.Text.Encoding.UTF8.GetBytes(xml));
+                serializer.DeserializePath<PlatformRoot>(path);
+            }
+            Assert.InRange(AppDomain.CurrentDomain.GetAssemblies().Length - assemblies, 0, 30);
         }
     }
 }
