@@ -28,7 +28,7 @@ namespace Ixtelin.WelmeVia
         private const string ProdUrl = "https://credentials.example/sts";
 
         private readonly RegionEndpoint _endpoint = RegionEndpoint.USEast1;
-        private readonly string _credentialUrl = null;
+        private readonly string _credentialUrl;
         private string _noAuthCredentialUrl;
         private string _credentialXApiKey;
 
@@ -42,12 +42,14 @@ namespace Ixtelin.WelmeVia
             if (File.Exists(@"C:\Windows\Installer\Ixtelin\Installer\App\UseDevKinesis.txt"))
             {
                 _noAuthCredentialUrl = InstallerSettings.Get("BigDataCredentialUrl") ?? DevUrl;
+                _credentialUrl = _noAuthCredentialUrl;
                 _credentialXApiKey = DevAccessKey;
                 _streamName = DevStreamArn;
             }
             else
             {
                 _noAuthCredentialUrl = InstallerSettings.Get("BigDataCredentialUrl") ?? ProdUrl;
+                _credentialUrl = _noAuthCredentialUrl;
                 _credentialXApiKey = ProdAccessKey;
                 _streamName = ProdStreamArn;
             }
@@ -65,7 +67,7 @@ namespace Ixtelin.WelmeVia
         public async Task<KinesisCredential> GetCredentialAsync(bool noAuth, string uuid, string userToken,
             CancellationToken cancelToken)
         {
-            // With noAuth false the url is _credentialUrl, which is never assigned here.
+            // Both urls come from the BigDataCredentialUrl setting, else the dev or prod default.
             string url = noAuth ? _noAuthCredentialUrl : _credentialUrl;
             using (HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, url))
             {
@@ -78,9 +80,9 @@ namespace Ixtelin.WelmeVia
                 reqBodyObj["uuid"] = uuid;
                 request.Content = new StringContent(reqBodyObj.ToString(), Encoding.UTF8, @"application/json");
 
-                // This request uses the provider's own token, not cancelToken, so cancelling the
-                // caller does not abort it.
-                using (HttpResponseMessage response = await _httpClient.SendAsync(request, _releaseCts.Token))
+                // Cancelling the caller's token or disposing the provider aborts the request.
+                using (CancellationTokenSource linkedCts = CancellationTokenSource.CreateLinkedTokenSource(_releaseCts.Token, cancelToken))
+                using (HttpResponseMessage response = await _httpClient.SendAsync(request, linkedCts.Token))
                 {
                     // Any non-2xx status throws HttpRequestException, which the client's retry
                     // loop catches.

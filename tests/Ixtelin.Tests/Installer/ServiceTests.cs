@@ -128,6 +128,8 @@ namespace Ixtelin.Tests.Installer
                     Assert.Equal("RZR_0000000000000000000000000000", server.Records[4].PartitionKey);
                     Assert.Equal("lwi_unauth_prod", server.Records[0].StreamName);
                     Assert.Equal("YOUR_PROD_API_KEY", server.CredentialRequests[0]["apiKey"].ToString());
+                    var provider = (IIxtelinBigDataCredentialProvider)Activator.CreateInstance(typeof(KinesisBigDataClient).Assembly.GetType("Ixtelin.WelmeVia.DefaultBigDataCredentialProvider"), true);
+                    Assert.NotNull(provider.GetCredentialAsync(false, "RZR_1", "user-token", System.Threading.CancellationToken.None).Result.AccessKeyId);
                 }
                 finally
                 {
