@@ -224,9 +224,9 @@ public class ModuleRegistrationHelper : IModuleRegistrationHelper
 
                             if (!string.IsNullOrEmpty(installerConfiguration.DiscoveryEndpointName))
                             {
+                                var productsPath = IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Ixtelin", "Ixtelin Central", "Update", "Products.xml");
                                 try
                                 {
-                                    var productsPath = IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Ixtelin", "Ixtelin Central", "Update", "Products.xml");
                                     var isLock = false;
                                     var retry1 = 0;
                                     // The products file is opened up to 30 times, one second
@@ -236,12 +236,19 @@ public class ModuleRegistrationHelper : IModuleRegistrationHelper
                                     {
                                         // FileMode.Open throws when the file is absent, so
                                         // SetEndpoint is skipped and the failure is logged below.
-                                        using (var productsStream = new FileStream(productsPath, FileMode.Open))
+                                        // While another process holds it open, it is tried again.
+                                        try
                                         {
-                                            var canRead = productsStream.CanRead;
-                                            isLock = productsStream.CanWrite;
-                                            logger?.Error("Products.xml CanRead:" + canRead.ToString());
-                                            logger?.Error("Products.xml isLock:" + isLock.ToString());
+                                            using (var productsStream = new FileStream(productsPath, FileMode.Open))
+                                            {
+                                                var canRead = productsStream.CanRead;
+                                                isLock = productsStream.CanWrite;
+                                                logger?.Error("Products.xml CanRead:" + canRead.ToString());
+                                                logger?.Error("Products.xml isLock:" + isLock.ToString());
+                                            }
+                                        }
+                                        catch (IOException) when (IO.File.Exists(productsPath))
+                                        {
                                         }
                                         Thread.Sleep(TimeSpan.FromSeconds(1));
                                         retry1++;
@@ -253,7 +260,7 @@ public class ModuleRegistrationHelper : IModuleRegistrationHelper
                                 {
                                     logger?.Error($"Failed to SetEndpoint ({installedModule.Product}): {ex.Message}", ex);
 
-                                    foreach (Process lockingProcess in FileUtil.WhoIsLocking("C:\\ProgramData\\Ixtelin\\Ixtelin Central\\Update\\Products.xml"))
+                                    foreach (Process lockingProcess in FileUtil.WhoIsLocking(productsPath))
                                     {
                                         logger?.Error(lockingProcess.ProcessName + "is locking prodcuts.xml");
                                     }

@@ -30,6 +30,10 @@ namespace Ixtelin.Tests.Installer
             var removed = new SoftwareModuleWeb { ModuleId = "Old", Product = "Emily", Version = "0.9" };
             var factory = new InstallItemFactory(InstallerFixture.Log, new ProcessStarter());
             var device = new Device { Vid = 0x1532, Pid = 0x84, DeviceName = "Mouse" };
+            string products = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Ixtelin", "Ixtelin Central", "Update", "Products.xml");
+            Directory.CreateDirectory(Path.GetDirectoryName(products));
+            var held = new FileStream(products, FileMode.Create, FileAccess.ReadWrite, FileShare.None); // the update service is writing it
+            System.Threading.Tasks.Task.Delay(1500).ContinueWith(t => held.Dispose());
 
             using (var service = new UpdateService(0))
             {
@@ -42,7 +46,8 @@ namespace Ixtelin.Tests.Installer
                         new List<IInstallItem> { factory.Create(null, location, removed) },
                         new Dictionary<string, List<string>> { { "Emily", new List<string> { "EmilyCore", "Extra", "Old" } } },
                         location,
-                        new InstallerConfiguration());
+                        new InstallerConfiguration { DiscoveryEndpointName = "test" });
+                File.Delete(products);
 
                 Assert.Equal("1.2.0", service.Products["Emily"]);
                 Assert.Equal("1.2.0", service.Modules["Emily/EmilyCore"]);
@@ -50,6 +55,7 @@ namespace Ixtelin.Tests.Installer
                 Assert.Equal(new[] { "5426:132" }, service.Devices);
                 Assert.Contains(service.Calls, c => c.Name == "SetLaunchDetails" && c.Values["path"] == Path.Combine(location, "app.exe"));
                 Assert.Contains(service.Calls, c => c.Name == "RemoveModule" && c.Values["module"] == "Old");
+                Assert.Contains(service.Calls, c => c.Name == "SetEndpoint" && c.Values["endpoint"] == "test");
             }
         }
 
