@@ -321,6 +321,13 @@ namespace Ixtelin.WelmeVia
                             {
                                 this.logger.Error(string.Format("Error downloading {0}", this.sourcePath), ex);
                             }
+
+                            lock (myLock)
+                            {
+                                this.isDownloading = false;
+                            }
+
+                            this.NotifyDownloadFinishedEvent(this.destinationPath, this.sourcePath, false, ex.Message);
                         }
                     },
                     action);
@@ -457,7 +464,7 @@ namespace Ixtelin.WelmeVia
             if (File.Exists(this.destinationPath))
             {
                 HashData fileHash = this.hasher.GetHashStringFromFile(this.destinationPath);
-                var fileLength = (int)new FileInfo(this.destinationPath).Length;
+                var fileLength = new FileInfo(this.destinationPath).Length;
 
                 if (fileLength != contentLength)
                 {
@@ -506,9 +513,9 @@ namespace Ixtelin.WelmeVia
             {
                 string htmlContentHash = this.hasher.GetHashStringFromFile(this.tempPath).HashString;
 
-                this.logger.Debug("Download already completed for: " + Path.GetFileName(this.tempPath));
-                this.logger.Debug("Expected Hash: " + this.expectedHash);
-                this.logger.Debug("Actual Hash: " + htmlContentHash);
+                this.logger?.Debug("Download already completed for: " + Path.GetFileName(this.tempPath));
+                this.logger?.Debug("Expected Hash: " + this.expectedHash);
+                this.logger?.Debug("Actual Hash: " + htmlContentHash);
 
                 if (string.IsNullOrEmpty(htmlContentHash) ||
                     !htmlContentHash.Equals(this.expectedHash, StringComparison.CurrentCultureIgnoreCase))
@@ -579,9 +586,9 @@ namespace Ixtelin.WelmeVia
                 if (fullyDownloaded)
                 {
                     HashData htmlContentHash = this.hasher.GetHashStringFromFile(this.tempPath);
-                    this.logger.Debug("Download completed for: " + Path.GetFileName(this.tempPath));
-                    this.logger.Debug("Expected Hash: " + this.expectedHash);
-                    this.logger.Debug("Actual Hash: " + htmlContentHash.HashString);
+                    this.logger?.Debug("Download completed for: " + Path.GetFileName(this.tempPath));
+                    this.logger?.Debug("Expected Hash: " + this.expectedHash);
+                    this.logger?.Debug("Actual Hash: " + htmlContentHash.HashString);
 
                     if (string.IsNullOrEmpty(this.expectedHash))
                     {

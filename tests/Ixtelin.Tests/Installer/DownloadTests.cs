@@ -142,6 +142,30 @@ namespace Ixtelin.Tests.Installer
         }
 
         [Fact]
+        public void DownloadWithoutLoggerFinishesAndAFailedHashReadEndsTheRun()
+        {
+            byte[] content = Enumerable.Range(0, 3000).Select(i => (byte)(i * 5)).ToArray();
+            SoftwareModuleWeb module = Module("NoLogger", content);
+            string folder = fixture.NewFolder("nologger");
+            var quiet = new DownloadItem(Path.Combine(folder, "quiet.exe"), new Md5Hasher(null), module.Md5Hash, module, new Downloader(null, new IxtelinStopWatch()), null);
+            var failing = new DownloadItem(Path.Combine(folder, "failing.exe"), new FailingHasher(), module.Md5Hash, module, new Downloader(InstallerFixture.Log, new IxtelinStopWatch()), InstallerFixture.Log);
+            DownloadStatusEventArgs quietDone = null, failingDone = null;
+            quiet.DownloadFinishedEvent += (s, e) => quietDone = e;
+            failing.DownloadFinishedEvent += (s, e) => failingDone = e;
+
+            quiet.Start(false);
+            failing.Start(false);
+            InstallerFixture.Wait(() => quietDone, 10000);
+            InstallerFixture.Wait(() => failingDone, 10000);
+
+            Assert.True(quietDone.DownloadCompleted, quietDone.ErrorMessage);
+            Assert.Equal(content, File.ReadAllBytes(Path.Combine(folder, "quiet.exe")));
+            Assert.False(failingDone.DownloadCompleted);
+            Assert.Equal("hash read failed", failingDone.ErrorMessage);
+            Assert.True(failing.Start(false));
+        }
+
+        [Fact]
         public void LocalModulesAreCopiedFromTheInstallerItself()
         {
             string folder = fixture.NewFolder("local");
@@ -235,6 +259,11 @@ namespace Ixtelin.Tests.Installer
                     throw new IOException("connection reset");
                 }
             }
+        }
+
+        private sealed class FailingHasher : IHasher
+        {
+            public HashData GetHashStringFromFile(string filepath) => throw new IOException("hash read failed");
         }
 
         /// <summary>Counts the handlers attached to the real downloader's ReadEvent.</summary>
