@@ -75,7 +75,7 @@ namespace Ixtelin.WelmeVia
 		public byte[] GetHashBytes<T>(T data) where T : ISerializable
 		{
 			byte[] result = this.ConvertObjectToBytes(data);
-			return GetHashBytes(result);
+			return result.Length > 0 ? GetHashBytes(result) : result;
 		}
 
 		public byte[] GetHashBytesFromFile(string filepath)
@@ -113,7 +113,7 @@ namespace Ixtelin.WelmeVia
 
 		public string GetHashString<T>(T data) where T : ISerializable
 		{
-			byte[] result = this.ConvertObjectToBytes(data);
+			byte[] result = this.GetHashBytes(data);
 			return this.BuildHashString(result);
 		}
 

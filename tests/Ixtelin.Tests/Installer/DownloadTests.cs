@@ -202,6 +202,9 @@ namespace Ixtelin.Tests.Installer
             Assert.Equal("900150983CD24FB0D6963F7D28E17F72", hashers.Md5Hasher.GetHashStringFromFile(file).HashString);
             Assert.Equal("BA7816BF8F01CFEA414140DE5DAE2223B00361A396177A9CB410FF61F20015AD", hashers.Sha256Hasher.GetHashStringFromFile(file).HashString);
             Assert.Equal(string.Empty, hashers.Md5Hasher.GetHashStringFromFile(file + ".missing").HashString);
+            var md5 = new Md5Hasher(InstallerFixture.Log);
+            var value = new Dictionary<string, string> { { "a", "b" } };
+            Assert.Equal(md5.GetHashString(md5.ConvertObjectToBytes(value)), md5.GetHashString(value));
         }
 
         private SoftwareModuleWeb Module(string name, byte[] content)
