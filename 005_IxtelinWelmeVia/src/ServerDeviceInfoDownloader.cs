@@ -47,9 +47,8 @@ namespace Ixtelin.WelmeVia
                     {
                         logger.DebugFormat(string.Format("downloading capabilities for device vid: {0} pid: {1}", deviceData.VID, deviceData.PID));
                         var deviceInfo = DownloadDeviceInfo(url, deviceData, out errorMessage, out exception, retries);
-                        // Throws when DownloadDeviceInfo returns null; the catch below records
-                        // that as the error for this device.
-                        var device = deviceInfo.Device;
+                        // A null reply keeps the error DownloadDeviceInfo reported for this device.
+                        var device = deviceInfo?.Device;
                         if (device?.Capabilities != null)
                         {
                             foreach (var cap in device.Capabilities)

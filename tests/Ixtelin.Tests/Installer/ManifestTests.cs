@@ -64,12 +64,15 @@ namespace Ixtelin.Tests.Installer
             ProductInfo info = downloader.DownloadProductInfo(url, new DeviceData(0x1532, 0x0084), out string error, out Exception exception);
             List<string> capabilities = downloader.DownloadDeviceCapabilities(url, new List<DeviceData> { new DeviceData(0x1532, 0x0084) }, out _, out _, 0);
             ProductInfo unknown = downloader.DownloadProductInfo(url, new DeviceData(0x1532, 0x0999), out _, out _);
+            downloader.DownloadDeviceCapabilities(fixture.Server.BaseUrl + "nothing", new List<DeviceData> { new DeviceData(0x1532, 0x0084) }, out string capabilitiesError, out Exception capabilitiesException, 0);
 
             Assert.NotNull(info);
             Assert.Equal("Mouse", info.DisplayName);
             Assert.Equal("Fast", info.BulletPoints.Single().Value);
             Assert.Equal(new[] { "Lighting", "Macros" }, capabilities.OrderBy(c => c));
             Assert.Null(unknown);
+            Assert.StartsWith("Error downloading file", capabilitiesError);
+            Assert.IsType<System.Net.WebException>(capabilitiesException);
         }
 
         [Fact]
