@@ -366,11 +366,10 @@ namespace Ixtelin.WelmeVia
                 foreach (object item in ListBoxModules.Items)
                 {
                     ISoftwareModuleViewModel svm = item as ISoftwareModuleViewModel;
-                    if ((ListBoxModules.ItemContainerGenerator.ContainerFromItem(svm) as ListBoxItem).Visibility ==
-                        Visibility.Collapsed)
+                    ListBoxItem lbi = ListBoxModules.ItemContainerGenerator.ContainerFromItem(svm) as ListBoxItem;
+                    if (lbi != null && lbi.Visibility == Visibility.Collapsed)
                     {
-                        (ListBoxModules.ItemContainerGenerator.ContainerFromItem(svm) as ListBoxItem).Visibility =
-                            Visibility.Visible;
+                        lbi.Visibility = Visibility.Visible;
                     }
                 }
 
@@ -382,8 +381,10 @@ namespace Ixtelin.WelmeVia
                 foreach (object item in ListBoxModules.Items)
                 {
                     ISoftwareModuleViewModel svm = item as ISoftwareModuleViewModel;
-                    (ListBoxModules.ItemContainerGenerator.ContainerFromItem(svm) as ListBoxItem).Visibility =
-                        svm.IsSelected ? Visibility.Visible : Visibility.Collapsed;
+                    if (ListBoxModules.ItemContainerGenerator.ContainerFromItem(svm) is ListBoxItem lbi)
+                    {
+                        lbi.Visibility = svm.IsSelected ? Visibility.Visible : Visibility.Collapsed;
+                    }
                 }
 
                 SetShowAllStatus();
@@ -415,7 +416,7 @@ namespace Ixtelin.WelmeVia
             {
                 ISoftwareModuleViewModel svm = item as ISoftwareModuleViewModel;
                 ListBoxItem lbi = ListBoxModules.ItemContainerGenerator.ContainerFromItem(svm) as ListBoxItem;
-                if (lbi.Visibility == Visibility.Collapsed)
+                if (lbi != null && lbi.Visibility == Visibility.Collapsed)
                 {
                     allModulesVisible = true;
                     break;

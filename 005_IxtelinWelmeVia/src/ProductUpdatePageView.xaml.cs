@@ -182,7 +182,7 @@ namespace Ixtelin.WelmeVia
                 {
                     ListBoxItem item = ListBoxModules.ItemContainerGenerator.ContainerFromItem(module) as ListBoxItem;
 
-                    if (item.Visibility == Visibility.Collapsed)
+                    if (item != null && item.Visibility == Visibility.Collapsed)
                     {
                         item.Visibility = Visibility.Visible;
                     }
@@ -194,7 +194,10 @@ namespace Ixtelin.WelmeVia
                 foreach (ISoftwareModuleViewModel module in ListBoxModules.Items)
                 {
                     ListBoxItem item = ListBoxModules.ItemContainerGenerator.ContainerFromItem(module) as ListBoxItem;                    
-                    item.Visibility = (module.IsSelected) ? Visibility.Visible : Visibility.Collapsed;
+                    if (item != null)
+                    {
+                        item.Visibility = (module.IsSelected) ? Visibility.Visible : Visibility.Collapsed;
+                    }
                 }
                 SetShowAllStatus();
             }
@@ -225,7 +228,7 @@ namespace Ixtelin.WelmeVia
             foreach (ISoftwareModuleViewModel module in ListBoxModules.Items)
             {
                 ListBoxItem item = ListBoxModules.ItemContainerGenerator.ContainerFromItem(module) as ListBoxItem;                
-                if (item.Visibility == Visibility.Collapsed)
+                if (item != null && item.Visibility == Visibility.Collapsed)
                 {
                     collapsedCheck = true;
                     break;
