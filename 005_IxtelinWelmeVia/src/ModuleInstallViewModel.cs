@@ -330,7 +330,13 @@ namespace Ixtelin.WelmeVia
 
         private void DownloadItemOnDownloadStartedEvent(object sender, EventArgs args)
         {
-            SetVisibilityState(InstallationState.Downloading);
+            lock (myLock)
+            {
+                if (!cancelRequested)
+                {
+                    SetVisibilityState(InstallationState.Downloading);
+                }
+            }
         }
 
         private void InstallItemOnInstallationFinishedEvent(object sender, InstallationStatusEventArgs args)
@@ -365,7 +371,13 @@ namespace Ixtelin.WelmeVia
 
         private void InstallItemOnInstallationStartedEvent(object sender, EventArgs args)
         {
-            SetVisibilityState(InstallationState.Installing);
+            lock (myLock)
+            {
+                if (!cancelRequested)
+                {
+                    SetVisibilityState(InstallationState.Installing);
+                }
+            }
             StatusMessage = Strings.InstallingMessage;
         }
         

@@ -22,9 +22,8 @@ namespace Ixtelin.WelmeVia
                 return Visibility.Collapsed;
             }
 
-            // Unboxed directly, so a value that is not a bool, such as an unset binding, throws
-            // here.
-            var showVisibility = (bool) values[0];
+            // A value that is not a bool, such as an unset binding, counts as false.
+            var showVisibility = values[0] is bool show && show;
             // Only an ObservableCollection of this exact element type is accepted; any other
             // collection collapses.
             var viewmodels = values[1] as ObservableCollection<ISoftwareModuleViewModel>;

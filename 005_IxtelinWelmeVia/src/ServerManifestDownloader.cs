@@ -90,9 +90,11 @@ namespace Ixtelin.WelmeVia
                     }
 
                     // The file is opened before the request is sent, so a failed request leaves an
-                    // empty or truncated file behind. When overwrite is false and the file exists,
-                    // FileMode.CreateNew throws and the attempt fails.
-                    using (var fileStream = new FileStream(downloadFilePath, overwrite ? FileMode.Create : FileMode.CreateNew))
+                    // empty or truncated file behind, which a retry then overwrites. When overwrite
+                    // is false and the file exists, FileMode.CreateNew throws and the attempt fails.
+                    var fileStream = new FileStream(downloadFilePath, overwrite ? FileMode.Create : FileMode.CreateNew);
+                    overwrite = true;
+                    using (fileStream)
                     using (var writeStream = new StreamWriter(fileStream))
                     using (var response = request.GetResponse())
                     using (var stream = response.GetResponseStream())

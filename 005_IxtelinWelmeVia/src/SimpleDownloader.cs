@@ -42,8 +42,10 @@ namespace Ixtelin.WelmeVia
                     request.Timeout = Timeout;
                     request.UserAgent = VersionUtil.GetLwiVersionString();
                     // The file is created before the request, so a failed download leaves a
-                    // partial or empty file in place.
-                    using (var fileStream = new FileStream(destination, overwrite ? FileMode.Create : FileMode.CreateNew))
+                    // partial or empty file in place, which a retry then overwrites.
+                    var fileStream = new FileStream(destination, overwrite ? FileMode.Create : FileMode.CreateNew);
+                    overwrite = true;
+                    using (fileStream)
                     using (var writeStream = new BinaryWriter(fileStream, Encoding.UTF8))
                     using (var response = request.GetResponse())
                     using (var stream = response.GetResponseStream())
