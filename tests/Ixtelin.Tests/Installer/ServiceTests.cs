@@ -30,6 +30,10 @@ namespace Ixtelin.Tests.Installer
             var removed = new SoftwareModuleWeb { ModuleId = "Old", Product = "Emily", Version = "0.9" };
             var factory = new InstallItemFactory(InstallerFixture.Log, new ProcessStarter());
             var device = new Device { Vid = 0x1532, Pid = 0x84, DeviceName = "Mouse" };
+            string products = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Ixtelin", "Ixtelin Central", "Update", "Products.xml");
+            Directory.CreateDirectory(Path.GetDirectoryName(products));
+            var held = new FileStream(products, FileMode.Create, FileAccess.ReadWrite, FileShare.None); // the update service is writing it
+            System.Threading.Tasks.Task.Delay(1500).ContinueWith(t => held.Dispose());
 
             using (var service = new UpdateService(0))
             {
@@ -42,7 +46,8 @@ namespace Ixtelin.Tests.Installer
                         new List<IInstallItem> { factory.Create(null, location, removed) },
                         new Dictionary<string, List<string>> { { "Emily", new List<string> { "EmilyCore", "Extra", "Old" } } },
                         location,
-                        new InstallerConfiguration());
+                        new InstallerConfiguration { DiscoveryEndpointName = "test" });
+                File.Delete(products);
 
                 Assert.Equal("1.2.0", service.Products["Emily"]);
                 Assert.Equal("1.2.0", service.Modules["Emily/EmilyCore"]);
@@ -50,6 +55,7 @@ namespace Ixtelin.Tests.Installer
                 Assert.Equal(new[] { "5426:132" }, service.Devices);
                 Assert.Contains(service.Calls, c => c.Name == "SetLaunchDetails" && c.Values["path"] == Path.Combine(location, "app.exe"));
                 Assert.Contains(service.Calls, c => c.Name == "RemoveModule" && c.Values["module"] == "Old");
+                Assert.Contains(service.Calls, c => c.Name == "SetEndpoint" && c.Values["endpoint"] == "test");
             }
         }
 
@@ -128,6 +134,8 @@ namespace Ixtelin.Tests.Installer
                     Assert.Equal("RZR_0000000000000000000000000000", server.Records[4].PartitionKey);
                     Assert.Equal("lwi_unauth_prod", server.Records[0].StreamName);
                     Assert.Equal("YOUR_PROD_API_KEY", server.CredentialRequests[0]["apiKey"].ToString());
+                    var provider = (IIxtelinBigDataCredentialProvider)Activator.CreateInstance(typeof(KinesisBigDataClient).Assembly.GetType("Ixtelin.WelmeVia.DefaultBigDataCredentialProvider"), true);
+                    Assert.NotNull(provider.GetCredentialAsync(false, "RZR_1", "user-token", System.Threading.CancellationToken.None).Result.AccessKeyId);
                 }
                 finally
                 {
@@ -167,6 +175,7 @@ namespace Ixtelin.Tests.Installer
 
                 Assert.DoesNotContain("SecretModule", File.ReadAllText(path));
                 Assert.Equal("SecretModule", read.Single().ModuleId);
+                Assert.Equal("SecretModule", serializer.DeserializeString<SoftwareModulesList>(serializer.Serialize(modules)).Single().ModuleId);
             }
             finally
             {
@@ -185,6 +194,18 @@ namespace Ixtelin.Tests.Installer
 
             Assert.StartsWith("<?xml", xml);
             Assert.Equal("10", read.Platform.OSVer);
+
+            // Each read reuses the serializer, not new generated code.
+            string path = Path.Combine(fixture.NewFolder("platform"), "platform.xml");
+            File.WriteAllText(path, xml);
+            int assemblies = AppDomain.CurrentDomain.GetAssemblies().Length;
+            for (int i = 0; i < 30; i++)
+            {
+                serializer.DeserializeString<PlatformRoot>(xml);
+                serializer.DeserializeBytes<PlatformRoot>(System.Text.Encoding.UTF8.GetBytes(xml));
+                serializer.DeserializePath<PlatformRoot>(path);
+            }
+            Assert.InRange(AppDomain.CurrentDomain.GetAssemblies().Length - assemblies, 0, 30);
         }
     }
 }
