@@ -46,11 +46,12 @@ namespace Ixtelin.UpdateManager
 
                         while (!bBreak)
                         {
+                            RzProcess cur_process = null;
                             try
                             {
                                 var serializer = new BinaryFormatter();
                                 serializer.Binder = new ProcessRequestBinder();
-                                var cur_process = (RzProcess)serializer.Deserialize(pipe);
+                                cur_process = (RzProcess)serializer.Deserialize(pipe);
 
                                 if (!cur_process.RunElevated)
                                 {
@@ -65,16 +66,18 @@ namespace Ixtelin.UpdateManager
 
                                 _logger.Debug("{0}: process start info: [{1}]", MethodBase.GetCurrentMethod().Name, psi.ToString());
 
-                                Process process = Process.Start(psi);
+                                using (Process process = Process.Start(psi))
+                                {
+                                    process.WaitForExit();
 
-                                process.WaitForExit();
-
-                                cur_process.Id = 0;
-                                cur_process.ExitCode = process.ExitCode;
+                                    cur_process.Id = 0;
+                                    cur_process.ExitCode = process.ExitCode;
+                                }
 
                                 _logger.Debug("{0}: Returned from process: [{1}]", MethodBase.GetCurrentMethod().Name, cur_process.ToString());
 
                                 serializer.Serialize(pipe, cur_process);
+                                cur_process = null;     // answered
                                 pipe.WaitForPipeDrain();
                             }
                             catch (ObjectDisposedException e)
@@ -101,6 +104,13 @@ namespace Ixtelin.UpdateManager
                             catch (Exception e)
                             {
                                 _logger.Debug("{0}: Launching admin sub-process failed. [{1}]", MethodBase.GetCurrentMethod().Name, e.ToString());
+                                if (cur_process != null)
+                                {
+                                    // The requesting side waits for its request to come back, so it returns with a failure exit code
+                                    cur_process.Id = 0;
+                                    cur_process.ExitCode = -1;
+                                    new BinaryFormatter().Serialize(pipe, cur_process);
+                                }
                                 continue;
                             }
                         }

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.IO.Pipes;
 using System.Runtime.Serialization.Formatters.Binary;
+using System.Threading.Tasks;
 using Ixtelin.UpdateManager;
 using Xunit;
 
@@ -23,6 +24,12 @@ namespace Ixtelin.Tests.UpdateManager
             {
                 Assert.True(server.WaitForConnectionAsync().Wait(60000), "the helper did not connect");
                 var formatter = new BinaryFormatter();
+                // A process that cannot be started comes back too, with a failure exit code.
+                formatter.Serialize(server, new RzProcess { FileName = Path.Combine(dir, "missing.exe"), WorkingDirectory = dir, RunElevated = true });
+                var failed = Task.Run(() => (RzProcess)formatter.Deserialize(server));
+                Assert.True(failed.Wait(30000), "no reply for a process that cannot be started");
+                Assert.Equal(-1, failed.Result.ExitCode);
+
                 formatter.Serialize(server, new RzProcess { FileName = setup, Arguments = "/quiet", WorkingDirectory = dir, RunElevated = true });
                 var reply = (RzProcess)formatter.Deserialize(server);
 
