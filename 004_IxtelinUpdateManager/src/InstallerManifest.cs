@@ -406,9 +406,20 @@ namespace Ixtelin.UpdateManager
 
             var UI = TaskScheduler.FromCurrentSynchronizationContext();
             // The check runs on a worker thread, and launching continues on the UI context because
-            // it updates and closes the dialog.
+            // it updates and closes the dialog. A failed check is shown as the network failure.
             Task<RzUpdateList>.Factory.StartNew(() => task_CheckForUpdates()).
-                ContinueWith(o => task_LaunchUpdater(o.Result), UI);
+                ContinueWith(o =>
+                {
+                    if (o.IsFaulted)
+                    {
+                        _logger.Error(o.Exception, "update check failed");
+                        dialog.Cursor = Cursors.Default;
+                        UpdaterArguments.Clear();
+                        dialog.PromptWithNoButton(GetMessage("lblNetworkDown"), GetMessage("btnQUIT"));
+                        return;
+                    }
+                    task_LaunchUpdater(o.Result);
+                }, UI);
         }
         private void showEULA()
         {
@@ -459,8 +470,11 @@ namespace Ixtelin.UpdateManager
             registerProducts();
             registerDevices();
 
-            // check for updates
-            srcUpdate.CheckForUpdates(ref updateList);
+            // check for updates; a failed check (no server, no readable reply) is an error, not "up to date"
+            if (!srcUpdate.CheckForUpdates(ref updateList))
+            {
+                throw new InvalidOperationException("update check failed");
+            }
 
             return updateList;
         }

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using Ixtelin.Tests.UpdateClient;
+using Ixtelin.UpdateClient;
 using Ixtelin.UpdateManager;
 using OfficeOpenXml;
 using Xunit;
@@ -80,6 +81,24 @@ namespace Ixtelin.Tests.UpdateManager
 
                 Assert.True(updating);
                 Assert.Equal(new[] { "-project", "SETUP_FACTORY" }, manifest.UpdaterArguments.Skip(1));
+
+                // With the server down the dialog tells of the failure, not "up to date"; the user quits.
+                Environment.SetEnvironmentVariable(RzUpdate.ServerUrlVariable, "http://127.0.0.1:1/update");
+                string shown = null;
+                ticks = 0;
+                user.Tick += (s, e) =>
+                {
+                    RzRestartWindow dialog = Application.OpenForms.OfType<RzRestartWindow>().FirstOrDefault(f => f.Visible && f.btnNo.Text == "?btnQUIT?");
+                    if (dialog != null)
+                    {
+                        shown = dialog.lblDescription.Text;
+                        dialog.Close();
+                    }
+                };
+                user.Start();
+                Assert.False(manifest.Execute());
+                user.Stop();
+                Assert.Equal("?lblNetworkDown?", shown);
             }
         }
     }
