@@ -352,10 +352,18 @@ namespace Ixtelin.UpdateManager
 
                 foreach (var proc in processes)
                 {
-                    if (proc.ProcessName.StartsWith("RzSynapse"))
+                    try
                     {
-                        _logger.Debug("{0}: Killing: [{1}]", MethodBase.GetCurrentMethod().Name, proc.ToString());
-                        proc.Kill();
+                        if (proc.ProcessName.StartsWith("RzSynapse"))
+                        {
+                            _logger.Debug("{0}: Killing: [{1}]", MethodBase.GetCurrentMethod().Name, proc.ToString());
+                            proc.Kill();
+                        }
+                    }
+                    catch (Exception e)
+                    {
+                        // One that has exited or may not be killed does not stop the others
+                        _logger.Debug("{0}: {1}", MethodBase.GetCurrentMethod().Name, e.Message);
                     }
                 }
             }

@@ -977,13 +977,15 @@ namespace Ixtelin.UpdateManager {
                                         try
                                         {
                                             _logger.Debug("{0}: Reading [{1}]", MethodBase.GetCurrentMethod().Name, srcPath);
-                                            ZipFile zp = ZipFile.Read(srcPath);
-                                            // Every entry is checked before ExtractAll runs, so
-                                            // one bad entry means nothing from this archive is
-                                            // extracted.
-                                            EnsureEntriesStayInFolder(zp, dstPath);
-                                            _logger.Debug("{0}: Extracting to [{1}]", MethodBase.GetCurrentMethod().Name, dstPath);
-                                            zp.ExtractAll(dstPath, ExtractExistingFileAction.OverwriteSilently);
+                                            using (ZipFile zp = ZipFile.Read(srcPath))
+                                            {
+                                                // Every entry is checked before ExtractAll runs, so
+                                                // one bad entry means nothing from this archive is
+                                                // extracted.
+                                                EnsureEntriesStayInFolder(zp, dstPath);
+                                                _logger.Debug("{0}: Extracting to [{1}]", MethodBase.GetCurrentMethod().Name, dstPath);
+                                                zp.ExtractAll(dstPath, ExtractExistingFileAction.OverwriteSilently);
+                                            }
                                             _logger.Debug("{0}: Extraction completed successfully", MethodBase.GetCurrentMethod().Name);
                                             success = true;
                                         }
