@@ -182,12 +182,16 @@ namespace Ixtelin.UpdateManagerUI
                 return;
             }
             // Removing with a new delegate works because delegates compare equal when their target
-            // and method match. Only the handlers listed here are detached when the form closes.
+            // and method match. Every handler subscribed in Initialize is detached when the form closes.
             RUMWindow.ShowEventHandler -= new EventHandler(doShowWindow);
             RUMWindow.HideEventHandler -= new EventHandler(doHideWindow);
+            RUMWindow.CloseEventHandler -= new EventHandler(doCloseWindow);
             RUMWindow.SetStatusEventHandler -= new EventHandler<StatusEventArgs>(doSetStatus);
             RUMWindow.SetProgressEventHandler -= new EventHandler<ProgressEventArgs>(doSetProgress);
+            RUMWindow.SetProgressInfoEventHandler -= new EventHandler<ProgressInfoEventArgs>(doSetProgressInfo);
             RUMWindow.SetProgressWaitingEventHandler -= new EventHandler<ProgressWaitingEventArgs>(doSetProgressWaiting);
+            RUMWindow.SetDownloadProgressEventHandler -= new EventHandler<ProgressEventArgs>(doSetDownloadProgress);
+            RUMWindow.SetDownloadProgressWaitingEventHandler -= new EventHandler<ProgressWaitingEventArgs>(doSetDownloadProgressWaiting);
         }
 
         private void theWindow_FormClosed(object sender, FormClosedEventArgs e)
@@ -581,9 +585,11 @@ namespace Ixtelin.UpdateManagerUI
         {
             try
             {
-                Stream iconStream = 
-                    Assembly.GetExecutingAssembly().GetManifestResourceStream("Ixtelin.UpdateManagerUI.Resources.Ixtelin_Application.ico");
-                return new Icon(iconStream);
+                using (Stream iconStream = 
+                    Assembly.GetExecutingAssembly().GetManifestResourceStream("Ixtelin.UpdateManagerUI.Resources.Ixtelin_Application.ico"))
+                {
+                    return new Icon(iconStream);
+                }
             }
             catch (Exception ex)
             {
