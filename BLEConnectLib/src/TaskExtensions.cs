@@ -14,8 +14,8 @@ namespace BLEConnectLib
         {
             using (var timeoutCancellationTokenSource = new CancellationTokenSource())
             {
-                var cancelationToken = timeoutCancellationTokenSource.Token;
-                if (await Task.WhenAny(task, Task.Delay(timeout, cancelationToken)) == task)
+                var cancellationToken = timeoutCancellationTokenSource.Token;
+                if (await Task.WhenAny(task, Task.Delay(timeout, cancellationToken)) == task)
                 {
                     // Cancels the delay so its timer is released once the task wins.
                     timeoutCancellationTokenSource.Cancel();
