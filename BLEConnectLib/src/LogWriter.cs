@@ -8,7 +8,7 @@ namespace BLEConnectLib
     public static class LogWriter
     {
         private static readonly Logger NLogger = LogManager.GetCurrentClassLogger();
-        private static string m_exePath = string.Empty;
+        private static string m_logFolderPath = string.Empty;
         public static int verboselog = 0;
 
         public static void Log(string logMessage)
@@ -25,15 +25,15 @@ namespace BLEConnectLib
             try
             {
                 // Path is resolved once, on first verbose write, then reused.
-                if (string.IsNullOrEmpty(m_exePath))
+                if (string.IsNullOrEmpty(m_logFolderPath))
                 {
-                    string exePath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\Log";
-                    Directory.CreateDirectory(exePath);
-                    m_exePath = exePath;
+                    string logFolderPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\Log";
+                    Directory.CreateDirectory(logFolderPath);
+                    m_logFolderPath = logFolderPath;
                 }
 
                 // Opens and closes the file per message, so each line is flushed immediately.
-                using (StreamWriter w = File.AppendText(m_exePath + "\\" + "BLEConnectV.log"))
+                using (StreamWriter w = File.AppendText(m_logFolderPath + "\\" + "BLEConnectV.log"))
                 {
                     string sDate = DateTime.Now.ToString("yyyy'-'MM'-'dd HH':'mm':'ss.ffff");
                     w.WriteLine("{0}  {1}", sDate, logMessage);
