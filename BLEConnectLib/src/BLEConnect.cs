@@ -38,8 +38,8 @@ namespace BLEConnectLib
         private static ManualResetEvent _notifyCompleteEvent = new ManualResetEvent(false);
         private BluetoothLEAdvertisementWatcher advertisementWatcher = null;
         private List<BluetoothLEAdvertisementReceivedEventArgs> _advertisementList = new List<BluetoothLEAdvertisementReceivedEventArgs>();
-        private string _filepath = @"Ixtelin\BTAudio";
-        private string _filename = "id.txt";
+        private string _folderPath = @"Ixtelin\BTAudio";
+        private string _filePath = "id.txt";
         private int _verboselog = 0;
         private Guid _guid_Service = new Guid("416d656c-2d52-617a-6572-424c4501f40a");
         private Guid _guid_Read = new Guid("416D0001-2D52-617A-6572-424C4501F40A");
@@ -177,9 +177,9 @@ namespace BLEConnectLib
             {
                 string filename = _pid + ".txt";
 
-                _filepath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), _filepath);
+                _folderPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), _folderPath);
 
-                _filename = Path.Combine(_filepath, filename);
+                _filePath = Path.Combine(_folderPath, filename);
             }
             catch (Exception e)
             {
@@ -982,13 +982,13 @@ namespace BLEConnectLib
         {
             try
             {
-                Directory.CreateDirectory(_filepath);
+                Directory.CreateDirectory(_folderPath);
 
                 string s = id;
 
-                File.WriteAllText(_filename, s);
+                File.WriteAllText(_filePath, s);
 
-                GrantAccess(_filename);
+                GrantAccess(_filePath);
             }
             catch (Exception e)
             {
@@ -1002,15 +1002,15 @@ namespace BLEConnectLib
 
             try
             {
-                LogWriter.Log("looking for - " + _filename);
+                LogWriter.Log("looking for - " + _filePath);
 
-                if (File.Exists(_filename))
+                if (File.Exists(_filePath))
                 {
-                    id = File.ReadAllText(_filename);
+                    id = File.ReadAllText(_filePath);
                 }
                 else
                 {
-                    LogWriter.Log(_filename + " not found");
+                    LogWriter.Log(_filePath + " not found");
                 }
             }
             catch (Exception e)
