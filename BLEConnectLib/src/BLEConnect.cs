@@ -984,9 +984,7 @@ namespace BLEConnectLib
             {
                 Directory.CreateDirectory(_folderPath);
 
-                string s = id;
-
-                File.WriteAllText(_filePath, s);
+                File.WriteAllText(_filePath, id);
 
                 GrantAccess(_filePath);
             }
