@@ -539,11 +539,11 @@ namespace BLEConnectLib
             //save any device that has manufacturer data that matches
             foreach (var item in _advertisementList.OrderBy(d => d.RawSignalStrengthInDBm).Where(d => d.Advertisement.ManufacturerData.Count > 0).Select(d => d).ToList())
             {
-                CryptographicBuffer.CopyToByteArray(item.Advertisement.ManufacturerData[0].Data, out byte[] reference);
+                CryptographicBuffer.CopyToByteArray(item.Advertisement.ManufacturerData[0].Data, out byte[] manufacturerData);
 
-                Array.Resize(ref reference, _model.Length);
+                Array.Resize(ref manufacturerData, _model.Length);
 
-                if (_model.SequenceEqual(reference))
+                if (_model.SequenceEqual(manufacturerData))
                 {
                     //found the model id
                     addresses.Add(item.BluetoothAddress);
@@ -691,11 +691,11 @@ namespace BLEConnectLib
             //save any device that has manufacturer data that matches
             foreach (var item in _advertisementList.OrderBy(d => d.RawSignalStrengthInDBm).Where(d => d.Advertisement.ManufacturerData.Count > 0).Select(d => d).ToList())
             {
-                CryptographicBuffer.CopyToByteArray(item.Advertisement.ManufacturerData[0].Data, out byte[] reference);
+                CryptographicBuffer.CopyToByteArray(item.Advertisement.ManufacturerData[0].Data, out byte[] manufacturerData);
 
-                Array.Resize(ref reference, _model.Length);
+                Array.Resize(ref manufacturerData, _model.Length);
 
-                if (_model.SequenceEqual(reference))
+                if (_model.SequenceEqual(manufacturerData))
                 {
                     //found the model id
                     addresses.Add(item.BluetoothAddress);
