@@ -44,7 +44,7 @@ namespace Ixtelin.Synapse3.ChromaStudio.Taurus
         /// </summary>
         private CancellationTokenSource _cancellationToken = new CancellationTokenSource();
 
-        private readonly LightingsHub _lighitngClient;
+        private readonly LightingsHub _lightingClient;
 
         /// <summary>
         /// Sets up the view for one device. The constructor builds the LED query and subscribes to
@@ -60,7 +60,7 @@ namespace Ixtelin.Synapse3.ChromaStudio.Taurus
             // Get all LED of devices.
             allDeviceLED_LEDProperty = Product_Taurus.Children.OfType<Path>().Where(c => Convert.ToBoolean(c.GetValue(LED.IsLEDProperty)) && Convert.ToInt16(c.GetValue(LED.TagNumber)) != -1);
             
-            _lighitngClient = LightingsHub.Instance();
+            _lightingClient = LightingsHub.Instance();
 
             Loaded += DeviceLoaded;
             Unloaded += DeviceUnloaded;
@@ -127,7 +127,7 @@ namespace Ixtelin.Synapse3.ChromaStudio.Taurus
                         return;
 
                     // Get frame from server
-                    currentFrame = await _lighitngClient.GetFrame(UtilityFunctions.ConvertDevice(device));
+                    currentFrame = await _lightingClient.GetFrame(UtilityFunctions.ConvertDevice(device));
 
                     // When the server returns nothing, all 40 cells from GetAllLEDs are painted
                     // with the empty color, so the preview clears instead of freezing on the last
