@@ -42,7 +42,7 @@ namespace Ixtelin.Synapse3.ChromaStudio.Taurus
         /// This view's source of its preview loop: Loaded cancels the previous one and replaces it,
         /// Unloaded cancels it.
         /// </summary>
-        private CancellationTokenSource _cancellationToken = new CancellationTokenSource();
+        private CancellationTokenSource _cancellationTokenSource = new CancellationTokenSource();
 
         private readonly LightingsHub _lightingClient;
 
@@ -72,11 +72,11 @@ namespace Ixtelin.Synapse3.ChromaStudio.Taurus
         /// </summary>
         private void DeviceUnloaded(object sender, RoutedEventArgs e)
         {
-            if (_cancellationToken != null)
+            if (_cancellationTokenSource != null)
             {
-                _cancellationToken.Cancel();
-                _cancellationToken.Dispose();
-                _cancellationToken = null;
+                _cancellationTokenSource.Cancel();
+                _cancellationTokenSource.Dispose();
+                _cancellationTokenSource = null;
             }
         }
 
@@ -86,9 +86,9 @@ namespace Ixtelin.Synapse3.ChromaStudio.Taurus
             {
                 // A fresh source is needed on every load, because Unloaded disposes the previous
                 // one and sets it to null.
-                _cancellationToken?.Cancel();
-                _cancellationToken = new CancellationTokenSource();
-                CancellationToken token = _cancellationToken.Token;
+                _cancellationTokenSource?.Cancel();
+                _cancellationTokenSource = new CancellationTokenSource();
+                CancellationToken token = _cancellationTokenSource.Token;
                 // The background task only hands the work back to the dispatcher. GetFrame then
                 // runs on the UI thread, where it may set Fill on canvas shapes, and it yields at
                 // each await so the UI stays responsive.
