@@ -14,7 +14,6 @@ using System.Windows.Shapes;
 
 using Ixtelin.Synapse3.ChromaStudio.ChromaUtilities;
 using Ixtelin.Synapse3.ChromaStudio.ControlInterface;
-using CUInteract = Ixtelin.Synapse3.ChromaStudio.ControlInterface.ControlInterface;
 
 using Ixtelin.Synapse3.CS.Common;
 using Ixtelin.Synapse3.CustomProperties;
@@ -33,7 +32,7 @@ using Contract.LightingEffectsLib;
 
 namespace Ixtelin.Synapse3.ChromaStudio.Taurus
 {
-    public partial class Taurus : UserControl, CUInteract, IControlInterface2
+    public partial class Taurus : UserControl, ControlInterface.ControlInterface, IControlInterface2
     {
         DeviceInfo device;
         IEnumerable<Path> allDeviceLED_LEDProperty;
