@@ -248,9 +248,9 @@ namespace Ixtelin.Synapse3.ChromaStudio.Taurus
             {
                 // LED coordinates are relative to this control, so the device's own offset is
                 // added to compare them with the selection rectangle.
-                var l = left + Canvas.GetLeft(itemLED);
-                var t = top + Canvas.GetTop(itemLED);
-                var ledRect = new Rect(l, t, itemLED.Width, itemLED.Height);
+                var ledLeft = left + Canvas.GetLeft(itemLED);
+                var ledTop = top + Canvas.GetTop(itemLED);
+                var ledRect = new Rect(ledLeft, ledTop, itemLED.Width, itemLED.Height);
                 // Contains covers a selection rectangle lying entirely inside one LED, such as a
                 // click-sized rectangle.
                 if (selectedArea.IntersectsWith(ledRect) || ledRect.Contains(selectedArea))
@@ -555,9 +555,9 @@ namespace Ixtelin.Synapse3.ChromaStudio.Taurus
             Path selectedLED = null;
             foreach (var itemLED in devices)
             {
-                var l = left + Canvas.GetLeft(itemLED);
-                var t = top + Canvas.GetTop(itemLED);
-                var ledRect = new Rect(l, t, itemLED.Width, itemLED.Height);
+                var ledLeft = left + Canvas.GetLeft(itemLED);
+                var ledTop = top + Canvas.GetTop(itemLED);
+                var ledRect = new Rect(ledLeft, ledTop, itemLED.Width, itemLED.Height);
                 if (selectedArea.IntersectsWith(ledRect) || ledRect.Contains(selectedArea))
                 {
                     selectedLED = itemLED;
@@ -1047,9 +1047,9 @@ namespace Ixtelin.Synapse3.ChromaStudio.Taurus
             // Get the Devices from control.           
             foreach (var itemLED in allDeviceLED_LEDProperty)
             {
-                var l = left + Canvas.GetLeft(itemLED);
-                var t = top + Canvas.GetTop(itemLED);
-                var ledRect = new Rect(l, t, itemLED.Width, itemLED.Height);
+                var ledLeft = left + Canvas.GetLeft(itemLED);
+                var ledTop = top + Canvas.GetTop(itemLED);
+                var ledRect = new Rect(ledLeft, ledTop, itemLED.Width, itemLED.Height);
                 if (ledRect.Contains(selectedPoint))
                 {
                     itemLED.SetValue(LED.IsControlPressed, false);
@@ -1082,9 +1082,9 @@ namespace Ixtelin.Synapse3.ChromaStudio.Taurus
             var foundPoint = false;
             foreach (var itemLED in allDeviceLED_LEDProperty)
             {
-                var l = left + Canvas.GetLeft(itemLED);
-                var t = top + Canvas.GetTop(itemLED);
-                var ledRect = new Rect(l, t, itemLED.Width, itemLED.Height);
+                var ledLeft = left + Canvas.GetLeft(itemLED);
+                var ledTop = top + Canvas.GetTop(itemLED);
+                var ledRect = new Rect(ledLeft, ledTop, itemLED.Width, itemLED.Height);
                 if (ledRect.Contains(selectedPoint))
                 {
                     // Clears the previous selection first so only the matching group remains. With
