@@ -197,9 +197,9 @@ namespace Ixtelin.Synapse3.ChromaStudio.Taurus
                 
                 if (Convert.ToBoolean(c.GetValue(LED.IsLEDProperty)) && !ChromaSettings.IsPreviewEnabled)
                 {
-                    ((Path)Product_Taurus.Children.OfType<Path>()
+                    Product_Taurus.Children.OfType<Path>()
                                            .Where(q => Convert.ToInt32(q.GetValue(LED.TagNumber)) == Convert.ToInt32(c.GetValue(LED.TagNumber)))
-                                           .FirstOrDefault()).Fill = new SolidColorBrush(UtilityFunctions.ConvertStringToColor("#474747"));
+                                           .FirstOrDefault().Fill = new SolidColorBrush(UtilityFunctions.ConvertStringToColor("#474747"));
                 }               
             });
         }
@@ -536,9 +536,9 @@ namespace Ixtelin.Synapse3.ChromaStudio.Taurus
 
                     if (Convert.ToBoolean(c.GetValue(LED.IsLEDProperty)) && !ChromaSettings.IsPreviewEnabled)
                     {
-                        ((Path)Product_Taurus.Children.OfType<Path>()
+                        Product_Taurus.Children.OfType<Path>()
                                                .Where(q => Convert.ToInt32(q.GetValue(LED.TagNumber)) == Convert.ToInt32(c.GetValue(LED.TagNumber)))
-                                               .FirstOrDefault()).Fill = new SolidColorBrush(UtilityFunctions.ConvertStringToColor("#474747"));
+                                               .FirstOrDefault().Fill = new SolidColorBrush(UtilityFunctions.ConvertStringToColor("#474747"));
                     }                   
                 }
             });
@@ -771,9 +771,9 @@ namespace Ixtelin.Synapse3.ChromaStudio.Taurus
                     c.SetValue(LED.CurrentEffect, ChromaUtilities.ChromaUtilities.getDeepCopyProperties(effectToBeApplied));
                     if(Convert.ToBoolean(c.GetValue(LED.IsLEDProperty)) && !ChromaSettings.IsPreviewEnabled)
                     {
-                        ((Path)Product_Taurus.Children.OfType<Path>()
+                        Product_Taurus.Children.OfType<Path>()
                                                .Where(q => Convert.ToInt32(q.GetValue(LED.TagNumber)) == Convert.ToInt32(c.GetValue(LED.TagNumber)))
-                                               .FirstOrDefault()).Fill = objBrush;
+                                               .FirstOrDefault().Fill = objBrush;
                     }
                 }
             });
@@ -1032,8 +1032,7 @@ namespace Ixtelin.Synapse3.ChromaStudio.Taurus
 
         public List<Object> GetProperties()
         {
-            var objList = new List<Object>();
-            return objList;
+            return new List<Object>();
         }
 
         #region Methods for Paint tool, Dropper Tool and Selection Tool and Undo/ Redo selection
