@@ -35,7 +35,7 @@ namespace Ixtelin.Synapse3.ChromaStudio.Charlotte7
         /// <summary>
         /// Reference specific to LightingsHub library
         /// </summary>
-        private readonly LightingsHub _lighitngClient;
+        private readonly LightingsHub _lightingClient;
 
         /// <summary>
         /// Device info variable, contains the details regarding the device it is associated with
@@ -71,7 +71,7 @@ namespace Ixtelin.Synapse3.ChromaStudio.Charlotte7
         {
             InitializeComponent();
             UpdateDeviceDetails(deviceInfo);
-            _lighitngClient = LightingsHub.Instance();
+            _lightingClient = LightingsHub.Instance();
             Loaded += DeviceLoaded;
             Unloaded += DeviceUnloaded;
         }
@@ -132,7 +132,7 @@ namespace Ixtelin.Synapse3.ChromaStudio.Charlotte7
 
                 // A null or empty reply from the lighting hub is not treated as an error. It is
                 // replaced below by a blank frame.
-                List<FramePixel> currentFrame = await _lighitngClient.GetFrame(UtilityFunctions.ConvertDevice(device));
+                List<FramePixel> currentFrame = await _lightingClient.GetFrame(UtilityFunctions.ConvertDevice(device));
 
                 // On an empty frame, every position listed by GetAllLEDs is painted with the empty
                 // colour. The preview then clears instead of keeping the last colours.
