@@ -57,7 +57,7 @@ namespace Ixtelin.Synapse3.ChromaStudio.Charlotte7
         /// fresh source, and each Unloaded cancels it, disposes it and sets it to null. The frame
         /// loop stops when the token it was handed is cancelled.
         /// </summary>
-        private CancellationTokenSource _cancellationToken = new CancellationTokenSource();
+        private CancellationTokenSource _cancellationTokenSource = new CancellationTokenSource();
 
         #endregion
 
@@ -82,11 +82,11 @@ namespace Ixtelin.Synapse3.ChromaStudio.Charlotte7
 
         private void DeviceUnloaded(object sender, RoutedEventArgs e)
         {
-            if (_cancellationToken != null)
+            if (_cancellationTokenSource != null)
             {
-                _cancellationToken.Cancel();
-                _cancellationToken.Dispose();
-                _cancellationToken = null;
+                _cancellationTokenSource.Cancel();
+                _cancellationTokenSource.Dispose();
+                _cancellationTokenSource = null;
             }
         }
 
@@ -94,9 +94,9 @@ namespace Ixtelin.Synapse3.ChromaStudio.Charlotte7
         {
             try
             {
-                _cancellationToken?.Cancel();
-                _cancellationToken = new CancellationTokenSource();
-                CancellationToken token = _cancellationToken.Token;
+                _cancellationTokenSource?.Cancel();
+                _cancellationTokenSource = new CancellationTokenSource();
+                CancellationToken token = _cancellationTokenSource.Token;
                 // The task only marshals the work back onto the dispatcher. Because the lambda is
                 // async, Invoke returns at the first await, and the frame loop then runs on the UI
                 // thread between awaits. That is required because it writes Fill and Opacity on
