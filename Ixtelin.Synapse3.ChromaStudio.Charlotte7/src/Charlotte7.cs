@@ -453,7 +453,6 @@ namespace Ixtelin.Synapse3.ChromaStudio.Charlotte7
             {
                 return true;
             }
-            var isAllSelected = true;
 
             // The preset name is compared with the upper-cased localised name, because the presets
             // built in getQuickSelection are named in upper case.
@@ -487,7 +486,7 @@ namespace Ixtelin.Synapse3.ChromaStudio.Charlotte7
                     }
                 }
             }
-            return isAllSelected;
+            return true;
         }
 
         /// <summary>
@@ -882,9 +881,8 @@ namespace Ixtelin.Synapse3.ChromaStudio.Charlotte7
         {
             // The pen selects only the LED under the point and clears all others. Its hit test is
             // point-in-rectangle, not area intersection.
-            foreach (object obj in allDeviceLED_LEDProperty)
+            foreach (var objPath in allDeviceLED_LEDProperty)
             {
-                var objPath = obj as Path;
                 var _left = left + Canvas.GetLeft(objPath);
                 var _top = top + Canvas.GetTop(objPath);
 
@@ -924,9 +922,8 @@ namespace Ixtelin.Synapse3.ChromaStudio.Charlotte7
             // LED's effect, and a click on empty space selects the whole device.
             bool bolFound = false;
 
-            foreach (object obj in allDeviceLED_LEDProperty)
+            foreach (var objPath in allDeviceLED_LEDProperty)
             {
-                var objPath = obj as Path;
                 var _left = left + Canvas.GetLeft(objPath);
                 var _top = top + Canvas.GetTop(objPath);
 
@@ -1346,8 +1343,8 @@ namespace Ixtelin.Synapse3.ChromaStudio.Charlotte7
                 // The child is shifted by half the width difference between the outer canvas and
                 // the placement canvas, plus 2 cells. For example, widths 1000 and 600 give (500 −
                 // 300) / 40 + 2 = 7.
-                _objPosition.X += Convert.ToInt16(Convert.ToInt16(((Canvas)((Canvas)this.Parent).Parent).Width / 2 - Convert.ToInt16(parentCanvas.Width / 2)) / 40) + 2;
-                _objPosition.Y = (Convert.ToInt16(Canvas.GetTop(objParent)) + Convert.ToInt16(Canvas.GetTop(((Canvas)this.Parent)))) / 40;
+                _objPosition.X += Convert.ToInt16(Convert.ToInt16(((Canvas)parentCanvas.Parent).Width / 2 - Convert.ToInt16(parentCanvas.Width / 2)) / 40) + 2;
+                _objPosition.Y = (Convert.ToInt16(Canvas.GetTop(objParent)) + Convert.ToInt16(Canvas.GetTop(parentCanvas))) / 40;
                 // The same fixed 2-cell offset is added vertically.
                 _objPosition.Y += 2;
                 // Z 1 marks a device mounted on another device, and Z 0 marks a top-level one. The
