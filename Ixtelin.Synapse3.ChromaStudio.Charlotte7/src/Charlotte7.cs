@@ -460,10 +460,10 @@ namespace Ixtelin.Synapse3.ChromaStudio.Charlotte7
             {
                 // For the whole-panel preset, every LED must be selected, including TagNumber -1
                 // LEDs. The check stops at the first unselected one.
-                IEnumerable<Path> arrLED = Product_Charlotte7.Children.OfType<Path>().Where(p => Convert.ToBoolean(p.GetValue(LED.IsLEDProperty)));
-                if (arrLED != null)
+                IEnumerable<Path> allDeviceLED = Product_Charlotte7.Children.OfType<Path>().Where(p => Convert.ToBoolean(p.GetValue(LED.IsLEDProperty)));
+                if (allDeviceLED != null)
                 {
-                    foreach (Path p in arrLED)
+                    foreach (Path p in allDeviceLED)
                     {
                         if (Convert.ToBoolean(p.GetValue(LED.IsSelectedProperty)) == false)
                         {
@@ -477,10 +477,10 @@ namespace Ixtelin.Synapse3.ChromaStudio.Charlotte7
             // empty preset therefore reports true.
             foreach (DeviceLED objLED in objPreset.LEDs)
             {
-                var arrLED = Product_Charlotte7.Children.OfType<Path>().FirstOrDefault(p => Convert.ToInt16(p.GetValue(LED.Row)) == objLED.Row && Convert.ToInt16(p.GetValue(LED.Column)) == objLED.Column && Convert.ToBoolean(p.GetValue(LED.IsLEDProperty)));
-                if (arrLED != null)
+                var presetLED = Product_Charlotte7.Children.OfType<Path>().FirstOrDefault(p => Convert.ToInt16(p.GetValue(LED.Row)) == objLED.Row && Convert.ToInt16(p.GetValue(LED.Column)) == objLED.Column && Convert.ToBoolean(p.GetValue(LED.IsLEDProperty)));
+                if (presetLED != null)
                 {
-                    if (Convert.ToBoolean(arrLED.GetValue(LED.IsSelectedProperty)) == false)
+                    if (Convert.ToBoolean(presetLED.GetValue(LED.IsSelectedProperty)) == false)
                     {
                         return false;
                     }
@@ -501,29 +501,29 @@ namespace Ixtelin.Synapse3.ChromaStudio.Charlotte7
         public Path CheckClickedLED(double left, double top, Rect selectedArea)
         {
             // The LEDs are queried fresh from the active canvas, so this works even before
-            // InitializeLayouts has filled the field it shadows.
-            var allDeviceLED_LEDProperty = Product_Charlotte7.Children.OfType<Path>().Where(c => Convert.ToBoolean(c.GetValue(LED.IsLEDProperty)));
-            Path lstLED = null;
+            // InitializeLayouts has filled the field allDeviceLED_LEDProperty.
+            var layoutLEDs = Product_Charlotte7.Children.OfType<Path>().Where(c => Convert.ToBoolean(c.GetValue(LED.IsLEDProperty)));
+            Path selectedLED = null;
 
-            foreach (Path obj in allDeviceLED_LEDProperty)
+            foreach (Path itemLED in layoutLEDs)
             {
                 // The LED bounds are moved into screen space by adding the device's offset to the
                 // LED's canvas position. For example, a device left of 200 and an LED left of 35
                 // give 235.
-                var _left = left + Canvas.GetLeft(obj);
-                var _top = top + Canvas.GetTop(obj);
+                var ledLeft = left + Canvas.GetLeft(itemLED);
+                var ledTop = top + Canvas.GetTop(itemLED);
 
-                var r1 = new Rect(_left, _top, obj.Width, obj.Height);
+                var ledRect = new Rect(ledLeft, ledTop, itemLED.Width, itemLED.Height);
                 // Either test counts as a hit: touching counts, and so does a selection area lying
                 // wholly inside the LED. Only the first LED in child order is returned.
-                if (selectedArea.IntersectsWith(r1) || r1.Contains(selectedArea))
+                if (selectedArea.IntersectsWith(ledRect) || ledRect.Contains(selectedArea))
                 {
-                    lstLED = obj;
+                    selectedLED = itemLED;
                     break;
                 }
             }
 
-            return lstLED;
+            return selectedLED;
         }
 
         /// <summary>
@@ -783,13 +783,13 @@ namespace Ixtelin.Synapse3.ChromaStudio.Charlotte7
         public void SelectLED(double left, double top, Rect selectedArea)
         {
             // This uses the cached LED query, so InitializeLayouts must have run first.
-            foreach (var obj in allDeviceLED_LEDProperty)
+            foreach (var itemLED in allDeviceLED_LEDProperty)
             {
-                var _left = left + Canvas.GetLeft(obj);
-                var _top = top + Canvas.GetTop(obj);
+                var ledLeft = left + Canvas.GetLeft(itemLED);
+                var ledTop = top + Canvas.GetTop(itemLED);
 
-                var r1 = new Rect(_left, _top, obj.Width, obj.Height);
-                if (selectedArea.IntersectsWith(r1) || r1.Contains(selectedArea))
+                var ledRect = new Rect(ledLeft, ledTop, itemLED.Width, itemLED.Height);
+                if (selectedArea.IntersectsWith(ledRect) || ledRect.Contains(selectedArea))
                 {
                     // With Ctrl held, each LED toggles at most once per drag. IsPartofSelection
                     // marks LEDs already toggled, and ResetKeyboardControl clears it when the
@@ -797,36 +797,36 @@ namespace Ixtelin.Synapse3.ChromaStudio.Charlotte7
                     if (Keyboard.IsKeyDown(Key.LeftCtrl) || Keyboard.IsKeyDown(Key.RightCtrl))
                     {
                         //CTRL is down
-                        if (!Convert.ToBoolean(obj.GetValue(LED.IsPartofSelection)))
+                        if (!Convert.ToBoolean(itemLED.GetValue(LED.IsPartofSelection)))
                         {
 
-                            if (Convert.ToBoolean(obj.GetValue(LED.IsSelectedProperty)))
+                            if (Convert.ToBoolean(itemLED.GetValue(LED.IsSelectedProperty)))
                             {
-                                obj.SetValue(LED.IsSelectedProperty, false);
-                                if (Convert.ToBoolean(obj.GetValue(LED.IsMapped)))
+                                itemLED.SetValue(LED.IsSelectedProperty, false);
+                                if (Convert.ToBoolean(itemLED.GetValue(LED.IsMapped)))
                                 {
-                                    Panel.SetZIndex(obj, 1);
+                                    Panel.SetZIndex(itemLED, 1);
                                 }
                                 else
                                 {
-                                    Panel.SetZIndex(obj, 0);
+                                    Panel.SetZIndex(itemLED, 0);
                                 }
                             }
                             else
                             {
-                                obj.SetValue(LED.IsSelectedProperty, true);
-                                Panel.SetZIndex(obj, 2);
+                                itemLED.SetValue(LED.IsSelectedProperty, true);
+                                Panel.SetZIndex(itemLED, 2);
                             }
-                            obj.SetValue(LED.IsPartofSelection, true);
+                            itemLED.SetValue(LED.IsPartofSelection, true);
                         }
                     }
                     else
                     {
                         //CTRL is up
-                        obj.SetValue(LED.IsSelectedProperty, true);
+                        itemLED.SetValue(LED.IsSelectedProperty, true);
                         // Without Ctrl, the drag area replaces the selection. Hits are selected
                         // here, and everything else is cleared in the branch below.
-                        Panel.SetZIndex(obj, 2);
+                        Panel.SetZIndex(itemLED, 2);
                     }
                 }
                 else
@@ -835,36 +835,36 @@ namespace Ixtelin.Synapse3.ChromaStudio.Charlotte7
                     if (Keyboard.IsKeyDown(Key.LeftCtrl) == false && Keyboard.IsKeyDown(Key.RightCtrl) == false)
                     {
                         //ctrl up and not part of previous selection
-                        obj.SetValue(LED.IsSelectedProperty, false);
-                        if (Convert.ToBoolean(obj.GetValue(LED.IsMapped)))
+                        itemLED.SetValue(LED.IsSelectedProperty, false);
+                        if (Convert.ToBoolean(itemLED.GetValue(LED.IsMapped)))
                         {
-                            Panel.SetZIndex(obj, 1);
+                            Panel.SetZIndex(itemLED, 1);
                         }
                         else
                         {
-                            Panel.SetZIndex(obj, 0);
+                            Panel.SetZIndex(itemLED, 0);
                         }
                     }
                     else
                     {
                         // With Ctrl held, an LED toggled earlier in this drag but now outside the
                         // area is toggled back to its state before the drag and unmarked.
-                        if (Convert.ToBoolean(obj.GetValue(LED.IsPartofSelection)))
+                        if (Convert.ToBoolean(itemLED.GetValue(LED.IsPartofSelection)))
                         {
-                            obj.SetValue(LED.IsSelectedProperty, !Convert.ToBoolean(obj.GetValue(LED.IsSelectedProperty)));
-                            if (Convert.ToBoolean(obj.GetValue(LED.IsSelectedProperty)))
+                            itemLED.SetValue(LED.IsSelectedProperty, !Convert.ToBoolean(itemLED.GetValue(LED.IsSelectedProperty)));
+                            if (Convert.ToBoolean(itemLED.GetValue(LED.IsSelectedProperty)))
                             {
-                                Panel.SetZIndex(obj, 2);
+                                Panel.SetZIndex(itemLED, 2);
                             }
-                            else if (Convert.ToBoolean(obj.GetValue(LED.IsMapped)))
+                            else if (Convert.ToBoolean(itemLED.GetValue(LED.IsMapped)))
                             {
-                                Panel.SetZIndex(obj, 1);
+                                Panel.SetZIndex(itemLED, 1);
                             }
                             else
                             {
-                                Panel.SetZIndex(obj, 0);
+                                Panel.SetZIndex(itemLED, 0);
                             }
-                            obj.SetValue(LED.IsPartofSelection, false);
+                            itemLED.SetValue(LED.IsPartofSelection, false);
                         }
                     }
                 }
@@ -883,11 +883,11 @@ namespace Ixtelin.Synapse3.ChromaStudio.Charlotte7
             // point-in-rectangle, not area intersection.
             foreach (var objPath in allDeviceLED_LEDProperty)
             {
-                var _left = left + Canvas.GetLeft(objPath);
-                var _top = top + Canvas.GetTop(objPath);
+                var ledLeft = left + Canvas.GetLeft(objPath);
+                var ledTop = top + Canvas.GetTop(objPath);
 
-                var r1 = new Rect(_left, _top, objPath.Width, objPath.Height);
-                if (r1.Contains(selectedPoint))
+                var ledRect = new Rect(ledLeft, ledTop, objPath.Width, objPath.Height);
+                if (ledRect.Contains(selectedPoint))
                 {
                     // The pen sets IsControlPressed to false on the hit LED, leaving that flag
                     // cleared for whatever reads it.
@@ -924,11 +924,11 @@ namespace Ixtelin.Synapse3.ChromaStudio.Charlotte7
 
             foreach (var objPath in allDeviceLED_LEDProperty)
             {
-                var _left = left + Canvas.GetLeft(objPath);
-                var _top = top + Canvas.GetTop(objPath);
+                var ledLeft = left + Canvas.GetLeft(objPath);
+                var ledTop = top + Canvas.GetTop(objPath);
 
-                var r1 = new Rect(_left, _top, objPath.Width, objPath.Height);
-                if (r1.Contains(selectedPoint))
+                var ledRect = new Rect(ledLeft, ledTop, objPath.Width, objPath.Height);
+                if (ledRect.Contains(selectedPoint))
                 {
                     // RemoveSelection keeps the old selection while Ctrl is held, so painting with
                     // Ctrl adds to it.
@@ -961,10 +961,10 @@ namespace Ixtelin.Synapse3.ChromaStudio.Charlotte7
         {
             // Every LED in the cached query is selected and raised; masks and TagNumber -1 paths
             // are not included.
-            foreach (var obj in allDeviceLED_LEDProperty)
+            foreach (var itemLED in allDeviceLED_LEDProperty)
             {
-                obj.SetValue(LED.IsSelectedProperty, true);
-                Panel.SetZIndex(obj, 2);
+                itemLED.SetValue(LED.IsSelectedProperty, true);
+                Panel.SetZIndex(itemLED, 2);
             }
         }
 
@@ -1047,18 +1047,18 @@ namespace Ixtelin.Synapse3.ChromaStudio.Charlotte7
         {
             // The effect is applied to the currently selected LEDs. Each one is marked mapped,
             // given its own effect copy and kept on the selected layer.
-            foreach (var obj in allDeviceLED_LEDProperty)
+            foreach (var objSingleLED in allDeviceLED_LEDProperty)
             {
-                if (Convert.ToBoolean(obj.GetValue(LED.IsSelectedProperty)))
+                if (Convert.ToBoolean(objSingleLED.GetValue(LED.IsSelectedProperty)))
                 {
-                    obj.SetValue(LED.IsMapped, true);
-                    obj.SetValue(LED.CurrentEffect, ChromaUtilities.ChromaUtilities.getDeepCopyProperties(appliedEffect));
+                    objSingleLED.SetValue(LED.IsMapped, true);
+                    objSingleLED.SetValue(LED.CurrentEffect, ChromaUtilities.ChromaUtilities.getDeepCopyProperties(appliedEffect));
                     if (!ChromaSettings.IsPreviewEnabled)
                     {
-                        obj.Fill = effectColor;
+                        objSingleLED.Fill = effectColor;
                     }
-                    obj.Opacity = 0.5;
-                    Panel.SetZIndex(obj, 2);
+                    objSingleLED.Opacity = 0.5;
+                    Panel.SetZIndex(objSingleLED, 2);
                 }
             }
         }
@@ -1330,7 +1330,7 @@ namespace Ixtelin.Synapse3.ChromaStudio.Charlotte7
         /// <returns>Device position structure containing details for position and mounting detail</returns>
         public DevPos GetPositioning()
         {
-            DevPos _objPosition = new DevPos();
+            DevPos currentPos = new DevPos();
             // The control is expected to sit directly on a Canvas. A device inside another
             // device's placement canvas is positioned relative to that device.
             Canvas parentCanvas = this.Parent as Canvas;
@@ -1339,34 +1339,34 @@ namespace Ixtelin.Synapse3.ChromaStudio.Charlotte7
                 UserControl objParent = UtilityFunctions.FindParent<UserControl>(this);
                 // The position is in grid cells of 40 pixels, truncated by integer division. For
                 // example, a parent left of 200 plus a child left of 120 gives 320 / 40 = 8.
-                _objPosition.X = (Convert.ToInt16(Canvas.GetLeft(objParent)) + Convert.ToInt16(Canvas.GetLeft(this))) / 40;
+                currentPos.X = (Convert.ToInt16(Canvas.GetLeft(objParent)) + Convert.ToInt16(Canvas.GetLeft(this))) / 40;
                 // The child is shifted by half the width difference between the outer canvas and
                 // the placement canvas, plus 2 cells. For example, widths 1000 and 600 give (500 −
                 // 300) / 40 + 2 = 7.
-                _objPosition.X += Convert.ToInt16(Convert.ToInt16(((Canvas)parentCanvas.Parent).Width / 2 - Convert.ToInt16(parentCanvas.Width / 2)) / 40) + 2;
-                _objPosition.Y = (Convert.ToInt16(Canvas.GetTop(objParent)) + Convert.ToInt16(Canvas.GetTop(parentCanvas))) / 40;
+                currentPos.X += Convert.ToInt16(Convert.ToInt16(((Canvas)parentCanvas.Parent).Width / 2 - Convert.ToInt16(parentCanvas.Width / 2)) / 40) + 2;
+                currentPos.Y = (Convert.ToInt16(Canvas.GetTop(objParent)) + Convert.ToInt16(Canvas.GetTop(parentCanvas))) / 40;
                 // The same fixed 2-cell offset is added vertically.
-                _objPosition.Y += 2;
+                currentPos.Y += 2;
                 // Z 1 marks a device mounted on another device, and Z 0 marks a top-level one. The
                 // parent's product ID is read from the enclosing user control.
-                _objPosition.Z = 1;
-                _objPosition.Angle = 0;
-                _objPosition.ParentProductID = Convert.ToInt32(objParent.GetValue(LED.ProductId));
+                currentPos.Z = 1;
+                currentPos.Angle = 0;
+                currentPos.ParentProductID = Convert.ToInt32(objParent.GetValue(LED.ProductId));
                 // The location ID is the last character of the placement canvas name parsed as a
                 // number. For example, "cnvChildPlacement_3" gives 3. Only the final digit is
                 // read, so a name ending in "12" yields 2.
-                _objPosition.LocationID = Convert.ToInt32(parentCanvas?.Name.Substring(parentCanvas.Name.Length - 1));
+                currentPos.LocationID = Convert.ToInt32(parentCanvas?.Name.Substring(parentCanvas.Name.Length - 1));
             }
             else
             {
                 // A top-level device maps pixels straight to cells. For example, left 360 gives X
                 // 9.
-                _objPosition.X = Convert.ToInt16(Canvas.GetLeft(this)) / 40;
-                _objPosition.Y = Convert.ToInt16(Canvas.GetTop(this)) / 40;
-                _objPosition.Z = 0;
-                _objPosition.Angle = 0;
+                currentPos.X = Convert.ToInt16(Canvas.GetLeft(this)) / 40;
+                currentPos.Y = Convert.ToInt16(Canvas.GetTop(this)) / 40;
+                currentPos.Z = 0;
+                currentPos.Angle = 0;
             }
-            return _objPosition;
+            return currentPos;
         }
 
         /// <summary>
@@ -1496,15 +1496,15 @@ namespace Ixtelin.Synapse3.ChromaStudio.Charlotte7
             DeviceInfo objDevice = null;
             // Only selected LEDs are captured, with their current effects. Null means nothing was
             // selected.
-            var selectedLED = allDeviceLED_LEDProperty.Where(p => Convert.ToBoolean(p.GetValue(LED.IsSelectedProperty)));
-            if (selectedLED.Count() > 0)
+            var selectedLEDs = allDeviceLED_LEDProperty.Where(p => Convert.ToBoolean(p.GetValue(LED.IsSelectedProperty)));
+            if (selectedLEDs.Count() > 0)
             {
                 objDevice = UtilityFunctions.ConvertToDeviceInfo(device);
-                foreach (var obj in allDeviceLED_LEDProperty.Where(c => Convert.ToBoolean(c.GetValue(LED.IsSelectedProperty))))
+                foreach (var objSingleLED in allDeviceLED_LEDProperty.Where(c => Convert.ToBoolean(c.GetValue(LED.IsSelectedProperty))))
                 {
                     // A direct int cast is used here, so LED.Row and LED.Column must hold boxed
                     // ints for this to succeed.
-                    objDevice.LEDs.Add(new DeviceLED((int)obj.GetValue(LED.Row), (int)obj.GetValue(LED.Column), obj.GetValue(LED.CurrentEffect)));
+                    objDevice.LEDs.Add(new DeviceLED((int)objSingleLED.GetValue(LED.Row), (int)objSingleLED.GetValue(LED.Column), objSingleLED.GetValue(LED.CurrentEffect)));
                 }
             }
             return objDevice;
@@ -1556,17 +1556,17 @@ namespace Ixtelin.Synapse3.ChromaStudio.Charlotte7
             if (selectedLEDs.Count() > 0)
             {
                 objDevice = UtilityFunctions.ConvertToDeviceInfo(device);
-                foreach (Path obj in selectedLEDs)
+                foreach (Path objSingleLED in selectedLEDs)
                 {
                     // Selected LEDs are recorded with the effect being applied. Mapped but
                     // unselected ones keep their existing effect.
-                    if (Convert.ToBoolean(obj.GetValue(LED.IsSelectedProperty)))
+                    if (Convert.ToBoolean(objSingleLED.GetValue(LED.IsSelectedProperty)))
                     {
-                        objDevice.LEDs.Add(new DeviceLED((int)obj.GetValue(LED.Row), (int)obj.GetValue(LED.Column), appliedEffect, Convert.ToBoolean(obj.GetValue(LED.IsSelectedProperty)), Convert.ToBoolean(obj.GetValue(LED.IsMapped))));
+                        objDevice.LEDs.Add(new DeviceLED((int)objSingleLED.GetValue(LED.Row), (int)objSingleLED.GetValue(LED.Column), appliedEffect, Convert.ToBoolean(objSingleLED.GetValue(LED.IsSelectedProperty)), Convert.ToBoolean(objSingleLED.GetValue(LED.IsMapped))));
                     }
                     else
                     {
-                        objDevice.LEDs.Add(new DeviceLED((int)obj.GetValue(LED.Row), (int)obj.GetValue(LED.Column), obj.GetValue(LED.CurrentEffect), Convert.ToBoolean(obj.GetValue(LED.IsSelectedProperty)), Convert.ToBoolean(obj.GetValue(LED.IsMapped))));
+                        objDevice.LEDs.Add(new DeviceLED((int)objSingleLED.GetValue(LED.Row), (int)objSingleLED.GetValue(LED.Column), objSingleLED.GetValue(LED.CurrentEffect), Convert.ToBoolean(objSingleLED.GetValue(LED.IsSelectedProperty)), Convert.ToBoolean(objSingleLED.GetValue(LED.IsMapped))));
                     }
                 }
             }
