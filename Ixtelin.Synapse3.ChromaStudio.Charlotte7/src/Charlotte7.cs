@@ -152,7 +152,7 @@ namespace Ixtelin.Synapse3.ChromaStudio.Charlotte7
 
                 // The canvas is looked up again on every frame, so a layout change on the device
                 // takes effect on the next tick without restarting the loop.
-                GetCanvasBasedOnDevice();
+                SetCanvasBasedOnDevice();
                 foreach (var frame in currentFrame)
                 {
                     // Only real LED paths are painted. Paths with TagNumber -1 are excluded, and
@@ -184,7 +184,7 @@ namespace Ixtelin.Synapse3.ChromaStudio.Charlotte7
         /// Use this method to load a layout based on the device
         /// NOTE: Layout is loaded without any color information.
         /// </summary>
-        private void GetCanvasBasedOnDevice()
+        private void SetCanvasBasedOnDevice()
         {
             // Several layout IDs share one drawn canvas. The ID is reduced to its common parent
             // layout, and the canvas named "Product_Charlotte7_" plus that number is used.
@@ -218,7 +218,7 @@ namespace Ixtelin.Synapse3.ChromaStudio.Charlotte7
         /// <returns>Canvas: If layout exists, the method returns a valid canvas. Else it returns a null instance</returns>
         public Canvas GetCanvasBasedOnLayout(uint layout)
         {
-            // This follows the same reduce-and-fallback rule as GetCanvasBasedOnDevice but does
+            // This follows the same reduce-and-fallback rule as SetCanvasBasedOnDevice but does
             // not change the active canvas or any visibility.
             int parentLayout = TopViewLoader.GetCommonLayout(layout);
             Canvas layoutElement = UtilityFunctions.FindVisualChildren<Canvas>(stkCanvasContainer).Where(p => p.Name == "Product_Charlotte7_" + parentLayout.ToString()).FirstOrDefault();
@@ -1410,7 +1410,7 @@ namespace Ixtelin.Synapse3.ChromaStudio.Charlotte7
             // All layout canvases and legend texts are hidden first, so only the canvas chosen for
             // this device becomes visible.
             RemoveLayout();
-            GetCanvasBasedOnDevice();
+            SetCanvasBasedOnDevice();
             Product_Charlotte7.Visibility = Visibility.Visible;
             // This query is lazy and is re-run on every enumeration, so it follows later changes
             // to the LED flags. It stays null until this method runs, and the selection methods
