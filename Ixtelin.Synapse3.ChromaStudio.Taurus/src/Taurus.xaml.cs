@@ -14,7 +14,6 @@ using System.Windows.Shapes;
 
 using Ixtelin.Synapse3.ChromaStudio.ChromaUtilities;
 using Ixtelin.Synapse3.ChromaStudio.ControlInterface;
-using CUInteract = Ixtelin.Synapse3.ChromaStudio.ControlInterface.ControlInterface;
 
 using Ixtelin.Synapse3.CS.Common;
 using Ixtelin.Synapse3.CustomProperties;
@@ -33,7 +32,7 @@ using Contract.LightingEffectsLib;
 
 namespace Ixtelin.Synapse3.ChromaStudio.Taurus
 {
-    public partial class Taurus : UserControl, CUInteract, IControlInterface2
+    public partial class Taurus : UserControl, ControlInterface.ControlInterface, IControlInterface2
     {
         DeviceInfo device;
         IEnumerable<Path> allDeviceLED_LEDProperty;
@@ -42,9 +41,9 @@ namespace Ixtelin.Synapse3.ChromaStudio.Taurus
         /// This view's source of its preview loop: Loaded cancels the previous one and replaces it,
         /// Unloaded cancels it.
         /// </summary>
-        private CancellationTokenSource _cancellationToken = new CancellationTokenSource();
+        private CancellationTokenSource _cancellationTokenSource = new CancellationTokenSource();
 
-        private readonly LightingsHub _lighitngClient;
+        private readonly LightingsHub _lightingClient;
 
         /// <summary>
         /// Sets up the view for one device. The constructor builds the LED query and subscribes to
@@ -60,7 +59,7 @@ namespace Ixtelin.Synapse3.ChromaStudio.Taurus
             // Get all LED of devices.
             allDeviceLED_LEDProperty = Product_Taurus.Children.OfType<Path>().Where(c => Convert.ToBoolean(c.GetValue(LED.IsLEDProperty)) && Convert.ToInt16(c.GetValue(LED.TagNumber)) != -1);
             
-            _lighitngClient = LightingsHub.Instance();
+            _lightingClient = LightingsHub.Instance();
 
             Loaded += DeviceLoaded;
             Unloaded += DeviceUnloaded;
@@ -72,11 +71,11 @@ namespace Ixtelin.Synapse3.ChromaStudio.Taurus
         /// </summary>
         private void DeviceUnloaded(object sender, RoutedEventArgs e)
         {
-            if (_cancellationToken != null)
+            if (_cancellationTokenSource != null)
             {
-                _cancellationToken.Cancel();
-                _cancellationToken.Dispose();
-                _cancellationToken = null;
+                _cancellationTokenSource.Cancel();
+                _cancellationTokenSource.Dispose();
+                _cancellationTokenSource = null;
             }
         }
 
@@ -86,9 +85,9 @@ namespace Ixtelin.Synapse3.ChromaStudio.Taurus
             {
                 // A fresh source is needed on every load, because Unloaded disposes the previous
                 // one and sets it to null.
-                _cancellationToken?.Cancel();
-                _cancellationToken = new CancellationTokenSource();
-                CancellationToken token = _cancellationToken.Token;
+                _cancellationTokenSource?.Cancel();
+                _cancellationTokenSource = new CancellationTokenSource();
+                CancellationToken token = _cancellationTokenSource.Token;
                 // The background task only hands the work back to the dispatcher. GetFrame then
                 // runs on the UI thread, where it may set Fill on canvas shapes, and it yields at
                 // each await so the UI stays responsive.
@@ -127,7 +126,7 @@ namespace Ixtelin.Synapse3.ChromaStudio.Taurus
                         return;
 
                     // Get frame from server
-                    currentFrame = await _lighitngClient.GetFrame(UtilityFunctions.ConvertDevice(device));
+                    currentFrame = await _lightingClient.GetFrame(UtilityFunctions.ConvertDevice(device));
 
                     // When the server returns nothing, all 40 cells from GetAllLEDs are painted
                     // with the empty color, so the preview clears instead of freezing on the last
@@ -198,9 +197,9 @@ namespace Ixtelin.Synapse3.ChromaStudio.Taurus
                 
                 if (Convert.ToBoolean(c.GetValue(LED.IsLEDProperty)) && !ChromaSettings.IsPreviewEnabled)
                 {
-                    ((Path)Product_Taurus.Children.OfType<Path>()
+                    Product_Taurus.Children.OfType<Path>()
                                            .Where(q => Convert.ToInt32(q.GetValue(LED.TagNumber)) == Convert.ToInt32(c.GetValue(LED.TagNumber)))
-                                           .FirstOrDefault()).Fill = new SolidColorBrush(UtilityFunctions.ConvertStringToColor("#474747"));
+                                           .FirstOrDefault().Fill = new SolidColorBrush(UtilityFunctions.ConvertStringToColor("#474747"));
                 }               
             });
         }
@@ -249,9 +248,9 @@ namespace Ixtelin.Synapse3.ChromaStudio.Taurus
             {
                 // LED coordinates are relative to this control, so the device's own offset is
                 // added to compare them with the selection rectangle.
-                var l = left + Canvas.GetLeft(itemLED);
-                var t = top + Canvas.GetTop(itemLED);
-                var ledRect = new Rect(l, t, itemLED.Width, itemLED.Height);
+                var ledLeft = left + Canvas.GetLeft(itemLED);
+                var ledTop = top + Canvas.GetTop(itemLED);
+                var ledRect = new Rect(ledLeft, ledTop, itemLED.Width, itemLED.Height);
                 // Contains covers a selection rectangle lying entirely inside one LED, such as a
                 // click-sized rectangle.
                 if (selectedArea.IntersectsWith(ledRect) || ledRect.Contains(selectedArea))
@@ -537,9 +536,9 @@ namespace Ixtelin.Synapse3.ChromaStudio.Taurus
 
                     if (Convert.ToBoolean(c.GetValue(LED.IsLEDProperty)) && !ChromaSettings.IsPreviewEnabled)
                     {
-                        ((Path)Product_Taurus.Children.OfType<Path>()
+                        Product_Taurus.Children.OfType<Path>()
                                                .Where(q => Convert.ToInt32(q.GetValue(LED.TagNumber)) == Convert.ToInt32(c.GetValue(LED.TagNumber)))
-                                               .FirstOrDefault()).Fill = new SolidColorBrush(UtilityFunctions.ConvertStringToColor("#474747"));
+                                               .FirstOrDefault().Fill = new SolidColorBrush(UtilityFunctions.ConvertStringToColor("#474747"));
                     }                   
                 }
             });
@@ -556,9 +555,9 @@ namespace Ixtelin.Synapse3.ChromaStudio.Taurus
             Path selectedLED = null;
             foreach (var itemLED in devices)
             {
-                var l = left + Canvas.GetLeft(itemLED);
-                var t = top + Canvas.GetTop(itemLED);
-                var ledRect = new Rect(l, t, itemLED.Width, itemLED.Height);
+                var ledLeft = left + Canvas.GetLeft(itemLED);
+                var ledTop = top + Canvas.GetTop(itemLED);
+                var ledRect = new Rect(ledLeft, ledTop, itemLED.Width, itemLED.Height);
                 if (selectedArea.IntersectsWith(ledRect) || ledRect.Contains(selectedArea))
                 {
                     selectedLED = itemLED;
@@ -772,9 +771,9 @@ namespace Ixtelin.Synapse3.ChromaStudio.Taurus
                     c.SetValue(LED.CurrentEffect, ChromaUtilities.ChromaUtilities.getDeepCopyProperties(effectToBeApplied));
                     if(Convert.ToBoolean(c.GetValue(LED.IsLEDProperty)) && !ChromaSettings.IsPreviewEnabled)
                     {
-                        ((Path)Product_Taurus.Children.OfType<Path>()
+                        Product_Taurus.Children.OfType<Path>()
                                                .Where(q => Convert.ToInt32(q.GetValue(LED.TagNumber)) == Convert.ToInt32(c.GetValue(LED.TagNumber)))
-                                               .FirstOrDefault()).Fill = objBrush;
+                                               .FirstOrDefault().Fill = objBrush;
                     }
                 }
             });
@@ -1033,8 +1032,7 @@ namespace Ixtelin.Synapse3.ChromaStudio.Taurus
 
         public List<Object> GetProperties()
         {
-            var objList = new List<Object>();
-            return objList;
+            return new List<Object>();
         }
 
         #region Methods for Paint tool, Dropper Tool and Selection Tool and Undo/ Redo selection
@@ -1048,9 +1046,9 @@ namespace Ixtelin.Synapse3.ChromaStudio.Taurus
             // Get the Devices from control.           
             foreach (var itemLED in allDeviceLED_LEDProperty)
             {
-                var l = left + Canvas.GetLeft(itemLED);
-                var t = top + Canvas.GetTop(itemLED);
-                var ledRect = new Rect(l, t, itemLED.Width, itemLED.Height);
+                var ledLeft = left + Canvas.GetLeft(itemLED);
+                var ledTop = top + Canvas.GetTop(itemLED);
+                var ledRect = new Rect(ledLeft, ledTop, itemLED.Width, itemLED.Height);
                 if (ledRect.Contains(selectedPoint))
                 {
                     itemLED.SetValue(LED.IsControlPressed, false);
@@ -1083,9 +1081,9 @@ namespace Ixtelin.Synapse3.ChromaStudio.Taurus
             var foundPoint = false;
             foreach (var itemLED in allDeviceLED_LEDProperty)
             {
-                var l = left + Canvas.GetLeft(itemLED);
-                var t = top + Canvas.GetTop(itemLED);
-                var ledRect = new Rect(l, t, itemLED.Width, itemLED.Height);
+                var ledLeft = left + Canvas.GetLeft(itemLED);
+                var ledTop = top + Canvas.GetTop(itemLED);
+                var ledRect = new Rect(ledLeft, ledTop, itemLED.Width, itemLED.Height);
                 if (ledRect.Contains(selectedPoint))
                 {
                     // Clears the previous selection first so only the matching group remains. With
