@@ -31,50 +31,49 @@ namespace Ixtelin.Toolkit.Common
         public static HSV FromRGB(byte r, byte g, byte b)
         {
             // Each channel is scaled to 0..1, so 255 becomes 1 and 128 becomes about 0.502.
-            float num = ((r * 1f) / 255f);
-            float num2 = ((g * 1f) / 255f);
-            float num3 = ((b * 1f) / 255f);
-            float f = Math.Min(num, num2);
-            float num5 = Math.Min(f, num3);
-            f = Math.Max(num, num2);
-            float num6 = Math.Max(f, num3);
-            float num7 = 0f;
+            float red = r / 255f;
+            float green = g / 255f;
+            float blue = b / 255f;
+            float redGreen = Math.Min(red, green);
+            float min = Math.Min(redGreen, blue);
+            redGreen = Math.Max(red, green);
+            float max = Math.Max(redGreen, blue);
+            float hue = 0f;
             // Grey, including black and white, has no hue and gets 0, which also avoids dividing
             // by zero.
-            if (num6 == num5)
+            if (max == min)
             {
-                num7 = 0f;
+                hue = 0f;
             }
-            else if ((num6 == num) && (num2 > num3))
+            else if ((max == red) && (green > blue))
             {
                 // Red is largest and green is above blue, so the hue falls in 0..60; pure yellow
                 // (255,255,0) gives 60.
-                num7 = (((60f * (num2 - num3)) * 1f) / (num6 - num5)) + 0f;
+                hue = (60f * (green - blue)) / (max - min);
             }
-            else if ((num6 == num) && (num2 < num3))
+            else if ((max == red) && (green < blue))
             {
                 // Adding 360 keeps the hue positive; (255,0,128) gives about -30.1 + 360, roughly
                 // 329.9.
-                num7 = (((60f * (num2 - num3)) * 1f) / (num6 - num5)) + 360f;
+                hue = ((60f * (green - blue)) / (max - min)) + 360f;
             }
             else
             {
                 // Red is largest with green equal to blue only when red is strictly largest, so
                 // that case also lands here; its hue stays 0.
-                if (num6 == num2)
+                if (max == green)
                 {
-                    num7 = (((60f * (num3 - num)) * 1f) / (num6 - num5)) + 120f;
+                    hue = ((60f * (blue - red)) / (max - min)) + 120f;
                 }
-                else if (num6 == num3)
+                else if (max == blue)
                 {
-                    num7 = (((60f * (num - num2)) * 1f) / (num6 - num5)) + 240f;
+                    hue = ((60f * (red - green)) / (max - min)) + 240f;
                 }
             }
             // Saturation is the range divided by the maximum; black is caught so the division
             // never sees zero.
-            float num8 = (num6 == 0f) ? 0f : (((num6 - num5) * 1f) / num6);
-            float num9 = num6;
-            return new HSV(num7, num8, num9);
+            float saturation = (max == 0f) ? 0f : ((max - min) / max);
+            return new HSV(hue, saturation, max);
         }
 
         public Color ToRGB()
