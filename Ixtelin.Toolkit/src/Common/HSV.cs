@@ -81,91 +81,91 @@ namespace Ixtelin.Toolkit.Common
             double red;
             double green;
             double blue;
-            double num = this.H;
-            double num2 = this.S;
-            double num3 = this.V;
+            double hue = this.H;
+            double saturation = this.S;
+            double value = this.V;
             // The hue is normalised again here so the sector index below lands in 0..5 for finite
             // input.
-            while (num < 0.0)
+            while (hue < 0.0)
             {
-                num += 360.0;
+                hue += 360.0;
             }
-            while (num >= 360.0)
+            while (hue >= 360.0)
             {
-                num -= 360.0;
+                hue -= 360.0;
             }
-            if (num3 <= 0.0)
+            if (value <= 0.0)
             {
                 red = green = blue = 0.0;
             }
-            else if (num2 <= 0.0)
+            else if (saturation <= 0.0)
             {
-                red = green = blue = num3;
+                red = green = blue = value;
             }
             else
             {
                 // The hue is split into a 60 degree sector and a fraction; 90 gives sector 1 with
                 // fraction 0.5.
-                double num5 = num / 60.0;
-                int num6 = (int)Math.Floor(num5);
-                double num7 = num5 - num6;
-                double num8 = num3 * (1.0 - num2);
-                double num9 = num3 * (1.0 - (num2 * num7));
-                double num10 = num3 * (1.0 - (num2 * (1.0 - num7)));
-                switch (num6)
+                double scaledHue = hue / 60.0;
+                int sector = (int)Math.Floor(scaledHue);
+                double fraction = scaledHue - sector;
+                double min = value * (1.0 - saturation);
+                double falling = value * (1.0 - (saturation * fraction));
+                double rising = value * (1.0 - (saturation * (1.0 - fraction)));
+                switch (sector)
                 {
                     case 0:
-                        red = num3;
-                        green = num10;
-                        blue = num8;
+                        red = value;
+                        green = rising;
+                        blue = min;
                         break;
 
                     case 1:
-                        red = num9;
-                        green = num3;
-                        blue = num8;
+                        red = falling;
+                        green = value;
+                        blue = min;
                         break;
 
                     case 2:
-                        red = num8;
-                        green = num3;
-                        blue = num10;
+                        red = min;
+                        green = value;
+                        blue = rising;
                         break;
 
                     case 3:
-                        red = num8;
-                        green = num9;
-                        blue = num3;
+                        red = min;
+                        green = falling;
+                        blue = value;
                         break;
 
                     case 4:
-                        red = num10;
-                        green = num8;
-                        blue = num3;
+                        red = rising;
+                        green = min;
+                        blue = value;
                         break;
 
                     case 5:
-                        red = num3;
-                        green = num8;
-                        blue = num9;
+                        red = value;
+                        green = min;
+                        blue = falling;
                         break;
 
                     // Sector 6 and sector -1 cover rounding at the 0 and 360 edges and repeat
                     // sectors 0 and 5.
                     case 6:
-                        red = num3;
-                        green = num10;
-                        blue = num8;
+                        red = value;
+                        green = rising;
+                        blue = min;
                         break;
 
                     case -1:
-                        red = num3;
-                        green = num8;
-                        blue = num9;
+                        red = value;
+                        green = min;
+                        blue = falling;
                         break;
 
                     default:
-                        red = green = blue = num3;
+                        red = green = blue = value;
                         break;
                 }
             }
@@ -199,7 +199,7 @@ namespace Ixtelin.Toolkit.Common
                 blue = 255.0;
             }
             // Alpha is always fully opaque.
-            return Color.FromArgb((byte) 0xff, (byte) red, (byte) green, (byte) blue);
+            return Color.FromArgb(0xff, (byte) red, (byte) green, (byte) blue);
         }
 
         public double H
