@@ -123,9 +123,9 @@ namespace Ixtelin.Toolkit.Controls
 
             foreach (var prop in props)
             {
-                var b = BindingOperations.GetBindingExpression(obj, prop);
-                if (b != null)
-                    b.UpdateTarget();
+                var bindingExpression = BindingOperations.GetBindingExpression(obj, prop);
+                if (bindingExpression != null)
+                    bindingExpression.UpdateTarget();
             }
         }
 

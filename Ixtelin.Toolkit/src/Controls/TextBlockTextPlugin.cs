@@ -147,7 +147,7 @@ namespace Ixtelin.Toolkit.Controls
 
                 // The callback fires once per segment in order, appending either literal text or
                 // the parameter value, so inline order matches the format string.
-                TextHelper.AnalyzeFormatString(formatString, (isParam, paramIndex, text1) =>
+                TextHelper.AnalyzeFormatString(formatString, (isParam, paramIndex, segmentText) =>
                 {
 
                     if (isParam)
@@ -156,11 +156,11 @@ namespace Ixtelin.Toolkit.Controls
                         // placeholder branch.
                         if (parameters.Length > paramIndex && parameters[paramIndex] != null)
                         {
-                            object p = parameters[paramIndex];
+                            object paramValue = parameters[paramIndex];
                             Inline paramInline = null;
-                            if (p is Inline)
+                            if (paramValue is Inline)
                             {
-                                paramInline = p as Inline;
+                                paramInline = paramValue as Inline;
                                 // An inline sits in the collection once only, so an index named
                                 // again shows that inline's text in a new run.
                                 if (inlines.Contains(paramInline))
@@ -179,25 +179,25 @@ namespace Ixtelin.Toolkit.Controls
                                 }
                                 else if (paramInline is Run)
                                 {
-                                    BindingExpression paramB = paramInline.GetBindingExpression(Run.TextProperty);
-                                    if (paramB != null && !string.IsNullOrEmpty(paramInline.GetValue(Run.TextProperty) as string))
+                                    BindingExpression paramBindingExpression = paramInline.GetBindingExpression(Run.TextProperty);
+                                    if (paramBindingExpression != null && !string.IsNullOrEmpty(paramInline.GetValue(Run.TextProperty) as string))
                                     {
                                         // Resetting the text before UpdateTarget makes the binding
                                         // write a fresh value, so a parameter Run that was moved
                                         // out of an earlier inline list shows its current bound
                                         // text again.
                                         paramInline.SetCurrentValue(Run.TextProperty, string.Empty);
-                                        paramB.UpdateTarget();
+                                        paramBindingExpression.UpdateTarget();
                                     }
                                 }
                             }
                             else
                             {
-                                string str = (p is string ? p as string : p.ToString());
+                                string paramText = (paramValue is string ? paramValue as string : paramValue.ToString());
                                 paramInline = new Run();
                                 Text.SetIsLanguageChangingListenerEnabled(paramInline, false);
                                 Text.SetIsParameterCalculationEnabled(paramInline, false);
-                                Text.SetText(paramInline, str);
+                                Text.SetText(paramInline, paramText);
                                 inlines.Add(paramInline);
 
                                 Text.Update(paramInline);
@@ -218,7 +218,7 @@ namespace Ixtelin.Toolkit.Controls
                         Run contentInline = new Run();
                         Text.SetIsLanguageChangingListenerEnabled(contentInline, false);
                         Text.SetIsParameterCalculationEnabled(contentInline, false);
-                        Text.SetText(contentInline, text1);
+                        Text.SetText(contentInline, segmentText);
                         inlines.Add(contentInline);
 
                         Text.Update(contentInline);
@@ -289,9 +289,9 @@ namespace Ixtelin.Toolkit.Controls
                 // language yield new values before the text is rebuilt.
                 foreach (var prop in props)
                 {
-                    var b = BindingOperations.GetBindingExpression(_textBlock, prop);
-                    if (b != null)
-                        b.UpdateTarget();
+                    var bindingExpression = BindingOperations.GetBindingExpression(_textBlock, prop);
+                    if (bindingExpression != null)
+                        bindingExpression.UpdateTarget();
                 }
 
 
