@@ -261,8 +261,7 @@ internal class ImageGraphicPlugin {
       assembly = AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(p => p.GetName().Name == assemblyName);
 
       if (assembly != null) {
-	var path = GetAssemblyPath(baseUri, assembly);
-	return path;
+	return GetAssemblyPath(baseUri, assembly);
       }
 
       return null;
@@ -298,9 +297,8 @@ internal class ImageGraphicPlugin {
       // give a usable local directory.
       var assemblyPath = assembly.CodeBase;
       var assemblyUriBuilder = new UriBuilder(assemblyPath);
-      var p1 = Uri.UnescapeDataString(assemblyUriBuilder.Path);
-      var result = System.IO.Path.GetDirectoryName(p1);
-      return result;
+      var localPath = Uri.UnescapeDataString(assemblyUriBuilder.Path);
+      return System.IO.Path.GetDirectoryName(localPath);
     }
 
     /// <summary>

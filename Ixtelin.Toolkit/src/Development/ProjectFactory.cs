@@ -59,8 +59,7 @@ namespace Ixtelin.Toolkit.Development
             {
                 return null;
             }
-            var proj = ProjectFactory.Load(projPath);
-            return proj;
+            return ProjectFactory.Load(projPath);
         }
     }
 }
