@@ -44,11 +44,11 @@ internal class ContentControlIconPlugin : IIconPlugin {
 
   public void Update() {
     _needUpdate = false;
-    var obj = _contentControl;
+    var contentControl = _contentControl;
 
-    var iconID = Icon.GetID(obj);
-    var stroke = Icon.GetStroke(obj) as SolidColorBrush;
-    var fill = Icon.GetFill(obj) as SolidColorBrush;
+    var iconID = Icon.GetID(contentControl);
+    var stroke = Icon.GetStroke(contentControl) as SolidColorBrush;
+    var fill = Icon.GetFill(contentControl) as SolidColorBrush;
 
     Color? strokeColor = null;
     Color? fillColor = null;
@@ -70,7 +70,7 @@ internal class ContentControlIconPlugin : IIconPlugin {
     }
     else {
       // With an unchanged ID the current content is kept while the colours stay the same.
-      icon = obj.Content as ImageSource;
+      icon = contentControl.Content as ImageSource;
     }
 
     // Non-solid brushes count as no colour, and ModifyColor is then given null for that part.
@@ -92,8 +92,8 @@ internal class ContentControlIconPlugin : IIconPlugin {
 
     // Content is only reassigned when the source object changes, which avoids a needless layout
     // pass when nothing changed.
-    if (icon != (obj.Content as ImageSource)) {
-      obj.Content = icon;
+    if (icon != (contentControl.Content as ImageSource)) {
+      contentControl.Content = icon;
     }
   }
 }

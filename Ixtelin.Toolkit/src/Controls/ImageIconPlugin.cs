@@ -40,11 +40,11 @@ internal class ImageIconPlugin : IIconPlugin {
 
   public void Update() {
     _needUpdate = false;
-    var obj = _image;
+    var image = _image;
 
-    var iconID = Icon.GetID(obj);
-    var stroke = Icon.GetStroke(obj) as SolidColorBrush;
-    var fill = Icon.GetFill(obj) as SolidColorBrush;
+    var iconID = Icon.GetID(image);
+    var stroke = Icon.GetStroke(image) as SolidColorBrush;
+    var fill = Icon.GetFill(image) as SolidColorBrush;
 
     Color? strokeColor = null;
     Color? fillColor = null;
@@ -63,7 +63,7 @@ internal class ImageIconPlugin : IIconPlugin {
       icon = _cachedIcon = Icon.GetIcon(iconID);
     }
     else {
-      icon = obj.Source;
+      icon = image.Source;
     }
 
     if (strokeColor != _cachedStrokeColor || fillColor != _cachedFillColor) {
@@ -82,9 +82,9 @@ internal class ImageIconPlugin : IIconPlugin {
       }
     }
 
-    obj.Stretch = Icon.GetStretch(obj);
-    if (icon != obj.Source) {
-      obj.Source = icon;
+    image.Stretch = Icon.GetStretch(image);
+    if (icon != image.Source) {
+      image.Source = icon;
     }
   }
 }
