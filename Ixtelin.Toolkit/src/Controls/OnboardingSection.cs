@@ -240,10 +240,10 @@ namespace Ixtelin.Toolkit.Controls
         /// </summary>
         public void Close()
         {
-            var p = CurrentPage;
-            if (p != null)
+            var currentPage = CurrentPage;
+            if (currentPage != null)
             {
-                p.Close();
+                currentPage.Close();
             }
 
             try
@@ -478,31 +478,31 @@ namespace Ixtelin.Toolkit.Controls
 
             if (e.OldItems != null)
             {
-                foreach (OnboardingPage po in e.OldItems)
+                foreach (OnboardingPage oldPage in e.OldItems)
                 {
-                    RemoveVisualChild(po);
-                    RemoveLogicalChild(po);
+                    RemoveVisualChild(oldPage);
+                    RemoveLogicalChild(oldPage);
                 }
             }
             if (e.NewItems != null)
             {
-                foreach (OnboardingPage pn in e.NewItems)
+                foreach (OnboardingPage newPage in e.NewItems)
                 {
                     // In the designer a page can still have an OnboardingSection as its visual
                     // parent. AddVisualChild throws for a visual that already has a parent, so the
                     // page is detached from that parent first.
                     if (GetIsDesignMode())
                     {
-                        var parent = VisualTreeHelper.GetParent(pn) as OnboardingSection;
+                        var parent = VisualTreeHelper.GetParent(newPage) as OnboardingSection;
                         if (parent != null)
                         {
-                            parent.RemoveVisualChild(pn);
-                            parent.RemoveLogicalChild(pn);
+                            parent.RemoveVisualChild(newPage);
+                            parent.RemoveLogicalChild(newPage);
                         }
                     }
 
-                    AddVisualChild(pn);
-                    AddLogicalChild(pn);
+                    AddVisualChild(newPage);
+                    AddLogicalChild(newPage);
                 }
             }
         }

@@ -391,13 +391,13 @@ namespace Ixtelin.Toolkit.Controls
         /// </summary>
         internal static UIElementPopupPlugin GetOrCreateUIElementPlugin(UIElement obj)
         {
-            UIElementPopupPlugin ret = GetUIElementPlugin(obj);
-            if (ret == null)
+            UIElementPopupPlugin plugin = GetUIElementPlugin(obj);
+            if (plugin == null)
             {
-                ret = new UIElementPopupPlugin(obj);
-                SetUIElementPlugin(obj, ret);
+                plugin = new UIElementPopupPlugin(obj);
+                SetUIElementPlugin(obj, plugin);
             }
-            return ret;
+            return plugin;
         }
 
         internal static UIElementPopupPlugin GetUIElementPlugin(UIElement obj)
