@@ -213,7 +213,7 @@ namespace Ixtelin.Toolkit.Controls
         /// Defaults to true, and a change runs no code here.
         /// </summary>
         public static readonly DependencyProperty IsIsLanguageChangingListenerEnabledProperty =
-            DependencyProperty.RegisterAttached("IsLanguageChangingListenerEnabled", typeof(bool), typeof(Text), new PropertyMetadata(true, IsIsLanguageChangingListenerEnabledChanged));
+            DependencyProperty.RegisterAttached("IsLanguageChangingListenerEnabled", typeof(bool), typeof(Text), new PropertyMetadata(true, IsLanguageChangingListenerEnabledChanged));
 
         public static bool GetIsLanguageChangingListenerEnabled(DependencyObject obj)
         {
@@ -225,7 +225,7 @@ namespace Ixtelin.Toolkit.Controls
             obj.SetValue(IsIsLanguageChangingListenerEnabledProperty, value);
         }
 
-        private static void IsIsLanguageChangingListenerEnabledChanged(DependencyObject obj, DependencyPropertyChangedEventArgs e)
+        private static void IsLanguageChangingListenerEnabledChanged(DependencyObject obj, DependencyPropertyChangedEventArgs e)
         {
         }
 
