@@ -38,14 +38,14 @@ namespace Ixtelin.Toolkit.Converters
                 return value.Equals(parameter) ? Visibility.Visible : Visibility.Hidden;
             }
 
-            object comparer;
+            object comparand;
             if (type.IsEnum)
             {
                 try
                 {
                     // Case-insensitive, so "red" matches an enum member Red. Text that names no
                     // member hides.
-                    comparer = Enum.Parse(type, parameter.ToString(), true);
+                    comparand = Enum.Parse(type, parameter.ToString(), true);
                 }
                 catch
                 {
@@ -58,7 +58,7 @@ namespace Ixtelin.Toolkit.Converters
                 {
                     // For example, the string "3" against the int 3 matches. A failed conversion
                     // counts as not equal.
-                    comparer = System.Convert.ChangeType(parameter, type);
+                    comparand = System.Convert.ChangeType(parameter, type);
                 }
                 catch
                 {
@@ -66,7 +66,7 @@ namespace Ixtelin.Toolkit.Converters
                 }
             }
 
-            return value.Equals(comparer) ? Visibility.Visible : Visibility.Hidden;
+            return value.Equals(comparand) ? Visibility.Visible : Visibility.Hidden;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

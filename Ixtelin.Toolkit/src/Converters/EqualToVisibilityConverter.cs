@@ -37,14 +37,14 @@ namespace Ixtelin.Toolkit.Converters
                 return value.Equals(parameter) ? Visibility.Visible : Visibility.Collapsed;
             }
 
-            object comparer;
+            object comparand;
             if (type.IsEnum)
             {
                 try
                 {
                     // Case-insensitive, so "red" matches an enum member Red. Text that names no
                     // member collapses.
-                    comparer = Enum.Parse(type, parameter.ToString(), true);
+                    comparand = Enum.Parse(type, parameter.ToString(), true);
                 }
                 catch
                 {
@@ -57,7 +57,7 @@ namespace Ixtelin.Toolkit.Converters
                 {
                     // For example, the string "3" against the int 3 matches. A failed conversion
                     // counts as not equal.
-                    comparer = System.Convert.ChangeType(parameter, type);
+                    comparand = System.Convert.ChangeType(parameter, type);
                 }
                 catch
                 {
@@ -65,7 +65,7 @@ namespace Ixtelin.Toolkit.Converters
                 }
             }
 
-            return value.Equals(comparer) ? Visibility.Visible : Visibility.Collapsed;
+            return value.Equals(comparand) ? Visibility.Visible : Visibility.Collapsed;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

@@ -38,14 +38,14 @@ namespace Ixtelin.Toolkit.Converters
                 return value.Equals(parameter) ? Visibility.Hidden : Visibility.Visible;
             }
 
-            object comparer;
+            object comparand;
             if (type.IsEnum)
             {
                 try
                 {
                     // Case-insensitive, so "red" matches an enum member Red. Text that names no
                     // member stays visible.
-                    comparer = Enum.Parse(type, parameter.ToString(), true);
+                    comparand = Enum.Parse(type, parameter.ToString(), true);
                 }
                 catch
                 {
@@ -58,7 +58,7 @@ namespace Ixtelin.Toolkit.Converters
                 {
                     // For example, the string "3" against the int 3 hides. A failed conversion
                     // counts as not equal and shows.
-                    comparer = System.Convert.ChangeType(parameter, type);
+                    comparand = System.Convert.ChangeType(parameter, type);
                 }
                 catch
                 {
@@ -66,7 +66,7 @@ namespace Ixtelin.Toolkit.Converters
                 }
             }
 
-            return value.Equals(comparer) ? Visibility.Hidden : Visibility.Visible;
+            return value.Equals(comparand) ? Visibility.Hidden : Visibility.Visible;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
