@@ -31,50 +31,49 @@ namespace Ixtelin.Toolkit.Common
         public static HSV FromRGB(byte r, byte g, byte b)
         {
             // Each channel is scaled to 0..1, so 255 becomes 1 and 128 becomes about 0.502.
-            float num = ((r * 1f) / 255f);
-            float num2 = ((g * 1f) / 255f);
-            float num3 = ((b * 1f) / 255f);
-            float f = Math.Min(num, num2);
-            float num5 = Math.Min(f, num3);
-            f = Math.Max(num, num2);
-            float num6 = Math.Max(f, num3);
-            float num7 = 0f;
+            float red = r / 255f;
+            float green = g / 255f;
+            float blue = b / 255f;
+            float redGreen = Math.Min(red, green);
+            float min = Math.Min(redGreen, blue);
+            redGreen = Math.Max(red, green);
+            float max = Math.Max(redGreen, blue);
+            float hue = 0f;
             // Grey, including black and white, has no hue and gets 0, which also avoids dividing
             // by zero.
-            if (num6 == num5)
+            if (max == min)
             {
-                num7 = 0f;
+                hue = 0f;
             }
-            else if ((num6 == num) && (num2 > num3))
+            else if ((max == red) && (green > blue))
             {
                 // Red is largest and green is above blue, so the hue falls in 0..60; pure yellow
                 // (255,255,0) gives 60.
-                num7 = (((60f * (num2 - num3)) * 1f) / (num6 - num5)) + 0f;
+                hue = (60f * (green - blue)) / (max - min);
             }
-            else if ((num6 == num) && (num2 < num3))
+            else if ((max == red) && (green < blue))
             {
                 // Adding 360 keeps the hue positive; (255,0,128) gives about -30.1 + 360, roughly
                 // 329.9.
-                num7 = (((60f * (num2 - num3)) * 1f) / (num6 - num5)) + 360f;
+                hue = ((60f * (green - blue)) / (max - min)) + 360f;
             }
             else
             {
                 // Red is largest with green equal to blue only when red is strictly largest, so
                 // that case also lands here; its hue stays 0.
-                if (num6 == num2)
+                if (max == green)
                 {
-                    num7 = (((60f * (num3 - num)) * 1f) / (num6 - num5)) + 120f;
+                    hue = ((60f * (blue - red)) / (max - min)) + 120f;
                 }
-                else if (num6 == num3)
+                else if (max == blue)
                 {
-                    num7 = (((60f * (num - num2)) * 1f) / (num6 - num5)) + 240f;
+                    hue = ((60f * (red - green)) / (max - min)) + 240f;
                 }
             }
             // Saturation is the range divided by the maximum; black is caught so the division
             // never sees zero.
-            float num8 = (num6 == 0f) ? 0f : (((num6 - num5) * 1f) / num6);
-            float num9 = num6;
-            return new HSV(num7, num8, num9);
+            float saturation = (max == 0f) ? 0f : ((max - min) / max);
+            return new HSV(hue, saturation, max);
         }
 
         public Color ToRGB()
@@ -82,91 +81,91 @@ namespace Ixtelin.Toolkit.Common
             double red;
             double green;
             double blue;
-            double num = this.H;
-            double num2 = this.S;
-            double num3 = this.V;
+            double hue = this.H;
+            double saturation = this.S;
+            double value = this.V;
             // The hue is normalised again here so the sector index below lands in 0..5 for finite
             // input.
-            while (num < 0.0)
+            while (hue < 0.0)
             {
-                num += 360.0;
+                hue += 360.0;
             }
-            while (num >= 360.0)
+            while (hue >= 360.0)
             {
-                num -= 360.0;
+                hue -= 360.0;
             }
-            if (num3 <= 0.0)
+            if (value <= 0.0)
             {
                 red = green = blue = 0.0;
             }
-            else if (num2 <= 0.0)
+            else if (saturation <= 0.0)
             {
-                red = green = blue = num3;
+                red = green = blue = value;
             }
             else
             {
                 // The hue is split into a 60 degree sector and a fraction; 90 gives sector 1 with
                 // fraction 0.5.
-                double num5 = num / 60.0;
-                int num6 = (int)Math.Floor(num5);
-                double num7 = num5 - num6;
-                double num8 = num3 * (1.0 - num2);
-                double num9 = num3 * (1.0 - (num2 * num7));
-                double num10 = num3 * (1.0 - (num2 * (1.0 - num7)));
-                switch (num6)
+                double scaledHue = hue / 60.0;
+                int sector = (int)Math.Floor(scaledHue);
+                double fraction = scaledHue - sector;
+                double min = value * (1.0 - saturation);
+                double falling = value * (1.0 - (saturation * fraction));
+                double rising = value * (1.0 - (saturation * (1.0 - fraction)));
+                switch (sector)
                 {
                     case 0:
-                        red = num3;
-                        green = num10;
-                        blue = num8;
+                        red = value;
+                        green = rising;
+                        blue = min;
                         break;
 
                     case 1:
-                        red = num9;
-                        green = num3;
-                        blue = num8;
+                        red = falling;
+                        green = value;
+                        blue = min;
                         break;
 
                     case 2:
-                        red = num8;
-                        green = num3;
-                        blue = num10;
+                        red = min;
+                        green = value;
+                        blue = rising;
                         break;
 
                     case 3:
-                        red = num8;
-                        green = num9;
-                        blue = num3;
+                        red = min;
+                        green = falling;
+                        blue = value;
                         break;
 
                     case 4:
-                        red = num10;
-                        green = num8;
-                        blue = num3;
+                        red = rising;
+                        green = min;
+                        blue = value;
                         break;
 
                     case 5:
-                        red = num3;
-                        green = num8;
-                        blue = num9;
+                        red = value;
+                        green = min;
+                        blue = falling;
                         break;
 
                     // Sector 6 and sector -1 cover rounding at the 0 and 360 edges and repeat
                     // sectors 0 and 5.
                     case 6:
-                        red = num3;
-                        green = num10;
-                        blue = num8;
+                        red = value;
+                        green = rising;
+                        blue = min;
                         break;
 
                     case -1:
-                        red = num3;
-                        green = num8;
-                        blue = num9;
+                        red = value;
+                        green = min;
+                        blue = falling;
                         break;
 
                     default:
-                        red = green = blue = num3;
+                        red = green = blue = value;
                         break;
                 }
             }
@@ -200,7 +199,7 @@ namespace Ixtelin.Toolkit.Common
                 blue = 255.0;
             }
             // Alpha is always fully opaque.
-            return Color.FromArgb((byte) 0xff, (byte) red, (byte) green, (byte) blue);
+            return Color.FromArgb(0xff, (byte) red, (byte) green, (byte) blue);
         }
 
         public double H
