@@ -73,25 +73,25 @@ namespace Ixtelin.WelmeVia
         private string ConvertValue(double valueLeft, double valueTotal, int precision)
         {
             var suffixId = 0;
-            var pp = valueTotal;
+            var total = valueTotal;
             // Strictly greater, so exactly 1024 stays "1024 B"; there is no bound past TB, so a
             // total over 1024 TB runs off the suffix list.
-            while (pp > Thousand)
+            while (total > Thousand)
             {
-                pp /= Thousand;
+                total /= Thousand;
                 suffixId++;
             }
 
-            var l = valueLeft;
+            var left = valueLeft;
             // The left value is divided as many times as the total so both share one unit, even
             // when it would read better in a smaller one.
             for (var i = 0; i < suffixId; i++)
             {
-                l /= Thousand;
+                left /= Thousand;
             }
 
             // The format uses the current culture, not the converter's culture argument.
-            return $"{l.ToString($"F{precision}")}/{pp.ToString($"F{precision}")} {suffixList[suffixId]}";
+            return $"{left.ToString($"F{precision}")}/{total.ToString($"F{precision}")} {suffixList[suffixId]}";
         }
     }
 }

@@ -66,16 +66,16 @@ namespace Ixtelin.WelmeVia
         private string ConvertValue(double value, int precision)
         {
             int suffixId = 0;
-            double l = value;
+            double scaled = value;
             // Strictly greater, so 1024 shows as "1024 B"; values of 1024 TB or more run off the
             // five-entry suffix list.
-            while (l > Thousand)
+            while (scaled > Thousand)
             {
-                l /= Thousand;
+                scaled /= Thousand;
                 suffixId++;
             }
             // Formatted with the current culture rather than the converter's culture argument.
-            return $"{l.ToString($"F{precision}")} {suffixList[suffixId]}";
+            return $"{scaled.ToString($"F{precision}")} {suffixList[suffixId]}";
         }
     }
 }
