@@ -87,22 +87,22 @@ namespace Ixtelin.WelmeVia
         /// Find a parent of DependecyObject.
         /// By Example if we have a DataTemplate and from a visal child in it we want to find the Parent DataGrid.
         /// </summary>
-        /// <param name="parent">The child object to start search From</param>
+        /// <param name="child">The child object to start search From</param>
         /// <param name="name">The Name of the Parent object</param>
         /// <returns>The parent object if found or null if not.</returns>
-        public static DependencyObject FindParent(DependencyObject parent, string name)
+        public static DependencyObject FindParent(DependencyObject child, string name)
         {
             // The start object is checked before its ancestors, and the search stops at the visual
             // root.
-            if (parent == null || String.IsNullOrEmpty(name))
+            if (child == null || String.IsNullOrEmpty(name))
                 return null;
 
             // a) This is already the object
-            if ((parent is FrameworkElement) && ((parent as FrameworkElement).Name == name))
-                return parent;
+            if ((child is FrameworkElement) && ((child as FrameworkElement).Name == name))
+                return child;
 
             // b) return this recursivly
-            return FindParent(VisualTreeHelper.GetParent(parent), name);
+            return FindParent(VisualTreeHelper.GetParent(child), name);
         }
 
         /// <summary>
@@ -110,19 +110,19 @@ namespace Ixtelin.WelmeVia
         /// By Example if we have a DataTemplate and from a visal child in it we want to find the Parent DataGrid.
         /// </summary>
         /// <typeparam name="T">The Type of object to find.</typeparam>
-        /// <param name="parent">The child Object to start search from</param>
+        /// <param name="child">The child Object to start search from</param>
         /// <returns>The parent object if found, null if not.</returns>
-        public static T FindParent<T>(DependencyObject parent) where T : DependencyObject
+        public static T FindParent<T>(DependencyObject child) where T : DependencyObject
         {
-            if (parent == null)
+            if (child == null)
                 return null;
 
             // a) return if this is already a parent
-            if (parent is T)
-                return parent as T;
+            if (child is T)
+                return child as T;
 
             // b) return this recursivly
-            return FindParent<T>(VisualTreeHelper.GetParent(parent));
+            return FindParent<T>(VisualTreeHelper.GetParent(child));
         }
     }
 }
