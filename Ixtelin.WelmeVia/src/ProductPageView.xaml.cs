@@ -333,20 +333,20 @@ namespace Ixtelin.WelmeVia
 
             // Visibilities are read here before the priority pass below changes them. Items
             // without a generated container are ignored.
-            bool hasNoVisibleItem = false;
+            bool hasCollapsedItem = false;
             foreach (object item in ListBoxModules.Items)
             {
                 ISoftwareModuleViewModel svm = item as ISoftwareModuleViewModel;
                 ListBoxItem lbi = ListBoxModules.ItemContainerGenerator.ContainerFromItem(svm) as ListBoxItem;
                 if (lbi != null && lbi.Visibility == Visibility.Collapsed)
                 {
-                    hasNoVisibleItem = true;
+                    hasCollapsedItem = true;
                     break;
                 }
             }
 
             SetPriorityAppsVisibility(false);
-            if (hasNoVisibleItem)
+            if (hasCollapsedItem)
             {
                 ctlInstallModuleShowAll2.IsExpanded = false;
             }
@@ -399,39 +399,39 @@ namespace Ixtelin.WelmeVia
             // module is selected. The control is enabled only when at least one module is
             // unselected. It is marked expanded exactly when no item is collapsed.
             ctlInstallModuleShowAll2.IsEnabled = false;
-            bool allModulesByDefault = false;
+            bool anyModuleUnselected = false;
 
             foreach (object item in ListBoxModules.Items)
             {
                 ISoftwareModuleViewModel svm = item as ISoftwareModuleViewModel;
                 if (!svm.IsSelected)
                 {
-                    allModulesByDefault = true;
+                    anyModuleUnselected = true;
                     break;
                 }
             }
 
-            bool allModulesVisible = false;
+            bool anyModuleCollapsed = false;
             foreach (object item in ListBoxModules.Items)
             {
                 ISoftwareModuleViewModel svm = item as ISoftwareModuleViewModel;
                 ListBoxItem lbi = ListBoxModules.ItemContainerGenerator.ContainerFromItem(svm) as ListBoxItem;
                 if (lbi != null && lbi.Visibility == Visibility.Collapsed)
                 {
-                    allModulesVisible = true;
+                    anyModuleCollapsed = true;
                     break;
                 }
             }
 
-            if (!allModulesVisible && !allModulesByDefault)
+            if (!anyModuleCollapsed && !anyModuleUnselected)
             {
                 ctlInstallModuleShowAll2.Text = Strings.ShowLessApps;
             }
-            else if (!allModulesVisible && allModulesByDefault)
+            else if (!anyModuleCollapsed && anyModuleUnselected)
             {
                 ctlInstallModuleShowAll2.Text = Strings.ShowAllApps;
             }
-            else if (allModulesVisible)
+            else if (anyModuleCollapsed)
             {
                 ctlInstallModuleShowAll2.Text = Strings.ShowAllApps;
             }
@@ -440,7 +440,7 @@ namespace Ixtelin.WelmeVia
                 ctlInstallModuleShowAll2.Text = Strings.ShowAllApps;
             }
 
-            if (allModulesByDefault == false)
+            if (anyModuleUnselected == false)
             {
                 ctlInstallModuleShowAll2.IsEnabled = false;
             }
@@ -449,7 +449,7 @@ namespace Ixtelin.WelmeVia
                 ctlInstallModuleShowAll2.IsEnabled = true;
             }
 
-            if (allModulesVisible)
+            if (anyModuleCollapsed)
             {
                 ctlInstallModuleShowAll2.IsExpanded = false;
             }

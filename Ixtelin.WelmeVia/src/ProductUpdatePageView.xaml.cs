@@ -211,26 +211,25 @@ namespace Ixtelin.WelmeVia
         public void SetShowAllStatus()
         {
             ctlInstallModuleShowAll2.IsEnabled = false;
-            bool selectedCheck = false;
-            // selectedCheck becomes true when at least one module is unselected, not when one is
-            // selected.
+            bool anyModuleUnselected = false;
+            // anyModuleUnselected becomes true when at least one module is unselected.
             foreach (ISoftwareModuleViewModel module in ListBoxModules.Items)
             {
                 if (!module.IsSelected)
                 {
-                    selectedCheck = true;
+                    anyModuleUnselected = true;
                     break;
                 }
             }
 
-            bool collapsedCheck = false;
-            // collapsedCheck becomes true when at least one item is currently hidden.
+            bool anyModuleCollapsed = false;
+            // anyModuleCollapsed becomes true when at least one item is currently hidden.
             foreach (ISoftwareModuleViewModel module in ListBoxModules.Items)
             {
                 ListBoxItem item = ListBoxModules.ItemContainerGenerator.ContainerFromItem(module) as ListBoxItem;                
                 if (item != null && item.Visibility == Visibility.Collapsed)
                 {
-                    collapsedCheck = true;
+                    anyModuleCollapsed = true;
                     break;
                 }
             }
@@ -238,15 +237,15 @@ namespace Ixtelin.WelmeVia
             // The text reads ShowLessApps only when nothing is hidden and every module is
             // selected. An empty list lands here too: text ShowLessApps, toggle disabled and
             // expanded.
-            if (!collapsedCheck && !selectedCheck)
+            if (!anyModuleCollapsed && !anyModuleUnselected)
             {
                 ctlInstallModuleShowAll2.Text = Ixtelin.WelmeVia.Resources.Strings.ShowLessApps;
             }
-            else if (!collapsedCheck && selectedCheck)
+            else if (!anyModuleCollapsed && anyModuleUnselected)
             {
                 ctlInstallModuleShowAll2.Text = Ixtelin.WelmeVia.Resources.Strings.ShowAllApps;
             }
-            else if (collapsedCheck)
+            else if (anyModuleCollapsed)
             {
                 ctlInstallModuleShowAll2.Text = Ixtelin.WelmeVia.Resources.Strings.ShowAllApps;
             }
@@ -256,7 +255,7 @@ namespace Ixtelin.WelmeVia
             }
 
             // The toggle is enabled only while some module is unselected.
-            if (!selectedCheck)
+            if (!anyModuleUnselected)
             {
                 ctlInstallModuleShowAll2.IsEnabled = false;
             }
@@ -265,7 +264,7 @@ namespace Ixtelin.WelmeVia
                 ctlInstallModuleShowAll2.IsEnabled = true;
             }
 
-            if (collapsedCheck)
+            if (anyModuleCollapsed)
             {
                 ctlInstallModuleShowAll2.IsExpanded = false;
             }
@@ -295,17 +294,17 @@ namespace Ixtelin.WelmeVia
             isExpanded = showAll;
 
             // count of primary module
-            var selectedCount = 0;
+            var primaryModuleCount = 0;
             // Counts visible primary modules. The threshold of 3 below decides whether anything is
             // folded at all.
             foreach (ISoftwareModuleViewModel module in ListBoxModules.Items)
             {
                 if (!module.SoftwareModule.IsHiddenModule && module.SoftwareModule.IsPrimaryModule)
-                    selectedCount += 1;
+                    primaryModuleCount += 1;
             }
 
-            HashSet<string> preSelectModels = PreselectModules;
-            bool result = false;
+            HashSet<string> preselectedModules = PreselectModules;
+            bool found = false;
             foreach (ISoftwareModuleViewModel module in ListBoxModules.Items)
             {
                 // These module IDs are always shown, whatever the mode or selection.
@@ -325,17 +324,17 @@ namespace Ixtelin.WelmeVia
                         break;
 
                     default:
-                        // When PreselectModules is null, result stays false for every module.
-                        if (preSelectModels != null)
+                        // When PreselectModules is null, found stays false for every module.
+                        if (preselectedModules != null)
                         {
-                            result = preSelectModels.Contains(module.ModuleId);
+                            found = preselectedModules.Contains(module.ModuleId);
                         }
 
                         // An item stays visible when showing all, when selected, when preselected,
                         // or when there are at most 3 primary modules. Example: with 3 primary
                         // modules every item shows and the toggle is hidden. With 4, unselected,
                         // non-preselected items outside the fixed IDs collapse.
-                        if (showAll || module.IsSelected || result || selectedCount <= 3)
+                        if (showAll || module.IsSelected || found || primaryModuleCount <= 3)
                         {
                             item = ListBoxModules.ItemContainerGenerator.ContainerFromItem(module) as ListBoxItem;
                             // A null container has not been generated yet, and the StatusChanged
@@ -359,7 +358,7 @@ namespace Ixtelin.WelmeVia
             }
 
             
-            if (selectedCount > 3)
+            if (primaryModuleCount > 3)
             {
                 ctlInstallModuleShowAll2.Visibility = Visibility.Visible;
             }else
