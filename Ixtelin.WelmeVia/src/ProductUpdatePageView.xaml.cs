@@ -28,8 +28,8 @@ namespace Ixtelin.WelmeVia
             DataContext = vm;
             ViewModel = vm;
             vm.ErrorMessagePromptRequest.Raised += ErrorMessagePromptRequestOnRaised;
-            this.Loaded += ProductPageView_Loaded;
-            ((ProductUpdatePageViewModel)ViewModel).SelectionChanged += ProductPageView_SelectionChanged;
+            this.Loaded += ProductUpdatePageView_Loaded;
+            ((ProductUpdatePageViewModel)ViewModel).SelectionChanged += ProductUpdatePageView_SelectionChanged;
 
             PreselectModules = ((ProductUpdatePageViewModel)ViewModel).PreselectModules;
 
@@ -60,7 +60,7 @@ namespace Ixtelin.WelmeVia
         /// <summary>
         /// Call back for the Loaded event
         /// </summary>
-        private void ProductPageView_Loaded(object sender, RoutedEventArgs e)
+        private void ProductUpdatePageView_Loaded(object sender, RoutedEventArgs e)
         {
             // Visibilities must be set first, because SetShowAllStatus reads each container's
             // Visibility to pick the toggle text and expanded state.
@@ -277,7 +277,7 @@ namespace Ixtelin.WelmeVia
         /// <summary>
         /// Call when the selection is changed
         /// </summary>
-        private void ProductPageView_SelectionChanged(object sender, List<ISoftwareModuleViewModel> e)
+        private void ProductUpdatePageView_SelectionChanged(object sender, List<ISoftwareModuleViewModel> e)
         {
             if (!this.ctlInstallModuleShowAll2.IsExpanded)
             {
