@@ -153,10 +153,10 @@ namespace Ixtelin.WelmeVia
         /// </summary>
         private void ScrollViewer_PreviewMouseWheel(object sender, MouseWheelEventArgs e)
         {
-            ScrollViewer scv = (ScrollViewer)sender;
+            ScrollViewer scrollViewer = (ScrollViewer)sender;
             // Wheel up gives a positive Delta, so the view scrolls up by Delta units per notch,
             // commonly 120. Marking it handled stops the inner ListBox from taking the wheel.
-            scv.ScrollToVerticalOffset(scv.VerticalOffset - e.Delta);
+            scrollViewer.ScrollToVerticalOffset(scrollViewer.VerticalOffset - e.Delta);
             e.Handled = true;
         }
 

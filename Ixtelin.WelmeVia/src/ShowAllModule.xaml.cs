@@ -33,17 +33,17 @@ namespace Ixtelin.WelmeVia {
             set {
                 _IsExpanded = value;
 
-                string t;
+                string label;
                 if (_IsExpanded == true) {
-                    t = _Text1;
+                    label = _Text1;
                 }
                 else
-                    t = _Text;
+                    label = _Text;
 
                 // A null or empty label leaves the previous text showing, so the state flips even
                 // when no text is set for it.
-                if ( !string.IsNullOrEmpty( t ) )
-                    ControlText.Text = t;
+                if ( !string.IsNullOrEmpty( label ) )
+                    ControlText.Text = label;
             }
         }
 

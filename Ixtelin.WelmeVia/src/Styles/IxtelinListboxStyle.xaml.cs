@@ -12,11 +12,11 @@ namespace Ixtelin.WelmeVia
         /// </summary>
         private void OnOptionalSoftwareModuleListboxMouseLeave(object sender, MouseEventArgs e)
         {
-            var sListbox = sender as ListBox;
-            if (sListbox != null)
+            var listBox = sender as ListBox;
+            if (listBox != null)
             {
                 // Walks up from the inner list box, so this finds the list box item that hosts it.
-                var lbItem = FindVisualTreeObject.FindParent<ListBoxItem>(sListbox);
+                var lbItem = FindVisualTreeObject.FindParent<ListBoxItem>(listBox);
                 if (lbItem != null)
                 {
                     if (lbItem.IsMouseOver)

@@ -55,9 +55,9 @@ namespace Ixtelin.WelmeVia.Views
 
 		private void ScrollViewer_PreviewMouseWheel(object sender, MouseWheelEventArgs e)
 		{
-			var scrollers = (ScrollViewer)sender;
+			var scrollViewer = (ScrollViewer)sender;
 			// inverse the delta and then apply to the vertical change of the scroll viewer
-			scrollers.ScrollToVerticalOffset(scrollers.VerticalOffset - e.Delta);
+			scrollViewer.ScrollToVerticalOffset(scrollViewer.VerticalOffset - e.Delta);
 			// Marks the wheel event handled so the default scrolling does not also run; one wheel
 			// notch (Delta 120) moves the offset 120 units.
 			e.Handled = true;
