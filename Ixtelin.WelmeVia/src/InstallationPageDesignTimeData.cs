@@ -150,34 +150,34 @@ namespace Ixtelin.WelmeVia
             DesignTimeDownloadItem designTimeDownloadItem = new DesignTimeDownloadItem()
             {
                 DownloadBytesPerSecond = 1234.56,
-                FileSizeBytes = (long)11223344,
-                TotalBytesDownloaded = (long)123456
+                FileSizeBytes = 11223344,
+                TotalBytesDownloaded = 123456
             };
             // TotalBytesDownloaded is larger than FileSizeBytes here (612342256 against
             // 122334224), which shows how the view renders progress above 100 percent.
             DesignTimeDownloadItem designTimeDownloadItem1 = new DesignTimeDownloadItem()
             {
                 DownloadBytesPerSecond = 6456463.56,
-                FileSizeBytes = (long)122334224,
-                TotalBytesDownloaded = (long)612342256
+                FileSizeBytes = 122334224,
+                TotalBytesDownloaded = 612342256
             };
             DesignTimeDownloadItem designTimeDownloadItem2 = new DesignTimeDownloadItem()
             {
                 DownloadBytesPerSecond = 6456463.56,
-                FileSizeBytes = (long)122334224,
-                TotalBytesDownloaded = (long)12342256
+                FileSizeBytes = 122334224,
+                TotalBytesDownloaded = 12342256
             };
             DesignTimeDownloadItem designTimeDownloadItem3 = new DesignTimeDownloadItem()
             {
                 DownloadBytesPerSecond = 1234.56,
-                FileSizeBytes = (long)11223344,
-                TotalBytesDownloaded = (long)6123456
+                FileSizeBytes = 11223344,
+                TotalBytesDownloaded = 6123456
             };
             DesignTimeDownloadItem designTimeDownloadItem4 = new DesignTimeDownloadItem()
             {
                 DownloadBytesPerSecond = 1234.56,
-                FileSizeBytes = (long)11223344,
-                TotalBytesDownloaded = (long)6123456
+                FileSizeBytes = 11223344,
+                TotalBytesDownloaded = 6123456
             };
             IInstallItem designTimeInstallItem = new DesignTimeInstallItem();
             IInstallItem designTimeInstallItem1 = new DesignTimeInstallItem();

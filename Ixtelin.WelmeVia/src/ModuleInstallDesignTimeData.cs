@@ -44,8 +44,8 @@ namespace Ixtelin.WelmeVia
             DesignTimeDownloadItem designTimeDownloadItem = new DesignTimeDownloadItem()
             {
                 DownloadBytesPerSecond = 1234.56,
-                FileSizeBytes = (long)11223344,
-                TotalBytesDownloaded = (long)5234560,
+                FileSizeBytes = 11223344,
+                TotalBytesDownloaded = 5234560,
                 DownloadProgress = 50.123
             };
             this.DownloadItem = designTimeDownloadItem;

@@ -93,7 +93,7 @@ namespace Ixtelin.WelmeVia
                 IconUrl = "IconComms",
                 MarketingImage = "http://assets.softwarehub.example/eeimages/categories/14594/ixtelin-gaming-softwares-category-comms-usp.png",
                 MarketingUrl = "http://www.softwarehub.example/comms",
-                SizeBytes = (long)12345677,
+                SizeBytes = 12345677,
                 Version = "1.2.3.4"
             };
             ISoftwareModule softwareModule1 = new SoftwareModuleWeb()
@@ -104,7 +104,7 @@ namespace Ixtelin.WelmeVia
                 IconUrl = "IconCortex",
                 MarketingImage = "http://assets.softwarehub.example/eeimages/categories/14594/ixtelin-gaming-softwares-category-gamebooster-usp.png",
                 MarketingUrl = "http://www.softwarehub.example/cortex",
-                SizeBytes = (long)254353644,
+                SizeBytes = 254353644,
                 Version = "2.3.4.5"
             };
             // Each view model receives the shared SoftwareModules collection, which is still empty
@@ -147,8 +147,8 @@ namespace Ixtelin.WelmeVia
             this.AllowInstallation = false;
             // 500000000 bytes required against 400000000 available, a 100000000-byte shortfall,
             // which drives the not-enough-space display.
-            this.RequiredSpace = (long)500000000;
-            this.AvailableSpace = (long)400000000;
+            this.RequiredSpace = 500000000;
+            this.AvailableSpace = 400000000;
             this.DownloadLinkText = Resources.Strings.ResourceManager.GetString("IxtelinSoftwareUrl");
         }
 
