@@ -33,7 +33,7 @@ namespace Ixtelin.WelmeVia
             {
                 // The text is used as the format string with no arguments, so a brace in
                 // DownloadLinkText makes string.Format throw FormatException.
-                return string.Format("http://www." + this.DownloadLinkText, Array.Empty<object>());
+                return string.Format("http://www." + this.DownloadLinkText);
             }
         }
 

@@ -32,7 +32,7 @@ namespace Ixtelin.WelmeVia
         {
             get
             {
-                return string.Format("http://www." + this.DownloadLinkText, Array.Empty<object>());
+                return string.Format("http://www." + this.DownloadLinkText);
             }
         }
 
