@@ -111,7 +111,7 @@ namespace Ixtelin.WelmeVia
         {
             // Depends on the module with ModuleId "hidden" declared below, so the list holds a
             // dependency on a module the view hides.
-            ISoftwareModule softwareModule = new SoftwareModuleWeb()
+            ISoftwareModule commsModule = new SoftwareModuleWeb()
             {
                 DisplayName = "IXTELIN COMMS WITH A REALLY LONG NAME",
                 IconUrl = "IconComms",
@@ -121,25 +121,25 @@ namespace Ixtelin.WelmeVia
                     "hidden"
                 })
             };
-            ISoftwareModule softwareModule1 = new SoftwareModuleWeb()
+            ISoftwareModule cortexModule = new SoftwareModuleWeb()
             {
                 DisplayName = "IXTELIN CORTEX",
                 IconUrl = "IconCortex",
                 MarketingUrl = "http://www.softwarehub.example/cortex"
             };
-            ISoftwareModule softwareModule2 = new SoftwareModuleWeb()
+            ISoftwareModule synapseModule = new SoftwareModuleWeb()
             {
                 DisplayName = "IXTELIN SYNAPSE",
                 IconUrl = "IconSynapse",
                 MarketingUrl = "http://www.softwarehub.example/synapse"
             };
-            ISoftwareModule softwareModule3 = new SoftwareModuleWeb()
+            ISoftwareModule surroundModule = new SoftwareModuleWeb()
             {
                 DisplayName = "IXTELIN SURROUND",
                 IconUrl = "IconSurround",
                 MarketingUrl = "http://www.softwarehub.example/surround"
             };
-            ISoftwareModule softwareModule4 = new SoftwareModuleWeb()
+            ISoftwareModule hiddenModule = new SoftwareModuleWeb()
             {
                 DisplayName = "HIDDEN",
                 IconUrl = "IconSurround",
@@ -147,7 +147,7 @@ namespace Ixtelin.WelmeVia
                 IsHiddenModule = true,
                 ModuleId = "hidden"
             };
-            DesignTimeDownloadItem designTimeDownloadItem = new DesignTimeDownloadItem()
+            DesignTimeDownloadItem commsDownloadItem = new DesignTimeDownloadItem()
             {
                 DownloadBytesPerSecond = 1234.56,
                 FileSizeBytes = 11223344,
@@ -155,75 +155,75 @@ namespace Ixtelin.WelmeVia
             };
             // TotalBytesDownloaded is larger than FileSizeBytes here (612342256 against
             // 122334224), which shows how the view renders progress above 100 percent.
-            DesignTimeDownloadItem designTimeDownloadItem1 = new DesignTimeDownloadItem()
+            DesignTimeDownloadItem cortexDownloadItem = new DesignTimeDownloadItem()
             {
                 DownloadBytesPerSecond = 6456463.56,
                 FileSizeBytes = 122334224,
                 TotalBytesDownloaded = 612342256
             };
-            DesignTimeDownloadItem designTimeDownloadItem2 = new DesignTimeDownloadItem()
+            DesignTimeDownloadItem synapseDownloadItem = new DesignTimeDownloadItem()
             {
                 DownloadBytesPerSecond = 6456463.56,
                 FileSizeBytes = 122334224,
                 TotalBytesDownloaded = 12342256
             };
-            DesignTimeDownloadItem designTimeDownloadItem3 = new DesignTimeDownloadItem()
+            DesignTimeDownloadItem surroundDownloadItem = new DesignTimeDownloadItem()
             {
                 DownloadBytesPerSecond = 1234.56,
                 FileSizeBytes = 11223344,
                 TotalBytesDownloaded = 6123456
             };
-            DesignTimeDownloadItem designTimeDownloadItem4 = new DesignTimeDownloadItem()
+            DesignTimeDownloadItem hiddenDownloadItem = new DesignTimeDownloadItem()
             {
                 DownloadBytesPerSecond = 1234.56,
                 FileSizeBytes = 11223344,
                 TotalBytesDownloaded = 6123456
             };
-            IInstallItem designTimeInstallItem = new DesignTimeInstallItem();
-            IInstallItem designTimeInstallItem1 = new DesignTimeInstallItem();
-            IInstallItem designTimeInstallItem2 = new DesignTimeInstallItem();
-            IInstallItem designTimeInstallItem3 = new DesignTimeInstallItem();
-            IInstallItem designTimeInstallItem4 = new DesignTimeInstallItem();
+            IInstallItem commsInstallItem = new DesignTimeInstallItem();
+            IInstallItem cortexInstallItem = new DesignTimeInstallItem();
+            IInstallItem synapseInstallItem = new DesignTimeInstallItem();
+            IInstallItem surroundInstallItem = new DesignTimeInstallItem();
+            IInstallItem hiddenInstallItem = new DesignTimeInstallItem();
             // Each of the five rows turns on a different status flag (successful, error, warning,
             // waiting, hidden), so every row state appears in the designer at once.
-            DesignTimeModuleInstallViewModel designTimeModuleInstallViewModel = new DesignTimeModuleInstallViewModel(designTimeDownloadItem, designTimeInstallItem, softwareModule)
+            DesignTimeModuleInstallViewModel commsRow = new DesignTimeModuleInstallViewModel(commsDownloadItem, commsInstallItem, commsModule)
             {
                 IsSuccessfulVisible = true,
                 IsUninstallationStatusVisible = true,
                 StatusMessage = "Download Process Complete"
             };
-            DesignTimeModuleInstallViewModel designTimeModuleInstallViewModel1 = new DesignTimeModuleInstallViewModel(designTimeDownloadItem1, designTimeInstallItem1, softwareModule1)
+            DesignTimeModuleInstallViewModel cortexRow = new DesignTimeModuleInstallViewModel(cortexDownloadItem, cortexInstallItem, cortexModule)
             {
                 IsErrorVisible = true,
                 IsInstallationStatusVisible = true,
                 StatusMessage = "Some message"
             };
-            DesignTimeModuleInstallViewModel designTimeModuleInstallViewModel2 = new DesignTimeModuleInstallViewModel(designTimeDownloadItem2, designTimeInstallItem2, softwareModule2)
+            DesignTimeModuleInstallViewModel synapseRow = new DesignTimeModuleInstallViewModel(synapseDownloadItem, synapseInstallItem, synapseModule)
             {
                 IsWarningVisible = true,
                 IsDownloadStatusVisible = true,
                 StatusMessage = "Some message"
             };
-            DesignTimeModuleInstallViewModel designTimeModuleInstallViewModel3 = new DesignTimeModuleInstallViewModel(designTimeDownloadItem3, designTimeInstallItem3, softwareModule3)
+            DesignTimeModuleInstallViewModel surroundRow = new DesignTimeModuleInstallViewModel(surroundDownloadItem, surroundInstallItem, surroundModule)
             {
                 IsWaitingVisible = true,
                 StatusMessage = "Some message"
             };
-            DesignTimeModuleInstallViewModel designTimeModuleInstallViewModel4 = new DesignTimeModuleInstallViewModel(designTimeDownloadItem4, designTimeInstallItem4, softwareModule4)
+            DesignTimeModuleInstallViewModel hiddenRow = new DesignTimeModuleInstallViewModel(hiddenDownloadItem, hiddenInstallItem, hiddenModule)
             {
                 IsHidden = true,
                 StatusMessage = "Some message"
             };
-            // Row 3 is added twice, so the list holds six entries backed by five view models, and
-            // the two copies share one object.
+            // The surround row is added twice, so the list holds six entries backed by five view
+            // models, and the two copies share one object.
             this.Modules = new ObservableCollection<IModuleInstallViewModel>()
             {
-                designTimeModuleInstallViewModel,
-                designTimeModuleInstallViewModel1,
-                designTimeModuleInstallViewModel2,
-                designTimeModuleInstallViewModel3,
-                designTimeModuleInstallViewModel3,
-                designTimeModuleInstallViewModel4
+                commsRow,
+                cortexRow,
+                synapseRow,
+                surroundRow,
+                surroundRow,
+                hiddenRow
             };
             this.CommandStartDownloads = new DelegateCommand(() => { });
             this.CommandGoBack = new DelegateCommand(() => { });

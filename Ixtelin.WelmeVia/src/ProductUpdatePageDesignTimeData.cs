@@ -85,7 +85,7 @@ namespace Ixtelin.WelmeVia
         public ProductUpdatePageDesignTimeData()
         {
             this.SoftwareModules = new ObservableCollection<ISoftwareModuleViewModel>();
-            ISoftwareModule softwareModule = new SoftwareModuleWeb()
+            ISoftwareModule commsModule = new SoftwareModuleWeb()
             {
                 AdditionalDescription = "* Currently only supported on the Ixtelin Lancehead and Ixtelin Lancehead Tournament Edition Gaming Mice.",
                 Description = "Ixtelin Comms is a free all-in-one communications solution for gamers, offering crystal clear VoIP and versatile instant messaging with group chat capabilities. ",
@@ -96,7 +96,7 @@ namespace Ixtelin.WelmeVia
                 SizeBytes = 12345677,
                 Version = "1.2.3.4"
             };
-            ISoftwareModule softwareModule1 = new SoftwareModuleWeb()
+            ISoftwareModule cortexModule = new SoftwareModuleWeb()
             {
                 AdditionalDescription = "* Currently only supported on the Ixtelin Lancehead and Ixtelin Lancehead Tournament Edition Gaming Mice.",
                 Description = "Ixtelin Cortex finds you the best game deals, improves your PC performance, records your best in-game moments, and even backs up your save games in the cloud. ",
@@ -109,22 +109,22 @@ namespace Ixtelin.WelmeVia
             };
             // Each view model receives the shared SoftwareModules collection, which is still empty
             // at this point and is filled below.
-            SoftwareModuleViewModel softwareModuleViewModel = new SoftwareModuleViewModel(softwareModule, this.SoftwareModules)
+            SoftwareModuleViewModel commsViewModel = new SoftwareModuleViewModel(commsModule, this.SoftwareModules)
             {
                 IsSelected = true
             };
-            SoftwareModuleViewModel softwareModuleViewModel1 = new SoftwareModuleViewModel(softwareModule1, this.SoftwareModules);
-            this.SelectedSoftwareModule = softwareModuleViewModel;
-            this.SoftwareModules.Add(softwareModuleViewModel);
-            this.SoftwareModules.Add(softwareModuleViewModel1);
+            SoftwareModuleViewModel cortexViewModel = new SoftwareModuleViewModel(cortexModule, this.SoftwareModules);
+            this.SelectedSoftwareModule = commsViewModel;
+            this.SoftwareModules.Add(commsViewModel);
+            this.SoftwareModules.Add(cortexViewModel);
             // The second view model is added seven times, which gives a long list to check
             // scrolling; all seven entries are one object.
-            this.SoftwareModules.Add(softwareModuleViewModel1);
-            this.SoftwareModules.Add(softwareModuleViewModel1);
-            this.SoftwareModules.Add(softwareModuleViewModel1);
-            this.SoftwareModules.Add(softwareModuleViewModel1);
-            this.SoftwareModules.Add(softwareModuleViewModel1);
-            this.SoftwareModules.Add(softwareModuleViewModel1);
+            this.SoftwareModules.Add(cortexViewModel);
+            this.SoftwareModules.Add(cortexViewModel);
+            this.SoftwareModules.Add(cortexViewModel);
+            this.SoftwareModules.Add(cortexViewModel);
+            this.SoftwareModules.Add(cortexViewModel);
+            this.SoftwareModules.Add(cortexViewModel);
             // A copy taken now, so later changes to SoftwareModules do not show up in it.
             this.SoftwareModulesFlattened = new ObservableCollection<ISoftwareModuleViewModel>(this.SoftwareModules);
             // Update is disabled, which matches AllowInstallation being false and RequiredSpace
