@@ -41,20 +41,18 @@ namespace Ixtelin.WelmeVia
             };
             // About 5.2 MB of 11.2 MB is downloaded. DownloadProgress is set on its own as a
             // percentage (50.123) rather than computed from the byte counts.
-            DesignTimeDownloadItem designTimeDownloadItem = new DesignTimeDownloadItem()
+            this.DownloadItem = new DesignTimeDownloadItem()
             {
                 DownloadBytesPerSecond = 1234.56,
                 FileSizeBytes = 11223344,
                 TotalBytesDownloaded = 5234560,
                 DownloadProgress = 50.123
             };
-            this.DownloadItem = designTimeDownloadItem;
-            DesignTimeInstallItem designTimeInstallItem = new DesignTimeInstallItem()
+            this.InstallItem = new DesignTimeInstallItem()
             {
                 InstallProgress = 50.123,
                 UninstallProgress = 30.123
             };
-            this.InstallItem = designTimeInstallItem;
             this.StatusMessage = "Status";
             // These properties are get-only, so they can be assigned only in this constructor.
             this.IsErrorVisible = true;
