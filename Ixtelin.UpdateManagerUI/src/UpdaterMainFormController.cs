@@ -38,7 +38,7 @@ namespace Ixtelin.UpdateManagerUI
     {
         // Construct ixtelin style main window
         private MainWindow theWindow = null;
-        private IUpdateManagerUI RUMWindow = null;
+        private IUpdateManagerUI updateManager = null;
 
         public UpdaterLocation Location;
 
@@ -137,21 +137,21 @@ namespace Ixtelin.UpdateManagerUI
         private void Initialize(bool ixtelinStyle, IUpdateManagerUI ui, string windowTitle, UpdaterLocation location)
         {
             theWindow = new MainWindow(ixtelinStyle);
-            RUMWindow = ui;
+            updateManager = ui;
             Location = location;
             // With a null ui no engine events are subscribed, so the window changes only through
             // the public methods and properties.
-            if (RUMWindow != null)
+            if (updateManager != null)
             {
-                RUMWindow.ShowEventHandler += new EventHandler(doShowWindow);
-                RUMWindow.HideEventHandler += new EventHandler(doHideWindow);
-                RUMWindow.CloseEventHandler += new EventHandler(doCloseWindow);
-                RUMWindow.SetStatusEventHandler += new EventHandler<StatusEventArgs>(doSetStatus);
-                RUMWindow.SetProgressEventHandler += new EventHandler<ProgressEventArgs>(doSetProgress);
-                RUMWindow.SetProgressInfoEventHandler += new EventHandler<ProgressInfoEventArgs>(doSetProgressInfo);
-                RUMWindow.SetProgressWaitingEventHandler += new EventHandler<ProgressWaitingEventArgs>(doSetProgressWaiting);
-                RUMWindow.SetDownloadProgressEventHandler += new EventHandler<ProgressEventArgs>(doSetDownloadProgress);
-                RUMWindow.SetDownloadProgressWaitingEventHandler += new EventHandler<ProgressWaitingEventArgs>(doSetDownloadProgressWaiting);
+                updateManager.ShowEventHandler += new EventHandler(doShowWindow);
+                updateManager.HideEventHandler += new EventHandler(doHideWindow);
+                updateManager.CloseEventHandler += new EventHandler(doCloseWindow);
+                updateManager.SetStatusEventHandler += new EventHandler<StatusEventArgs>(doSetStatus);
+                updateManager.SetProgressEventHandler += new EventHandler<ProgressEventArgs>(doSetProgress);
+                updateManager.SetProgressInfoEventHandler += new EventHandler<ProgressInfoEventArgs>(doSetProgressInfo);
+                updateManager.SetProgressWaitingEventHandler += new EventHandler<ProgressWaitingEventArgs>(doSetProgressWaiting);
+                updateManager.SetDownloadProgressEventHandler += new EventHandler<ProgressEventArgs>(doSetDownloadProgress);
+                updateManager.SetDownloadProgressWaitingEventHandler += new EventHandler<ProgressWaitingEventArgs>(doSetDownloadProgressWaiting);
             }
             theWindow.FormClosing += new FormClosingEventHandler(theWindow_FormClosing);
             theWindow.FormClosed += new FormClosedEventHandler(theWindow_FormClosed);
@@ -177,21 +177,21 @@ namespace Ixtelin.UpdateManagerUI
         private void theWindow_FormClosing(object sender, FormClosingEventArgs e)
         {
             // With no ui there were no subscriptions to undo.
-            if (RUMWindow == null)
+            if (updateManager == null)
             {
                 return;
             }
             // Removing with a new delegate works because delegates compare equal when their target
             // and method match. Every handler subscribed in Initialize is detached when the form closes.
-            RUMWindow.ShowEventHandler -= new EventHandler(doShowWindow);
-            RUMWindow.HideEventHandler -= new EventHandler(doHideWindow);
-            RUMWindow.CloseEventHandler -= new EventHandler(doCloseWindow);
-            RUMWindow.SetStatusEventHandler -= new EventHandler<StatusEventArgs>(doSetStatus);
-            RUMWindow.SetProgressEventHandler -= new EventHandler<ProgressEventArgs>(doSetProgress);
-            RUMWindow.SetProgressInfoEventHandler -= new EventHandler<ProgressInfoEventArgs>(doSetProgressInfo);
-            RUMWindow.SetProgressWaitingEventHandler -= new EventHandler<ProgressWaitingEventArgs>(doSetProgressWaiting);
-            RUMWindow.SetDownloadProgressEventHandler -= new EventHandler<ProgressEventArgs>(doSetDownloadProgress);
-            RUMWindow.SetDownloadProgressWaitingEventHandler -= new EventHandler<ProgressWaitingEventArgs>(doSetDownloadProgressWaiting);
+            updateManager.ShowEventHandler -= new EventHandler(doShowWindow);
+            updateManager.HideEventHandler -= new EventHandler(doHideWindow);
+            updateManager.CloseEventHandler -= new EventHandler(doCloseWindow);
+            updateManager.SetStatusEventHandler -= new EventHandler<StatusEventArgs>(doSetStatus);
+            updateManager.SetProgressEventHandler -= new EventHandler<ProgressEventArgs>(doSetProgress);
+            updateManager.SetProgressInfoEventHandler -= new EventHandler<ProgressInfoEventArgs>(doSetProgressInfo);
+            updateManager.SetProgressWaitingEventHandler -= new EventHandler<ProgressWaitingEventArgs>(doSetProgressWaiting);
+            updateManager.SetDownloadProgressEventHandler -= new EventHandler<ProgressEventArgs>(doSetDownloadProgress);
+            updateManager.SetDownloadProgressWaitingEventHandler -= new EventHandler<ProgressWaitingEventArgs>(doSetDownloadProgressWaiting);
         }
 
         private void theWindow_FormClosed(object sender, FormClosedEventArgs e)
