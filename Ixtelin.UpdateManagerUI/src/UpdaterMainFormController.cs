@@ -126,11 +126,11 @@ namespace Ixtelin.UpdateManagerUI
         }
 
         // Private constructor that calls Initialize for consistency
-        private UpdaterMainForm(bool ixtelinStyle, IUpdateManagerUI o, string windowTitle, UpdaterLocation location)
+        private UpdaterMainForm(bool ixtelinStyle, IUpdateManagerUI ui, string windowTitle, UpdaterLocation location)
         {
             // All setup runs in Initialize, and callers get instances only through the factory
             // methods.
-            Initialize(ixtelinStyle, o, windowTitle, location);
+            Initialize(ixtelinStyle, ui, windowTitle, location);
         }
 
         // Constructor method
@@ -319,8 +319,8 @@ namespace Ixtelin.UpdateManagerUI
         {
             if (theWindow.InvokeRequired)
             {
-                doCloseDelegate h = new doCloseDelegate(Close);
-                theWindow.Invoke(h);
+                doCloseDelegate close = new doCloseDelegate(Close);
+                theWindow.Invoke(close);
             }
             else
             {
