@@ -198,15 +198,15 @@ namespace Ixtelin.ValroZo
 
 				try
 				{
-					string installeExeFilePath = Path.Combine(appFolder, InstallerExeFileName);
-					if (!string.IsNullOrEmpty(installeExeFilePath) && File.Exists(installeExeFilePath))
+					string installerExeFilePath = Path.Combine(appFolder, InstallerExeFileName);
+					if (!string.IsNullOrEmpty(installerExeFilePath) && File.Exists(installerExeFilePath))
 					{
 						if (logger != null)
 						{
-							logger.Debug(string.Format("Ixtelin Installer already exists: {0}", installeExeFilePath));
+							logger.Debug(string.Format("Ixtelin Installer already exists: {0}", installerExeFilePath));
 						}
 
-						FileVersionInfo installerInfo = FileVersionInfo.GetVersionInfo(installeExeFilePath);
+						FileVersionInfo installerInfo = FileVersionInfo.GetVersionInfo(installerExeFilePath);
 						FileVersionInfo currentInfo = FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location);
 						if (logger != null)
 						{
@@ -515,9 +515,9 @@ namespace Ixtelin.ValroZo
 			string destConfigName = destinationFolder + "\\DalveLio.exe.config";
 			CopyAssemblyResource(sourceConfigName, destConfigName);
 
-			string sourcecCommonDllName = "Ixtelin.ValroZo.InstallerApp.Ixtelin.WelmeVia.dll";
+			string sourceCommonDllName = "Ixtelin.ValroZo.InstallerApp.Ixtelin.WelmeVia.dll";
 			string destCommonDllName = destinationFolder + "\\Ixtelin.WelmeVia.dll";
-			CopyAssemblyResource(sourcecCommonDllName, destCommonDllName);
+			CopyAssemblyResource(sourceCommonDllName, destCommonDllName);
 
 			// Each culture's satellite resource goes into its own subfolder. For example, the
 			// resource
