@@ -660,20 +660,18 @@ namespace Ixtelin.ValroZo
 				}
 				else
 				{
-					// The split arrays use the opposite names from the parameters. Further down,
-					// rhsInt holds the lhs parameter's number.
-					string[] lhsComponents = rhs.Split('.');
-					string[] rhsComponents = lhs.Split('.');
+					string[] rhsComponents = rhs.Split('.');
+					string[] lhsComponents = lhs.Split('.');
 
-					int size = Math.Min(lhsComponents.Length, rhsComponents.Length);
+					int size = Math.Min(rhsComponents.Length, lhsComponents.Length);
 					for (int i = 0; i < size; ++i)
 					{
-						int lhsInt;
 						int rhsInt;
-						if (int.TryParse(lhsComponents[i], out lhsInt) && int.TryParse(rhsComponents[i], out rhsInt))
+						int lhsInt;
+						if (int.TryParse(rhsComponents[i], out rhsInt) && int.TryParse(lhsComponents[i], out lhsInt))
 						{
-							isNew = rhsInt > lhsInt;
-							if (rhsInt != lhsInt)
+							isNew = lhsInt > rhsInt;
+							if (lhsInt != rhsInt)
 							{
 								break;
 							}
