@@ -12,7 +12,7 @@ namespace Ixtelin.Tests.UpdateManagerUI
     [Collection("MainStorage")]
     public class UpdaterMainFormTests
     {
-        // A caller's engine, as 004's UpdateManager is: it only raises the interface's events.
+        // A caller's engine, as Ixtelin.UpdateManager's UpdateManager is: it only raises the interface's events.
 #pragma warning disable CS0067 // the window subscribes to every event; the tests raise some
         private class Engine : IUpdateManagerUI
         {
