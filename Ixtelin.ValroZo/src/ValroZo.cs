@@ -198,15 +198,15 @@ namespace Ixtelin.ValroZo
 
 				try
 				{
-					string installeExeFilePath = Path.Combine(appFolder, InstallerExeFileName);
-					if (!string.IsNullOrEmpty(installeExeFilePath) && File.Exists(installeExeFilePath))
+					string installerExeFilePath = Path.Combine(appFolder, InstallerExeFileName);
+					if (!string.IsNullOrEmpty(installerExeFilePath) && File.Exists(installerExeFilePath))
 					{
 						if (logger != null)
 						{
-							logger.Debug(string.Format("Ixtelin Installer already exists: {0}", installeExeFilePath));
+							logger.Debug(string.Format("Ixtelin Installer already exists: {0}", installerExeFilePath));
 						}
 
-						FileVersionInfo installerInfo = FileVersionInfo.GetVersionInfo(installeExeFilePath);
+						FileVersionInfo installerInfo = FileVersionInfo.GetVersionInfo(installerExeFilePath);
 						FileVersionInfo currentInfo = FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location);
 						if (logger != null)
 						{
@@ -515,9 +515,9 @@ namespace Ixtelin.ValroZo
 			string destConfigName = destinationFolder + "\\DalveLio.exe.config";
 			CopyAssemblyResource(sourceConfigName, destConfigName);
 
-			string sourcecCommonDllName = "Ixtelin.ValroZo.InstallerApp.Ixtelin.WelmeVia.dll";
+			string sourceCommonDllName = "Ixtelin.ValroZo.InstallerApp.Ixtelin.WelmeVia.dll";
 			string destCommonDllName = destinationFolder + "\\Ixtelin.WelmeVia.dll";
-			CopyAssemblyResource(sourcecCommonDllName, destCommonDllName);
+			CopyAssemblyResource(sourceCommonDllName, destCommonDllName);
 
 			// Each culture's satellite resource goes into its own subfolder. For example, the
 			// resource
@@ -660,20 +660,18 @@ namespace Ixtelin.ValroZo
 				}
 				else
 				{
-					// The split arrays use the opposite names from the parameters. Further down,
-					// rhsInt holds the lhs parameter's number.
-					string[] lhsComponents = rhs.Split('.');
-					string[] rhsComponents = lhs.Split('.');
+					string[] rhsComponents = rhs.Split('.');
+					string[] lhsComponents = lhs.Split('.');
 
-					int size = Math.Min(lhsComponents.Length, rhsComponents.Length);
+					int size = Math.Min(rhsComponents.Length, lhsComponents.Length);
 					for (int i = 0; i < size; ++i)
 					{
-						int lhsInt;
 						int rhsInt;
-						if (int.TryParse(lhsComponents[i], out lhsInt) && int.TryParse(rhsComponents[i], out rhsInt))
+						int lhsInt;
+						if (int.TryParse(rhsComponents[i], out rhsInt) && int.TryParse(lhsComponents[i], out lhsInt))
 						{
-							isNew = rhsInt > lhsInt;
-							if (rhsInt != lhsInt)
+							isNew = lhsInt > rhsInt;
+							if (lhsInt != rhsInt)
 							{
 								break;
 							}
