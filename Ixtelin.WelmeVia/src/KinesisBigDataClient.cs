@@ -62,7 +62,7 @@ namespace Ixtelin.WelmeVia
         {
             // A null item sends nothing and returns a completed task instead of throwing.
             if (kdi != null)
-                return SendDataAsync(kdi.unixTimeStamp, kdi.EventCategory, kdi.EventAction, kdi.EventLabel, 0, kdi.EventDimensions);
+                return SendDataAsync(kdi.UnixTimestamp, kdi.EventCategory, kdi.EventAction, kdi.EventLabel, 0, kdi.EventDimensions);
             return Task.CompletedTask;
         }
 
@@ -83,7 +83,7 @@ namespace Ixtelin.WelmeVia
                     temp.EventCategory = item.EventCategory;
                     temp.EventAction = item.EventAction;
                     temp.EventLabel = item.EventLabel;
-                    temp.UnixTimestamp = item.unixTimeStamp;
+                    temp.UnixTimestamp = item.UnixTimestamp;
                     tempQ.Enqueue(temp);
                 }
 

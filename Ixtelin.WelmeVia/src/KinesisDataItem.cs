@@ -6,7 +6,7 @@ namespace Ixtelin.WelmeVia
 {
     public class KinesisDataItem
     {
-        public double unixTimeStamp { get; set; }
+        public double UnixTimestamp { get; set; }
         public string EventCategory { get; set; }
         public string EventLabel { get; set; }
         public string EventAction { get; set; }
@@ -14,120 +14,120 @@ namespace Ixtelin.WelmeVia
 
         /// <summary>
         /// Maps a CrossPromData stage to a category and action. For example, stage "DownloadStart"
-        /// gives category "Download" and action "Start". A null cpd returns an empty item.
+        /// gives category "Download" and action "Start". A null crossPromData returns an empty item.
         /// </summary>
-        public static KinesisDataItem ToKinesisDataItem(CrossPromData cpd, bool isFromDriver, bool isUninstall = false)
+        public static KinesisDataItem ToKinesisDataItem(CrossPromData crossPromData, bool isFromDriver, bool isUninstall = false)
         {
-            if (cpd == null)
+            if (crossPromData == null)
             {
                 return new KinesisDataItem();
             }
 
-            KinesisDataItem kdi = new KinesisDataItem();
+            KinesisDataItem dataItem = new KinesisDataItem();
             // Whole seconds, so the value is never fractional and is nonzero, which means the
             // default timestamp is not applied.
-            kdi.unixTimeStamp = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            dataItem.UnixTimestamp = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
 
             // Both branches do the same thing: every uninstall is put in category "Uninstall".
             if (isUninstall)
             {
-                if (cpd.PromVStage.Contains("Uninstall"))
+                if (crossPromData.PromVStage.Contains("Uninstall"))
                 {
-                    kdi.EventCategory = "Uninstall";
-                    kdi.EventAction = cpd.PromVStage.Replace("Uninstall", "");
+                    dataItem.EventCategory = "Uninstall";
+                    dataItem.EventAction = crossPromData.PromVStage.Replace("Uninstall", "");
                 }
                 else
                 {
-                    kdi.EventCategory = "Uninstall";
-                    kdi.EventAction = cpd.PromVStage.Replace("Uninstall", "");
+                    dataItem.EventCategory = "Uninstall";
+                    dataItem.EventAction = crossPromData.PromVStage.Replace("Uninstall", "");
                 }
 
-                var promProtList = new List<string>();
-                if(String.IsNullOrEmpty(cpd.PromProductName))
+                var promotedProducts = new List<string>();
+                if(String.IsNullOrEmpty(crossPromData.PromProductName))
                 {
-                    promProtList.Add(cpd.CurProductName);
+                    promotedProducts.Add(crossPromData.CurProductName);
                 }
                 else
                 {
                     // "{A,B}" is split into A and B. Entries containing "IXTELIN" are title-cased,
                     // so "IXTELIN APP" becomes "Ixtelin App".
-                    var tempPromList = cpd.PromProductName.Trim(new Char[] { '{' }).Trim(new Char[] { '}' }).Split(',');
+                    var tempPromList = crossPromData.PromProductName.Trim(new Char[] { '{' }).Trim(new Char[] { '}' }).Split(',');
                     foreach(var tempItem in tempPromList)
                     {
                         var temp = tempItem;
                         if(tempItem.Contains("IXTELIN"))
                         {
-                            TextInfo myTI = new CultureInfo("en-US", false).TextInfo;
-                            temp = myTI.ToTitleCase(tempItem.ToLower());
+                            TextInfo textInfo = new CultureInfo("en-US", false).TextInfo;
+                            temp = textInfo.ToTitleCase(tempItem.ToLower());
                         }
-                        promProtList.Add(temp);
+                        promotedProducts.Add(temp);
                     }
                 }
-                kdi.EventLabel = string.Empty;
-                kdi.EventDimensions = new Dictionary<string, object>();
-                kdi.EventDimensions.Add("Promoted", promProtList);
-                return kdi;
+                dataItem.EventLabel = string.Empty;
+                dataItem.EventDimensions = new Dictionary<string, object>();
+                dataItem.EventDimensions.Add("Promoted", promotedProducts);
+                return dataItem;
             }
 
             // Checks run in order, so a stage containing both "Download" and "Install" is counted
             // as Download.
-            if (cpd.PromVStage.Contains("Download"))
+            if (crossPromData.PromVStage.Contains("Download"))
             {
-                kdi.EventCategory = "Download";
-                kdi.EventAction = cpd.PromVStage.Replace("Download", "");
+                dataItem.EventCategory = "Download";
+                dataItem.EventAction = crossPromData.PromVStage.Replace("Download", "");
             }
-            else if(cpd.PromVStage.Contains("Install"))
+            else if(crossPromData.PromVStage.Contains("Install"))
             {
-                kdi.EventCategory = "Install";
-                kdi.EventAction = cpd.PromVStage.Replace("Install", "");
+                dataItem.EventCategory = "Install";
+                dataItem.EventAction = crossPromData.PromVStage.Replace("Install", "");
             }
-            else if (cpd.PromVStage.Contains("Product"))
+            else if (crossPromData.PromVStage.Contains("Product"))
             {
-                kdi.EventCategory = "Product";
-                kdi.EventAction = cpd.PromVStage.Replace("Product", "");
+                dataItem.EventCategory = "Product";
+                dataItem.EventAction = crossPromData.PromVStage.Replace("Product", "");
             }
             else
             {
-                kdi.EventCategory = "Install";
-                kdi.EventAction = cpd.PromVStage.Replace("Install", "");
+                dataItem.EventCategory = "Install";
+                dataItem.EventAction = crossPromData.PromVStage.Replace("Install", "");
             }
 
             if(isFromDriver)
             {
-                kdi.EventLabel = LaunchSource.LaunchFromWUD;
+                dataItem.EventLabel = LaunchSource.LaunchFromWUD;
             }
             else
             {
-                kdi.EventLabel = LaunchSource.LaunchFromManual;
+                dataItem.EventLabel = LaunchSource.LaunchFromManual;
             }
             
-            kdi.EventDimensions = new Dictionary<string, object>();
+            dataItem.EventDimensions = new Dictionary<string, object>();
             // For "Direct" promotions the Promoter dimension is empty instead of the current
             // product name.
-            kdi.EventDimensions.Add("Promoter", cpd.PromType == "Direct" ? string.Empty : cpd.CurProductName);
+            dataItem.EventDimensions.Add("Promoter", crossPromData.PromType == "Direct" ? string.Empty : crossPromData.CurProductName);
             var promProducts = new List<string>();
-            if(string.IsNullOrEmpty(cpd.PromProductName))
+            if(string.IsNullOrEmpty(crossPromData.PromProductName))
             {
-                promProducts.Add(cpd.CurProductName);
+                promProducts.Add(crossPromData.CurProductName);
             }
             else
             {
-                var tempPromList = cpd.PromProductName.Trim(new Char[] { '{' }).Trim(new Char[] { '}' }).Split(',');
+                var tempPromList = crossPromData.PromProductName.Trim(new Char[] { '{' }).Trim(new Char[] { '}' }).Split(',');
                 foreach (var tempItem in tempPromList)
                 {
                     var temp = tempItem;
                     if (tempItem.Contains("IXTELIN"))
                     {
-                        TextInfo myTI = new CultureInfo("en-US", false).TextInfo;
-                        temp = myTI.ToTitleCase(tempItem.ToLower());
+                        TextInfo textInfo = new CultureInfo("en-US", false).TextInfo;
+                        temp = textInfo.ToTitleCase(tempItem.ToLower());
                     }
                     promProducts.Add(temp);
                 }
             }
 
-            kdi.EventDimensions.Add("Promoted", promProducts);
-            kdi.EventDimensions.Add("Method", cpd.PromType);
-            return kdi;
+            dataItem.EventDimensions.Add("Promoted", promProducts);
+            dataItem.EventDimensions.Add("Method", crossPromData.PromType);
+            return dataItem;
         }
     }
 }
