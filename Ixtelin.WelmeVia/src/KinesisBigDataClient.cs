@@ -58,37 +58,37 @@ namespace Ixtelin.WelmeVia
         /// <summary>
         /// Send single data item use default UUID, DeviceFingerprint .
         /// </summary>
-        public Task SendDataAsync(KinesisDataItem kdi)
+        public Task SendDataAsync(KinesisDataItem dataItem)
         {
             // A null item sends nothing and returns a completed task instead of throwing.
-            if (kdi != null)
-                return SendDataAsync(kdi.UnixTimestamp, kdi.EventCategory, kdi.EventAction, kdi.EventLabel, 0, kdi.EventDimensions);
+            if (dataItem != null)
+                return SendDataAsync(dataItem.UnixTimestamp, dataItem.EventCategory, dataItem.EventAction, dataItem.EventLabel, 0, dataItem.EventDimensions);
             return Task.CompletedTask;
         }
 
         /// <summary>
         /// Upload cross promotion data item and its associated information.
         /// </summary>
-        public Task SendDataAsync(KinesisCrossPromData kcpd)
+        public Task SendDataAsync(KinesisCrossPromData crossPromData)
         {
             // Null or empty queues are ignored. One fresh GUID is used as the uuid for the whole
             // batch, so every entry of a cross-promotion batch shares it.
-            if(kcpd != null && kcpd.QKDI != null && kcpd.QKDI.Count > 0)
+            if(crossPromData != null && crossPromData.DataItems != null && crossPromData.DataItems.Count > 0)
             {
-                Queue<IxtelinBigDataEvent> tempQ = new Queue<IxtelinBigDataEvent>();
-                foreach(var item in kcpd.QKDI)
+                Queue<IxtelinBigDataEvent> events = new Queue<IxtelinBigDataEvent>();
+                foreach(var item in crossPromData.DataItems)
                 {
-                    var temp = new IxtelinBigDataEvent();
-                    temp.EventDimensions = item.EventDimensions;
-                    temp.EventCategory = item.EventCategory;
-                    temp.EventAction = item.EventAction;
-                    temp.EventLabel = item.EventLabel;
-                    temp.UnixTimestamp = item.UnixTimestamp;
-                    tempQ.Enqueue(temp);
+                    var bigDataEvent = new IxtelinBigDataEvent();
+                    bigDataEvent.EventDimensions = item.EventDimensions;
+                    bigDataEvent.EventCategory = item.EventCategory;
+                    bigDataEvent.EventAction = item.EventAction;
+                    bigDataEvent.EventLabel = item.EventLabel;
+                    bigDataEvent.UnixTimestamp = item.UnixTimestamp;
+                    events.Enqueue(bigDataEvent);
                 }
 
                 //exceptions handled by sendDatasAsync
-                return SendDatasAsync(tempQ, Guid.NewGuid().ToString(), null, null);
+                return SendDatasAsync(events, Guid.NewGuid().ToString(), null, null);
             }
             return Task.CompletedTask;           
         }

@@ -7,11 +7,11 @@ namespace Ixtelin.WelmeVia
         /// <summary>
         /// The queue order is kept when the items are converted into a batch.
         /// </summary>
-        public Queue<KinesisDataItem> QKDI { get; set; }
+        public Queue<KinesisDataItem> DataItems { get; set; }
 
         public KinesisCrossPromData()
         {
-            QKDI = new Queue<KinesisDataItem>();
+            DataItems = new Queue<KinesisDataItem>();
         }
     }
 }

@@ -119,8 +119,8 @@ namespace Ixtelin.Tests.Installer
                     var client = new KinesisBigDataClient("9.9.9");
                     client.SendDataAsync(0, "Install", "Finished", "Manual", 1, new Dictionary<string, object> { { "Module", "EmilyCore" } }).Wait(30000);
                     var batch = new KinesisCrossPromData();
-                    batch.QKDI.Enqueue(KinesisDataItem.ToKinesisDataItem(new CrossPromData { CurProductName = "Emily", PromProductName = "{IXTELIN WOLF,Cortex}", PromType = "Applist", PromVStage = "DownloadStart" }, false));
-                    batch.QKDI.Enqueue(KinesisDataItem.ToKinesisDataItem(new CrossPromData { CurProductName = "Emily", PromType = "Direct", PromVStage = "InstallDone" }, true));
+                    batch.DataItems.Enqueue(KinesisDataItem.ToKinesisDataItem(new CrossPromData { CurProductName = "Emily", PromProductName = "{IXTELIN WOLF,Cortex}", PromType = "Applist", PromVStage = "DownloadStart" }, false));
+                    batch.DataItems.Enqueue(KinesisDataItem.ToKinesisDataItem(new CrossPromData { CurProductName = "Emily", PromType = "Direct", PromVStage = "InstallDone" }, true));
                     client.SendDataAsync(batch).Wait(30000);
                     client.SendDataAsync(KinesisDataItem.ToKinesisDataItem(new CrossPromData { CurProductName = "Emily", PromType = "Applist", PromVStage = "ProductShown" }, true)).Wait(30000);
                     client.SendDatasAsync(new Queue<IxtelinBigDataEvent>(new[] { new IxtelinBigDataEvent("Uninstall", "Done", null, 0) })).Wait(30000);
