@@ -136,7 +136,6 @@ namespace Ixtelin.WelmeVia
             if (string.IsNullOrEmpty(sessionId))
                 sessionId = GetDefaultSessionID();
 
-            bool userTokenNotProvided = string.IsNullOrEmpty(uuid) || string.IsNullOrEmpty(userToken);
             // The lowercase "rzr" prefix is normalised to "RZR" so the same user always maps to
             // the same partition key.
             uuid = string.IsNullOrEmpty(uuid) ? "RZR_0000000000000000000000000000" : uuid;
@@ -205,7 +204,6 @@ namespace Ixtelin.WelmeVia
             Action<PutRecordsRequest> optionAction = null)
         {
             // Events in the queue are modified in place while defaults are filled in.
-            bool userTokenNotProvided = string.IsNullOrEmpty(uuid) || string.IsNullOrEmpty(userToken);
             var recordsEntries = new List<PutRecordsRequestEntry>();
             // One credential is used for the whole batch. A failure here propagates to the caller,
             // because it happens before the try block.
