@@ -16,12 +16,12 @@ namespace Ixtelin.WelmeVia
         public static string GetDeviceFingerPrint()
         {
             var mac = GetDefaultMacAddress();
-            var serailNum = GetVolumeSerialNumber();
-            var mgid = GetOSID();
-            var fp = $"{mac}_{serailNum}_{mgid}";
+            var serialNumber = GetVolumeSerialNumber();
+            var machineGuid = GetOSID();
+            var fingerPrint = $"{mac}_{serialNumber}_{machineGuid}";
             // Example: "AABBCCDDEEFF_1234_<guid>" is Base64 encoded from its UTF-8 bytes. A null
             // MAC becomes an empty part in this string.
-            return Convert.ToBase64String(Encoding.UTF8.GetBytes(fp));
+            return Convert.ToBase64String(Encoding.UTF8.GetBytes(fingerPrint));
         }
 
         [DllImport(@"kernel32.dll")]
