@@ -74,11 +74,11 @@ namespace Ixtelin.WelmeVia
         /// </summary>
         public DeviceInfoRoot DownloadDeviceInfo(string url, DeviceData deviceData, out string errorMessage, out Exception exception, uint retries = 0)
         {
-            var bSucces = false;
+            var succeeded = false;
             errorMessage = string.Empty;
             exception = null;
             DeviceInfoRoot deviceInfoRoot = null;
-            for (var i = 0; i <= retries && !bSucces; i++)
+            for (var i = 0; i <= retries && !succeeded; i++)
             {
                 try
                 {
@@ -125,19 +125,19 @@ namespace Ixtelin.WelmeVia
                
                     if (!string.IsNullOrEmpty(serverReply))
                     {
-                        bSucces = true;
+                        succeeded = true;
                         errorMessage = string.Empty;
                         deviceInfoRoot = xmlSerializer.DeserializeString<DeviceInfoRoot>(serverReply);
 
                         if (deviceInfoRoot == null)
                         {
-                            bSucces = false;
+                            succeeded = false;
                             errorMessage = string.Format("Error downloading file ({0}): deserializing response failed", url);
                         }
                     }
                     else
                     {
-                        bSucces = false;
+                        succeeded = false;
                         errorMessage = string.Format("Error downloading file ({0}): response is null or empty", url);
                     }
                 }
@@ -145,7 +145,7 @@ namespace Ixtelin.WelmeVia
                 {
                     exception = ex;
                     errorMessage = string.Format("Error downloading file ({0}): {1}", url, ex.Message);
-                    bSucces = false;
+                    succeeded = false;
                 }
             }
 
@@ -159,7 +159,7 @@ namespace Ixtelin.WelmeVia
         /// </summary>
         public ProductInfo DownloadProductInfo(string url, DeviceData deviceData, out string errorMessage, out Exception exception, uint retries = 0)
         {
-            var bSucces = false;
+            var succeeded = false;
             errorMessage = string.Empty;
             exception = null;
             ProductInfo productInfo = null;
@@ -168,7 +168,7 @@ namespace Ixtelin.WelmeVia
             // it is, so the second query is skipped.
             var nonInstancedPID = deviceData.PID & 0x0000FFFF;
 
-            for (var i = 0; i <= retries && !bSucces; i++)
+            for (var i = 0; i <= retries && !succeeded; i++)
             {
                 try
                 {
@@ -179,7 +179,7 @@ namespace Ixtelin.WelmeVia
                         continue;
                     }
 
-                    bSucces = true;
+                    succeeded = true;
                     
                     productInfo = deviceInfoRoot?.Device?.ModuleList?.FirstOrDefault(m => m != null)?.ProductInfo;
 
@@ -190,7 +190,7 @@ namespace Ixtelin.WelmeVia
 
                         if (deviceInfoRoot2 == null)
                         {
-                            bSucces = false;
+                            succeeded = false;
                             continue;
                         }
 
@@ -211,7 +211,7 @@ namespace Ixtelin.WelmeVia
                 {
                     exception = ex;
                     errorMessage = string.Format("Error downloading file ({0}): {1}", url, ex.Message);
-                    bSucces = false;
+                    succeeded = false;
                 }
             }
 

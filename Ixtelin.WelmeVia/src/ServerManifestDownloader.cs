@@ -28,12 +28,12 @@ namespace Ixtelin.WelmeVia
 
         public bool DownloadFile(string url, string destination, string fileName, out string errorMessage, out Exception exception, bool overwrite = true, uint retries = 0)
         {
-            var bSucces = false;
+            var succeeded = false;
             errorMessage = string.Empty;
             exception = null;
             var downloadFilePath = Path.Combine(destination, fileName);
 
-            for (var i = 0; i <= retries && !bSucces; i++)
+            for (var i = 0; i <= retries && !succeeded; i++)
             {
                 try
                 {
@@ -109,18 +109,18 @@ namespace Ixtelin.WelmeVia
                             writeStream.Write(serverReply);
                         }
                     }
-                    bSucces = true;
+                    succeeded = true;
                     errorMessage = string.Empty;
                 }
                 catch (Exception ex)
                 {
                     exception = ex;
                     errorMessage = string.Format("Error downloading file ({0}): {1}", url, ex.Message);
-                    bSucces = false;
+                    succeeded = false;
                 }
             }
 
-            return bSucces;
+            return succeeded;
         }
 
         private string GetLwiVersionString()

@@ -28,12 +28,12 @@ namespace Ixtelin.WelmeVia
         /// </summary>
         public bool DownloadFile(string url, string destination, out string urlFileName, out string errorMessage, out Exception exception, bool overwrite = true, uint retries = 0)
         {
-            var bSucces = false;
+            var succeeded = false;
             errorMessage = string.Empty;
             exception = null;
             urlFileName = Path.GetFileName(url);
 
-            for (var i = 0; i <= retries && !bSucces; i++)
+            for (var i = 0; i <= retries && !succeeded; i++)
             {
                 try
                 {
@@ -76,24 +76,24 @@ namespace Ixtelin.WelmeVia
                             urlFileName = response.ResponseUri.Segments.LastOrDefault();
                         }
                     }
-                    bSucces = true;
+                    succeeded = true;
                     errorMessage = string.Empty;
                 }
                 catch (IOException ex)
                 {
                     exception = ex;
                     errorMessage = string.Format("Error downloading file ({0}): {1}", url, ex.Message);
-                    bSucces = false;
+                    succeeded = false;
                 }
                 catch (Exception ex)
                 {
                     exception = ex;
                     errorMessage = string.Format("Error downloading file ({0}): {1}", url, ex.Message);
-                    bSucces = false;
+                    succeeded = false;
                 }
             }
 
-            return bSucces;
+            return succeeded;
         }
 
         /// <summary>
@@ -102,12 +102,12 @@ namespace Ixtelin.WelmeVia
         /// </summary>
         public string DownloadFile(string url, out string errorMessage, out Exception exception, uint retries = 0)
         {
-            var bSucces = false;
+            var succeeded = false;
             errorMessage = string.Empty;
             exception = null;
             string result = null;
 
-            for (var i = 0; i <= retries && !bSucces; i++)
+            for (var i = 0; i <= retries && !succeeded; i++)
             {
                 try
                 {
@@ -129,14 +129,14 @@ namespace Ixtelin.WelmeVia
                         }
                         
                     }
-                    bSucces = true;
+                    succeeded = true;
                     errorMessage = string.Empty;
                 }
                 catch (Exception ex)
                 {
                     exception = ex;
                     errorMessage = string.Format("Error downloading file ({0}): {1}", url, ex.Message);
-                    bSucces = false;
+                    succeeded = false;
                 }
             }
 
