@@ -51,9 +51,9 @@ namespace Ixtelin.WelmeVia
                         var device = deviceInfo?.Device;
                         if (device?.Capabilities != null)
                         {
-                            foreach (var cap in device.Capabilities)
+                            foreach (var capability in device.Capabilities)
                             {
-                                capabilities.Add(cap);
+                                capabilities.Add(capability);
                             }
                         }
                     }
@@ -186,15 +186,15 @@ namespace Ixtelin.WelmeVia
                     if (nonInstancedPID != deviceData.PID)
                     {
                         var nonInstancedDeviceData = new DeviceData(deviceData.VID, nonInstancedPID);
-                        var deviceInfoRoot2 = DownloadDeviceInfo(url, nonInstancedDeviceData, out errorMessage, out exception, retries);
+                        var nonInstancedDeviceInfoRoot = DownloadDeviceInfo(url, nonInstancedDeviceData, out errorMessage, out exception, retries);
 
-                        if (deviceInfoRoot2 == null)
+                        if (nonInstancedDeviceInfoRoot == null)
                         {
                             succeeded = false;
                             continue;
                         }
 
-                        var moduleList = deviceInfoRoot2.Device?.ModuleList;
+                        var moduleList = nonInstancedDeviceInfoRoot.Device?.ModuleList;
                         if (moduleList != null)
                         {
                             productInfo =
@@ -203,7 +203,7 @@ namespace Ixtelin.WelmeVia
                         
                         if (productInfo == null)
                         {
-                            productInfo = deviceInfoRoot2.Device?.ModuleList?.FirstOrDefault(m => m != null)?.ProductInfo;
+                            productInfo = nonInstancedDeviceInfoRoot.Device?.ModuleList?.FirstOrDefault(m => m != null)?.ProductInfo;
                         }
                     }
                 }
