@@ -36,14 +36,14 @@ namespace Ixtelin.WelmeVia
                 }
             }
 
-            string installerAssembleyFolder = this.installFilePathFactory.GetInstallerApplicationFolder();
+            string installerApplicationFolder = this.installFilePathFactory.GetInstallerApplicationFolder();
             // The installer folder is skipped when it matches the executing assembly's folder,
             // since those files are already listed.
-            if( ( !string.IsNullOrEmpty( installerAssembleyFolder ) ) &&
-                ( !installerAssembleyFolder.Equals( executingAssemblyPath, StringComparison.CurrentCultureIgnoreCase ) ) )
+            if( ( !string.IsNullOrEmpty( installerApplicationFolder ) ) &&
+                ( !installerApplicationFolder.Equals( executingAssemblyPath, StringComparison.CurrentCultureIgnoreCase ) ) )
             {
-                IEnumerable<string> executingAssemblyFiles = Directory.EnumerateFiles( installerAssembleyFolder, "*.*", SearchOption.AllDirectories );
-                foreach( string file in executingAssemblyFiles )
+                IEnumerable<string> installerFiles = Directory.EnumerateFiles( installerApplicationFolder, "*.*", SearchOption.AllDirectories );
+                foreach( string file in installerFiles )
                 {
                     filesToClean.Add( file );
                 }
