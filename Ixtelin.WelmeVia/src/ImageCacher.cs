@@ -146,12 +146,12 @@ namespace Ixtelin.WelmeVia
                     }
 
                     var url = marketingImage;
-                    string cachedFileObtainedFromSourceEtag;
+                    string urlFileName;
                     string errorMsg;
                     Exception exception;
 
                     // The final arguments are passed through as given to the downloader.
-                    var result = simpleDownloader.DownloadFile(url, downloadedFilePath, out cachedFileObtainedFromSourceEtag, out errorMsg, out exception, true, 3);
+                    var result = simpleDownloader.DownloadFile(url, downloadedFilePath, out urlFileName, out errorMsg, out exception, true, 3);
                     // Failures are only logged; the path is returned either way and callers check
                     // the file themselves.
                     if (!result)
