@@ -59,7 +59,7 @@ namespace Ixtelin.WelmeVia
 
         private long totalBytesDownloaded;
 
-        private bool excceedRetryNumber;
+        private bool retryLimitExceeded;
 
 
         public DownloadItem(
@@ -511,14 +511,14 @@ namespace Ixtelin.WelmeVia
 
             if (offset == contentLength && !string.IsNullOrEmpty(this.expectedHash))
             {
-                string htmlContentHash = this.hasher.GetHashStringFromFile(this.tempPath).HashString;
+                string tempFileHash = this.hasher.GetHashStringFromFile(this.tempPath).HashString;
 
                 this.logger?.Debug("Download already completed for: " + Path.GetFileName(this.tempPath));
                 this.logger?.Debug("Expected Hash: " + this.expectedHash);
-                this.logger?.Debug("Actual Hash: " + htmlContentHash);
+                this.logger?.Debug("Actual Hash: " + tempFileHash);
 
-                if (string.IsNullOrEmpty(htmlContentHash) ||
-                    !htmlContentHash.Equals(this.expectedHash, StringComparison.CurrentCultureIgnoreCase))
+                if (string.IsNullOrEmpty(tempFileHash) ||
+                    !tempFileHash.Equals(this.expectedHash, StringComparison.CurrentCultureIgnoreCase))
                 {
                     File.Delete(this.tempPath);
                     offset = 0;
@@ -564,7 +564,7 @@ namespace Ixtelin.WelmeVia
                             LogErrorMessage($"Download completely failed - url: {sourcePath} at attmept number {downloadAttempts}");
                             LogErrorMessage($"Errored at Content length: {contentLength} total bytes downloaded: {TotalBytesDownloaded}");
                             LogErrorMessage(innerException.ToString());
-                            excceedRetryNumber = true;
+                            retryLimitExceeded = true;
                             break;
                         }
 
@@ -585,28 +585,28 @@ namespace Ixtelin.WelmeVia
                 var hashMatches = false;
                 if (fullyDownloaded)
                 {
-                    HashData htmlContentHash = this.hasher.GetHashStringFromFile(this.tempPath);
+                    HashData tempFileHash = this.hasher.GetHashStringFromFile(this.tempPath);
                     this.logger?.Debug("Download completed for: " + Path.GetFileName(this.tempPath));
                     this.logger?.Debug("Expected Hash: " + this.expectedHash);
-                    this.logger?.Debug("Actual Hash: " + htmlContentHash.HashString);
+                    this.logger?.Debug("Actual Hash: " + tempFileHash.HashString);
 
                     if (string.IsNullOrEmpty(this.expectedHash))
                     {
                         // No hash has been provided so by default this is a match
                         hashMatches = true;
                     }
-                    else if(htmlContentHash.FipsEnabled && htmlContentHash.HashString?.Length != this.expectedHash.Length)
+                    else if(tempFileHash.FipsEnabled && tempFileHash.HashString?.Length != this.expectedHash.Length)
                     {
                         //Adding this check because if we have FIPS enabled, the hash being calculated is SHA256 while the Available Code XML for LWO<v9 has an MD5 hash to check
                         //so the module's SHA256 hash is used when it is available
                         string sha256Hash = this.softwareModule.Sha256Hash;
                         hashMatches = string.IsNullOrEmpty(sha256Hash)
-                                      || (!string.IsNullOrEmpty(htmlContentHash.HashString)
-                                          && htmlContentHash.HashString.Equals(sha256Hash, StringComparison.CurrentCultureIgnoreCase));
+                                      || (!string.IsNullOrEmpty(tempFileHash.HashString)
+                                          && tempFileHash.HashString.Equals(sha256Hash, StringComparison.CurrentCultureIgnoreCase));
                     }
                     else
                     {
-                        hashMatches = !string.IsNullOrEmpty(htmlContentHash.HashString) && htmlContentHash.HashString.Equals(this.expectedHash, StringComparison.CurrentCultureIgnoreCase);
+                        hashMatches = !string.IsNullOrEmpty(tempFileHash.HashString) && tempFileHash.HashString.Equals(this.expectedHash, StringComparison.CurrentCultureIgnoreCase);
                     }
 
                     if (hashMatches)
@@ -640,7 +640,7 @@ namespace Ixtelin.WelmeVia
                     // only worry about hash mismatches when we downloaded but completely fail if the hash doesn't match
                     finishMessage = Strings.DownloadCorruptedMessage;
                 }
-                else if(excceedRetryNumber)
+                else if(retryLimitExceeded)
                 {
                     LogErrorMessage(this.sourcePath + "excceed Retry Number");            
                     finishMessage = null;
