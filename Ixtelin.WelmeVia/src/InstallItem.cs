@@ -220,17 +220,17 @@ namespace Ixtelin.WelmeVia
 
         public override void Cancel()
         {
-            bool _isInstalling;
-            bool _isUninstalling;
+            bool installing;
+            bool uninstalling;
             lock (MyLock)
             {
-                _isInstalling = IsInstalling;
-                _isUninstalling = isUninstalling;
+                installing = IsInstalling;
+                uninstalling = isUninstalling;
             }
 
             // Cancel has no effect while a process is running; it only reports a user cancel for
             // an item that is idle.
-            if (_isUninstalling || _isInstalling)
+            if (uninstalling || installing)
             {
                 return;
             }
@@ -282,9 +282,9 @@ namespace Ixtelin.WelmeVia
                 {
                     // The launch path is quoted so that spaces in it survive. A null
                     // LaunchFileParameters leaves just the quoted path plus a trailing space.
-                    string filename = "\"" + launchFilePath + "\" " + (softwareModule.LaunchFileParameters ?? string.Empty);
-                    Logger?.Debug("Launching: " + filename);
-                    processStarter.StartProcessAsUserWithExplorer("C:\\", filename, true, true);
+                    string commandLine = "\"" + launchFilePath + "\" " + (softwareModule.LaunchFileParameters ?? string.Empty);
+                    Logger?.Debug("Launching: " + commandLine);
+                    processStarter.StartProcessAsUserWithExplorer("C:\\", commandLine, true, true);
                 }
                 catch (Exception ex)
                 {
@@ -563,16 +563,16 @@ namespace Ixtelin.WelmeVia
                 }
 
                 // Don't start the install if we're paused
-                bool _isPaused;
+                bool paused;
                 do
                 {
                     lock (MyLock)
                     {
-                        _isPaused = IsPaused;
+                        paused = IsPaused;
                     }
 
-                    if (_isPaused) Thread.Sleep(PauseWaitTime);
-                } while (_isPaused);
+                    if (paused) Thread.Sleep(PauseWaitTime);
+                } while (paused);
 
                 // We put these down here for testing purposes. Tests don't care about being paused since they can just set IsPaused to false
                 using var process = new Process();
@@ -629,13 +629,13 @@ namespace Ixtelin.WelmeVia
                 {
                     lock (MyLock)
                     {
-                        _isPaused = IsPaused;
+                        paused = IsPaused;
                     }
 
                     // While paused, the loop keeps polling without advancing progress; the child
                     // process itself is not suspended.
-                    if (_isPaused) Thread.Sleep(PauseWaitTime);
-                    if (_isPaused) continue;
+                    if (paused) Thread.Sleep(PauseWaitTime);
+                    if (paused) continue;
 
                     // When IncrementInstallationProgress returns true, the stall counter advances
                     // by one per Timeout period.
@@ -658,11 +658,11 @@ namespace Ixtelin.WelmeVia
                     // already exited.
                     lock (MyLock)
                     {
-                        _isPaused = IsPaused;
+                        paused = IsPaused;
                     }
 
-                    if (_isPaused) Thread.Sleep(PauseWaitTime);
-                } while (_isPaused);
+                    if (paused) Thread.Sleep(PauseWaitTime);
+                } while (paused);
 
                 int exitCode = process.ExitCode;
                 InstallerErrorCodes errorCode = softwareModule.ConvertInstallErrorCode(exitCode);
@@ -706,7 +706,7 @@ namespace Ixtelin.WelmeVia
                 isUninstalling = true;
             }
 
-            bool treatAsFile = false;
+            bool treatAsNoFileUninstall = false;
 
             try
             {
@@ -719,29 +719,29 @@ namespace Ixtelin.WelmeVia
                 if (Path.IsPathRooted(UninstallFilePath))
                 {
                     fileDirectory = Path.GetDirectoryName(UninstallFilePath);
-                    string uninstallFilePath = Path.GetFileName(UninstallFilePath);
-                    if (!string.IsNullOrEmpty(uninstallFilePath))
+                    string uninstallFileName = Path.GetFileName(UninstallFilePath);
+                    if (!string.IsNullOrEmpty(uninstallFileName))
                     {
                         try
                         {
                             // some of our installers say uninstall.exe for example, but then it actually becomes uninstall1.exe
                             // and sometimes those get deleted (racer sidekick afterburner) so that leaves me with no 
                             // good option except to handle partial matches
-                            string tempRegexStr = "[0-9]+.exe";
-                            Regex r = new Regex(tempRegexStr);
-                            Match m = r.Match(uninstallFilePath);
-                            if (m.Success)
+                            string numberedExePattern = "[0-9]+.exe";
+                            Regex numberedExeRegex = new Regex(numberedExePattern);
+                            Match match = numberedExeRegex.Match(uninstallFileName);
+                            if (match.Success)
                             {
-                                var num = m.Groups[0].Value;
-                                var newFilePath = uninstallFilePath.Replace(num, string.Empty);
+                                var numberedEnding = match.Groups[0].Value;
+                                var baseFileName = uninstallFileName.Replace(numberedEnding, string.Empty);
                                 programsToRunUninstallFrom = Directory
-                                                             .EnumerateFiles(fileDirectory, newFilePath + "*.exe", SearchOption.TopDirectoryOnly)
-                                                             .Where(f => r.IsMatch(f)).Select(Path.GetFileName)
+                                                             .EnumerateFiles(fileDirectory, baseFileName + "*.exe", SearchOption.TopDirectoryOnly)
+                                                             .Where(f => numberedExeRegex.IsMatch(f)).Select(Path.GetFileName)
                                                              .ToList();
                             }
                             else
                             {
-                                programsToRunUninstallFrom.Add(uninstallFilePath);
+                                programsToRunUninstallFrom.Add(uninstallFileName);
                             }
 
                         }
@@ -749,7 +749,7 @@ namespace Ixtelin.WelmeVia
                         {
                             // If enumeration fails, for example because the directory is missing,
                             // the exact file name is used as the only candidate.
-                            programsToRunUninstallFrom.Add(uninstallFilePath);
+                            programsToRunUninstallFrom.Add(uninstallFileName);
                         }
                     }
 
@@ -776,13 +776,13 @@ namespace Ixtelin.WelmeVia
                 }
 
                 var fullPathsForProgramsToRunUninstallFrom = new List<string>();
-                foreach (string s in programsToRunUninstallFrom)
+                foreach (string program in programsToRunUninstallFrom)
                 {
                     try
                     {
                         if (!string.IsNullOrEmpty(fileDirectory))
                         {
-                            string filePath = Path.Combine(fileDirectory, s);
+                            string filePath = Path.Combine(fileDirectory, program);
                             if (File.Exists(filePath))
                             {
                                 fullPathsForProgramsToRunUninstallFrom.Add(filePath);
@@ -803,7 +803,7 @@ namespace Ixtelin.WelmeVia
                     // module and continue to the next ones with no problem. We're using a hack for GLC for now
                     if ((softwareModule.IsRequired || softwareModule.IsHiddenModule))
                     {
-                        treatAsFile = true;
+                        treatAsNoFileUninstall = true;
                         Logger?.Debug($"CT Module. This might be used by other apps, so not really uninstalling.");
                     }
                     else
@@ -823,21 +823,21 @@ namespace Ixtelin.WelmeVia
                          (softwareModule.IsRequired || softwareModule.IsHiddenModule) && 
                          !programsToRunUninstallFrom.Any(f => f.Equals("MsiExec.exe", StringComparison.CurrentCultureIgnoreCase)))
                 {
-                    treatAsFile = true;
+                    treatAsNoFileUninstall = true;
                 }
                 else
                 {
                     // Don't start the install if we're paused
-                    bool _isPaused;
+                    bool paused;
                     do
                     {
                         lock (MyLock)
                         {
-                            _isPaused = IsPaused;
+                            paused = IsPaused;
                         }
 
-                        if (_isPaused) Thread.Sleep(PauseWaitTime);
-                    } while (_isPaused);
+                        if (paused) Thread.Sleep(PauseWaitTime);
+                    } while (paused);
 
                     // Stays -1 if every candidate is skipped, which is then converted as a failure
                     // exit code.
@@ -902,11 +902,11 @@ namespace Ixtelin.WelmeVia
                             // we can't read the progress, so just do this
                             lock (MyLock)
                             {
-                                _isPaused = IsPaused;
+                                paused = IsPaused;
                             }
 
-                            if (_isPaused) Thread.Sleep(PauseWaitTime);
-                            if (_isPaused) continue;
+                            if (paused) Thread.Sleep(PauseWaitTime);
+                            if (paused) continue;
 
                             // The exit time cannot be read, so progress creeps up one point per
                             // Timeout and is capped at 99 until the end animation.
@@ -931,11 +931,11 @@ namespace Ixtelin.WelmeVia
                     {
                         lock (MyLock)
                         {
-                            _isPaused = IsPaused;
+                            paused = IsPaused;
                         }
 
-                        if (_isPaused) Thread.Sleep(PauseWaitTime);
-                    } while (_isPaused);
+                        if (paused) Thread.Sleep(PauseWaitTime);
+                    } while (paused);
 
                     InstallerErrorCodes errorCode = softwareModule.ConvertInstallErrorCode(exitCode);
                     if (errorCode != InstallerErrorCodes.None && errorCode != InstallerErrorCodes.RestartRequired)
@@ -976,7 +976,7 @@ namespace Ixtelin.WelmeVia
 
             // Runs after the finally block has cleared isUninstalling, because DoNoFileUninstall
             // sets and clears that flag itself and raises its own start and finish notifications.
-            if (treatAsFile)
+            if (treatAsNoFileUninstall)
             {
                 DoNoFileUninstall();
             }
