@@ -127,10 +127,10 @@ public class ModuleRegistrationHelper : IModuleRegistrationHelper
             // are required or hidden are registered only as dependencies of those products.
             List<ISoftwareModule> primaryModules = installedModules.Where(s => s.IsPrimaryModule && !s.IsRequired && !s.IsHiddenModule).ToList();
             List<ISoftwareModule> primaryRequiredModules = installedModules.Where(s => s.IsPrimaryModule && (s.IsRequired || s.IsHiddenModule)).ToList();
-            HashSet<string> natashaInstalledModuleIds = new HashSet<string>();
+            HashSet<string> natashaProducts = new HashSet<string>();
             // These are visible optional primary modules already on the machine, taken from the
             // full list, so their products still take modules even when not reinstalled now.
-            List<ISoftwareModule> natashaModulesToUnregister = softwareModulesList.Where(s => s.IsPrimaryModule && !s.IsRequired && !s.IsHiddenModule && s.IsModuleInstalled()).ToList();
+            List<ISoftwareModule> installedPrimaryModules = softwareModulesList.Where(s => s.IsPrimaryModule && !s.IsRequired && !s.IsHiddenModule && s.IsModuleInstalled()).ToList();
 
             List<NatashaProductInfo> localProducts;
             try
@@ -227,8 +227,8 @@ public class ModuleRegistrationHelper : IModuleRegistrationHelper
                                 var productsPath = IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Ixtelin", "Ixtelin Central", "Update", "Products.xml");
                                 try
                                 {
-                                    var isLock = false;
-                                    var retry1 = 0;
+                                    var isWritable = false;
+                                    var attempts = 0;
                                     // The products file is opened up to 30 times, one second
                                     // apart, stopping once the stream reports it is writable,
                                     // before the endpoint is set.
@@ -242,18 +242,18 @@ public class ModuleRegistrationHelper : IModuleRegistrationHelper
                                             using (var productsStream = new FileStream(productsPath, FileMode.Open))
                                             {
                                                 var canRead = productsStream.CanRead;
-                                                isLock = productsStream.CanWrite;
+                                                isWritable = productsStream.CanWrite;
                                                 logger?.Error("Products.xml CanRead:" + canRead.ToString());
-                                                logger?.Error("Products.xml isLock:" + isLock.ToString());
+                                                logger?.Error("Products.xml isLock:" + isWritable.ToString());
                                             }
                                         }
                                         catch (IOException) when (IO.File.Exists(productsPath))
                                         {
                                         }
                                         Thread.Sleep(TimeSpan.FromSeconds(1));
-                                        retry1++;
+                                        attempts++;
                                     }
-                                    while (isLock == false && (retry1 < 30));
+                                    while (isWritable == false && (attempts < 30));
                                     updateUtil.SetEndpoint(installedModule.Product, installerConfiguration.DiscoveryEndpointName);
                                 }
                                 catch (Exception ex)
@@ -270,7 +270,7 @@ public class ModuleRegistrationHelper : IModuleRegistrationHelper
 
                         // This is recorded whether or not registration succeeded above, so the
                         // product's modules are still handled in the module pass.
-                        natashaInstalledModuleIds.Add(installedModule.Product);
+                        natashaProducts.Add(installedModule.Product);
 
                         if (!installedModule.DoNotRegisterForNatasha && !string.IsNullOrEmpty(installedModule.LaunchFilePath) && !string.IsNullOrEmpty(absoluteLaunchPath) && IO.File.Exists(absoluteLaunchPath))
                         {
@@ -312,11 +312,11 @@ public class ModuleRegistrationHelper : IModuleRegistrationHelper
                 }
             }
 
-            foreach (ISoftwareModule softwareModule in natashaModulesToUnregister)
+            foreach (ISoftwareModule softwareModule in installedPrimaryModules)
             {
-                if (!natashaInstalledModuleIds.Contains(softwareModule.Product))
+                if (!natashaProducts.Contains(softwareModule.Product))
                 {
-                    natashaInstalledModuleIds.Add(softwareModule.Product);
+                    natashaProducts.Add(softwareModule.Product);
                 }
             }
 
@@ -330,7 +330,7 @@ public class ModuleRegistrationHelper : IModuleRegistrationHelper
 
                 // A module whose product was neither registered now nor already installed is
                 // logged and skipped.
-                if (!natashaInstalledModuleIds.Contains(softwareModulesItem.Product))
+                if (!natashaProducts.Contains(softwareModulesItem.Product))
                 {
                     logger?.Debug($"Incorrect Module set as product: Product = {softwareModulesItem.Product}, Name = {softwareModulesItem.ModuleId}, Version = {softwareModulesItem.Version}");
                     continue;
@@ -340,12 +340,12 @@ public class ModuleRegistrationHelper : IModuleRegistrationHelper
 
                 try
                 {
-                    if (!installedProducts.TryGetValue(softwareModulesItem.Product, out List<string> softwareModulesList1))
+                    if (!installedProducts.TryGetValue(softwareModulesItem.Product, out List<string> productModuleIds))
                     {
                         logger?.Debug($"installedProducts does not contain: Product = {softwareModulesItem.Product}");
                         // A throwaway list, so the Remove calls below have no effect for products
                         // outside installedProducts.
-                        softwareModulesList1 = new List<string>();
+                        productModuleIds = new List<string>();
                     }
 
                     if (!softwareModulesItem.DoNotRegisterForNatasha)
@@ -353,7 +353,7 @@ public class ModuleRegistrationHelper : IModuleRegistrationHelper
                         updateUtil.RegisterModule(softwareModulesItem.Product, softwareModulesItem.ModuleId, new Version(softwareModulesItem.Version), softwareModulesItem.ConvertToUpdateModule());
                         // Ids removed from the product's list are done; whatever remains was not
                         // installed in this run.
-                        softwareModulesList1.Remove(softwareModulesItem.ModuleId);
+                        productModuleIds.Remove(softwareModulesItem.ModuleId);
                     }
 
                     foreach (string moduleDependency in softwareModulesItem.ModuleDependencies)
@@ -369,7 +369,7 @@ public class ModuleRegistrationHelper : IModuleRegistrationHelper
                             if (!softwareModulesItem.DoNotRegisterForNatasha)
                             {
                                 updateUtil.RegisterModule(softwareModulesItem.Product, primaryRequiredModule.ModuleId, new Version(primaryRequiredModule.Version), primaryRequiredModule.ConvertToUpdateModule());
-                                softwareModulesList1.Remove(primaryRequiredModule.ModuleId);
+                                productModuleIds.Remove(primaryRequiredModule.ModuleId);
                             }
                         }
                     }
@@ -405,14 +405,14 @@ public class ModuleRegistrationHelper : IModuleRegistrationHelper
             // handled in this run.
             ISoftwareModule moduleRequiredDrivers = softwareModulesList.FirstOrDefault(s => s.DownloadDeviceDrivers && installedProducts.ContainsKey(s.Product));
 
-            foreach (var x in softwareModulesList)
+            foreach (var softwareModule in softwareModulesList)
             {
-                logger?.Debug(x.DisplayName + ":" + x.Product + ":" + x.DownloadDeviceDrivers);
+                logger?.Debug(softwareModule.DisplayName + ":" + softwareModule.Product + ":" + softwareModule.DownloadDeviceDrivers);
             }
 
-            foreach (var x in softwareModulesList.Where(s => s.DownloadDeviceDrivers && installedProducts.ContainsKey(s.Product)))
+            foreach (var softwareModule in softwareModulesList.Where(s => s.DownloadDeviceDrivers && installedProducts.ContainsKey(s.Product)))
             {
-                logger?.Debug(x.DisplayName + ":" + x.Product + ":" + x.DownloadDeviceDrivers);
+                logger?.Debug(softwareModule.DisplayName + ":" + softwareModule.Product + ":" + softwareModule.DownloadDeviceDrivers);
             }
 
             foreach (KeyValuePair<string, List<string>> keyValuePair in installedProducts)
