@@ -238,8 +238,7 @@ namespace Ixtelin.WelmeVia
 
                     string xml = sb.ToString();
 
-                    var obj = xmlSerializer.DeserializeString<List<MarketingMaterial>>(xml);
-                    AdditionalMarketingMaterialData = obj;
+                    AdditionalMarketingMaterialData = xmlSerializer.DeserializeString<List<MarketingMaterial>>(xml);
                     if (AdditionalMarketingMaterialData == null)
                     {
                         AdditionalMarketingMaterialData = new List<MarketingMaterial>();
@@ -262,8 +261,7 @@ namespace Ixtelin.WelmeVia
 
                     string xml = sb.ToString();
 
-                    var obj = xmlSerializer.DeserializeString<List<LocalizedString>>(xml);
-                    LocalizedDisplayNameData = obj;
+                    LocalizedDisplayNameData = xmlSerializer.DeserializeString<List<LocalizedString>>(xml);
                     if (LocalizedDisplayNameData == null)
                     {
                         LocalizedDisplayNameData = new List<LocalizedString>();
@@ -286,8 +284,7 @@ namespace Ixtelin.WelmeVia
 
                     string xml = sb.ToString();
 
-                    var obj = xmlSerializer.DeserializeString<List<LocalizedString>>(xml);
-                    LocalizedDescriptionData = obj;
+                    LocalizedDescriptionData = xmlSerializer.DeserializeString<List<LocalizedString>>(xml);
                     if (LocalizedDescriptionData == null)
                     {
                         LocalizedDescriptionData = new List<LocalizedString>();
@@ -313,8 +310,7 @@ namespace Ixtelin.WelmeVia
 
                     string xml = sb.ToString();
 
-                    var obj = xmlSerializer.DeserializeString<List<ErrorMappingPair>>(xml);
-                    ErrorMappingData = obj;
+                    ErrorMappingData = xmlSerializer.DeserializeString<List<ErrorMappingPair>>(xml);
                     if (ErrorMappingData == null)
                     {
                         ErrorMappingData = new List<ErrorMappingPair>();
@@ -337,8 +333,7 @@ namespace Ixtelin.WelmeVia
 
                     string xml = sb.ToString();
 
-                    var obj = xmlSerializer.DeserializeString<List<LocalizedString>>(xml);
-                    LocalizedAdditionalDescriptionData = obj;
+                    LocalizedAdditionalDescriptionData = xmlSerializer.DeserializeString<List<LocalizedString>>(xml);
                     if (LocalizedAdditionalDescriptionData == null)
                     {
                         LocalizedAdditionalDescriptionData = new List<LocalizedString>();
@@ -361,8 +356,7 @@ namespace Ixtelin.WelmeVia
 
                     string xml = sb.ToString();
 
-                    var obj = xmlSerializer.DeserializeString<List<IconSource>>(xml);
-                    IconSourcesData = obj;
+                    IconSourcesData = xmlSerializer.DeserializeString<List<IconSource>>(xml);
                     if (IconSourcesData == null)
                     {
                         IconSourcesData = new List<IconSource>();
@@ -380,8 +374,7 @@ namespace Ixtelin.WelmeVia
                 {
                     // Unlike the list fragments, this one is a complete Promotion document and is
                     // parsed without wrapping.
-                    var obj = xmlSerializer.DeserializeString<Promotion>(CrossPromotionMaterial);
-                    CrossPromotionData = obj;
+                    CrossPromotionData = xmlSerializer.DeserializeString<Promotion>(CrossPromotionMaterial);
                     if (CrossPromotionData == null)
                     {
                         CrossPromotionData = new Promotion();
