@@ -54,9 +54,9 @@ namespace Ixtelin.WelmeVia
 				try
 				{
 					DataContractSerializer serializerNoEncrypt = new DataContractSerializer(typeof(TType), knownTypes);
-					using (MemoryStream streamt = new MemoryStream(data))
+					using (MemoryStream stream = new MemoryStream(data))
 					{
-						result = serializerNoEncrypt.ReadObject(streamt) as TType;
+						result = serializerNoEncrypt.ReadObject(stream) as TType;
 					}
 				}
 				catch (Exception e)

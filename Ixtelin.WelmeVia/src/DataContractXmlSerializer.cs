@@ -38,13 +38,13 @@ public class DataContractXmlSerializer : IXmlSerializer
     {
         try
         {
-            DataContractSerializer reader = new DataContractSerializer(typeof(TType), knownTypes);
+            DataContractSerializer serializer = new DataContractSerializer(typeof(TType), knownTypes);
 
             using (MemoryStream stream = new MemoryStream(data))
             {
                 // "as" yields null instead of throwing when the stored root does not cast to
                 // TType.
-                return reader.ReadObject(stream) as TType;
+                return serializer.ReadObject(stream) as TType;
             }
         }
         catch (Exception ex)
@@ -70,11 +70,11 @@ public class DataContractXmlSerializer : IXmlSerializer
     {
         try
         {
-            DataContractSerializer reader = new DataContractSerializer(typeof(TType), knownTypes);
+            DataContractSerializer serializer = new DataContractSerializer(typeof(TType), knownTypes);
 
             using (XmlReader xmlReader = XmlReader.Create(path))
             {
-                return reader.ReadObject(xmlReader) as TType;
+                return serializer.ReadObject(xmlReader) as TType;
             }
         }
         catch (Exception ex)
@@ -101,12 +101,12 @@ public class DataContractXmlSerializer : IXmlSerializer
     {
         try
         {
-            DataContractSerializer reader = new DataContractSerializer(typeof(TType), knownTypes);
+            DataContractSerializer serializer = new DataContractSerializer(typeof(TType), knownTypes);
 
             using (TextReader stringReader = new StringReader(data))
             using (XmlReader xmlReader = XmlReader.Create(stringReader))
             {
-                return reader.ReadObject(xmlReader) as TType;
+                return serializer.ReadObject(xmlReader) as TType;
             }
         }
         catch (Exception ex)
@@ -161,17 +161,17 @@ public class DataContractXmlSerializer : IXmlSerializer
     /// </summary>
     public void Serialize<TType>(TType data, string path, IList<Type> knownTypes, XmlWriterSettings settings) where TType : class
     {
-        DataContractSerializer writer;
+        DataContractSerializer serializer;
 
         // An empty or null known-types list falls back to the single-type constructor, giving the
         // same serializer as no list at all.
         if (knownTypes != null && knownTypes.Any())
         {
-            writer = new DataContractSerializer(typeof(TType), knownTypes);
+            serializer = new DataContractSerializer(typeof(TType), knownTypes);
         }
         else
         {
-            writer = new DataContractSerializer(typeof(TType));
+            serializer = new DataContractSerializer(typeof(TType));
         }
 
         try
@@ -180,7 +180,7 @@ public class DataContractXmlSerializer : IXmlSerializer
             // the using block ends.
             using (XmlWriter xmlWriter = XmlWriter.Create(path, settings))
             {
-                writer.WriteObject(xmlWriter, data);
+                serializer.WriteObject(xmlWriter, data);
             }
         }
         catch (Exception ex)
@@ -199,15 +199,15 @@ public class DataContractXmlSerializer : IXmlSerializer
     /// </summary>
     public string Serialize<TType>(TType data, IList<Type> knownTypes, XmlWriterSettings settings) where TType: class
     {
-        DataContractSerializer writer;
+        DataContractSerializer serializer;
 
         if (knownTypes != null && knownTypes.Any())
         {
-            writer = new DataContractSerializer(typeof(TType), knownTypes);
+            serializer = new DataContractSerializer(typeof(TType), knownTypes);
         }
         else
         {
-            writer = new DataContractSerializer(typeof(TType));
+            serializer = new DataContractSerializer(typeof(TType));
         }
 
         try
@@ -218,7 +218,7 @@ public class DataContractXmlSerializer : IXmlSerializer
                 // output is missing from the result.
                 using (XmlWriter xmlWriter = XmlWriter.Create(stringWriter, settings))
                 {
-                    writer.WriteObject(xmlWriter, data);
+                    serializer.WriteObject(xmlWriter, data);
                 }
 
                 return stringWriter.ToString();
