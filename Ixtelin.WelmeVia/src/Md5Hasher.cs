@@ -149,9 +149,9 @@ namespace Ixtelin.WelmeVia
 			if (bytes.Length > 0)
 			{
 				StringBuilder builder = new StringBuilder();
-				foreach (byte num in bytes)
+				foreach (byte b in bytes)
 				{
-					builder.Append(num.ToString("X2"));
+					builder.Append(b.ToString("X2"));
 				}
 				result = builder.ToString();
 			}
