@@ -16,7 +16,7 @@ namespace Ixtelin.WelmeVia
         /// Accepts a full path such as "HKEY_CURRENT_USER\Software\X"; returns false on null or
         /// empty input.
         /// </summary>
-        public bool DeleteRegistry(string registryKey, bool useTo64BitRegistry)
+        public bool DeleteRegistry(string registryKey, bool use64BitRegistry)
         {
             if (string.IsNullOrEmpty(registryKey))
             {
@@ -54,13 +54,13 @@ namespace Ixtelin.WelmeVia
                 subDir = registryKey;
             }
 
-            return DeleteRegistry(rootDir, subDir, useTo64BitRegistry);
+            return DeleteRegistry(rootDir, subDir, use64BitRegistry);
         }
 
         /// <summary>
         /// Returns true when the key is absent, because nothing is left to delete.
         /// </summary>
-        public bool DeleteRegistry(RegistryHive registryHive, string registryKey, bool useTo64BitRegistry)
+        public bool DeleteRegistry(RegistryHive registryHive, string registryKey, bool use64BitRegistry)
         {
             bool retVal;
             try
@@ -69,7 +69,7 @@ namespace Ixtelin.WelmeVia
 
                 // The 64-bit view is only requested on a 64-bit OS; otherwise the view of the
                 // current process applies.
-                if (Environment.Is64BitOperatingSystem & useTo64BitRegistry)
+                if (Environment.Is64BitOperatingSystem & use64BitRegistry)
                 {
                     rk = RegistryKey.OpenBaseKey(registryHive, RegistryView.Registry64);
                 }
