@@ -51,16 +51,16 @@ namespace Ixtelin.WelmeVia
                 {
                     // "{A,B}" is split into A and B. Entries containing "IXTELIN" are title-cased,
                     // so "IXTELIN APP" becomes "Ixtelin App".
-                    var tempPromList = crossPromData.PromProductName.Trim(new Char[] { '{' }).Trim(new Char[] { '}' }).Split(',');
-                    foreach(var tempItem in tempPromList)
+                    var promotedNames = crossPromData.PromProductName.Trim(new Char[] { '{' }).Trim(new Char[] { '}' }).Split(',');
+                    foreach(var promotedName in promotedNames)
                     {
-                        var temp = tempItem;
-                        if(tempItem.Contains("IXTELIN"))
+                        var productName = promotedName;
+                        if(promotedName.Contains("IXTELIN"))
                         {
                             TextInfo textInfo = new CultureInfo("en-US", false).TextInfo;
-                            temp = textInfo.ToTitleCase(tempItem.ToLower());
+                            productName = textInfo.ToTitleCase(promotedName.ToLower());
                         }
-                        promotedProducts.Add(temp);
+                        promotedProducts.Add(productName);
                     }
                 }
                 dataItem.EventLabel = string.Empty;
@@ -112,16 +112,16 @@ namespace Ixtelin.WelmeVia
             }
             else
             {
-                var tempPromList = crossPromData.PromProductName.Trim(new Char[] { '{' }).Trim(new Char[] { '}' }).Split(',');
-                foreach (var tempItem in tempPromList)
+                var promotedNames = crossPromData.PromProductName.Trim(new Char[] { '{' }).Trim(new Char[] { '}' }).Split(',');
+                foreach (var promotedName in promotedNames)
                 {
-                    var temp = tempItem;
-                    if (tempItem.Contains("IXTELIN"))
+                    var productName = promotedName;
+                    if (promotedName.Contains("IXTELIN"))
                     {
                         TextInfo textInfo = new CultureInfo("en-US", false).TextInfo;
-                        temp = textInfo.ToTitleCase(tempItem.ToLower());
+                        productName = textInfo.ToTitleCase(promotedName.ToLower());
                     }
-                    promProducts.Add(temp);
+                    promProducts.Add(productName);
                 }
             }
 
