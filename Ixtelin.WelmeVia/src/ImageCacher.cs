@@ -163,8 +163,7 @@ namespace Ixtelin.WelmeVia
                 {
                     if (logger != null)
                     {
-                        var s = $"Error downloading image ({marketingImage}): {e.Message}";
-                        logger.Error(s, e);
+                        logger.Error($"Error downloading image ({marketingImage}): {e.Message}", e);
                     }
                 }
             }
@@ -216,8 +215,7 @@ namespace Ixtelin.WelmeVia
 
                 if (logger != null)
                 {
-                    var s = $"Error getting content info in ImageCacher ({url}): {e.Message}";
-                    logger.Error(s, e);
+                    logger.Error($"Error getting content info in ImageCacher ({url}): {e.Message}", e);
                 }
             }
 
@@ -257,8 +255,7 @@ namespace Ixtelin.WelmeVia
 
                 if (logger != null)
                 {
-                    var s = "Error getting offline content info in ImageCacher (" + url + "): " + e.Message;
-                    logger.Error(s, e);
+                    logger.Error("Error getting offline content info in ImageCacher (" + url + "): " + e.Message, e);
                 }
             }
 
