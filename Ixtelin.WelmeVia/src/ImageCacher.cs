@@ -146,12 +146,12 @@ namespace Ixtelin.WelmeVia
                     }
 
                     var url = marketingImage;
-                    string cachedFileObtainedFromSourceEtag;
+                    string urlFileName;
                     string errorMsg;
                     Exception exception;
 
                     // The final arguments are passed through as given to the downloader.
-                    var result = simpleDownloader.DownloadFile(url, downloadedFilePath, out cachedFileObtainedFromSourceEtag, out errorMsg, out exception, true, 3);
+                    var result = simpleDownloader.DownloadFile(url, downloadedFilePath, out urlFileName, out errorMsg, out exception, true, 3);
                     // Failures are only logged; the path is returned either way and callers check
                     // the file themselves.
                     if (!result)
@@ -163,8 +163,7 @@ namespace Ixtelin.WelmeVia
                 {
                     if (logger != null)
                     {
-                        var s = $"Error downloading image ({marketingImage}): {e.Message}";
-                        logger.Error(s, e);
+                        logger.Error($"Error downloading image ({marketingImage}): {e.Message}", e);
                     }
                 }
             }
@@ -216,8 +215,7 @@ namespace Ixtelin.WelmeVia
 
                 if (logger != null)
                 {
-                    var s = $"Error getting content info in ImageCacher ({url}): {e.Message}";
-                    logger.Error(s, e);
+                    logger.Error($"Error getting content info in ImageCacher ({url}): {e.Message}", e);
                 }
             }
 
@@ -257,8 +255,7 @@ namespace Ixtelin.WelmeVia
 
                 if (logger != null)
                 {
-                    var s = "Error getting offline content info in ImageCacher (" + url + "): " + e.Message;
-                    logger.Error(s, e);
+                    logger.Error("Error getting offline content info in ImageCacher (" + url + "): " + e.Message, e);
                 }
             }
 

@@ -58,37 +58,37 @@ namespace Ixtelin.WelmeVia
         /// <summary>
         /// Send single data item use default UUID, DeviceFingerprint .
         /// </summary>
-        public Task SendDataAsync(KinesisDataItem kdi)
+        public Task SendDataAsync(KinesisDataItem dataItem)
         {
             // A null item sends nothing and returns a completed task instead of throwing.
-            if (kdi != null)
-                return SendDataAsync(kdi.unixTimeStamp, kdi.EventCategory, kdi.EventAction, kdi.EventLabel, 0, kdi.EventDimensions);
+            if (dataItem != null)
+                return SendDataAsync(dataItem.UnixTimestamp, dataItem.EventCategory, dataItem.EventAction, dataItem.EventLabel, 0, dataItem.EventDimensions);
             return Task.CompletedTask;
         }
 
         /// <summary>
         /// Upload cross promotion data item and its associated information.
         /// </summary>
-        public Task SendDataAsync(KinesisCrossPromData kcpd)
+        public Task SendDataAsync(KinesisCrossPromData crossPromData)
         {
             // Null or empty queues are ignored. One fresh GUID is used as the uuid for the whole
             // batch, so every entry of a cross-promotion batch shares it.
-            if(kcpd != null && kcpd.QKDI != null && kcpd.QKDI.Count > 0)
+            if(crossPromData != null && crossPromData.DataItems != null && crossPromData.DataItems.Count > 0)
             {
-                Queue<IxtelinBigDataEvent> tempQ = new Queue<IxtelinBigDataEvent>();
-                foreach(var item in kcpd.QKDI)
+                Queue<IxtelinBigDataEvent> events = new Queue<IxtelinBigDataEvent>();
+                foreach(var item in crossPromData.DataItems)
                 {
-                    var temp = new IxtelinBigDataEvent();
-                    temp.EventDimensions = item.EventDimensions;
-                    temp.EventCategory = item.EventCategory;
-                    temp.EventAction = item.EventAction;
-                    temp.EventLabel = item.EventLabel;
-                    temp.UnixTimestamp = item.unixTimeStamp;
-                    tempQ.Enqueue(temp);
+                    var bigDataEvent = new IxtelinBigDataEvent();
+                    bigDataEvent.EventDimensions = item.EventDimensions;
+                    bigDataEvent.EventCategory = item.EventCategory;
+                    bigDataEvent.EventAction = item.EventAction;
+                    bigDataEvent.EventLabel = item.EventLabel;
+                    bigDataEvent.UnixTimestamp = item.UnixTimestamp;
+                    events.Enqueue(bigDataEvent);
                 }
 
                 //exceptions handled by sendDatasAsync
-                return SendDatasAsync(tempQ, Guid.NewGuid().ToString(), null, null);
+                return SendDatasAsync(events, Guid.NewGuid().ToString(), null, null);
             }
             return Task.CompletedTask;           
         }
@@ -136,7 +136,6 @@ namespace Ixtelin.WelmeVia
             if (string.IsNullOrEmpty(sessionId))
                 sessionId = GetDefaultSessionID();
 
-            bool userTokenNotProvided = string.IsNullOrEmpty(uuid) || string.IsNullOrEmpty(userToken);
             // The lowercase "rzr" prefix is normalised to "RZR" so the same user always maps to
             // the same partition key.
             uuid = string.IsNullOrEmpty(uuid) ? "RZR_0000000000000000000000000000" : uuid;
@@ -205,7 +204,6 @@ namespace Ixtelin.WelmeVia
             Action<PutRecordsRequest> optionAction = null)
         {
             // Events in the queue are modified in place while defaults are filled in.
-            bool userTokenNotProvided = string.IsNullOrEmpty(uuid) || string.IsNullOrEmpty(userToken);
             var recordsEntries = new List<PutRecordsRequestEntry>();
             // One credential is used for the whole batch. A failure here propagates to the caller,
             // because it happens before the try block.

@@ -51,9 +51,9 @@ namespace Ixtelin.WelmeVia
                         var device = deviceInfo?.Device;
                         if (device?.Capabilities != null)
                         {
-                            foreach (var cap in device.Capabilities)
+                            foreach (var capability in device.Capabilities)
                             {
-                                capabilities.Add(cap);
+                                capabilities.Add(capability);
                             }
                         }
                     }
@@ -74,11 +74,11 @@ namespace Ixtelin.WelmeVia
         /// </summary>
         public DeviceInfoRoot DownloadDeviceInfo(string url, DeviceData deviceData, out string errorMessage, out Exception exception, uint retries = 0)
         {
-            var bSucces = false;
+            var succeeded = false;
             errorMessage = string.Empty;
             exception = null;
             DeviceInfoRoot deviceInfoRoot = null;
-            for (var i = 0; i <= retries && !bSucces; i++)
+            for (var i = 0; i <= retries && !succeeded; i++)
             {
                 try
                 {
@@ -125,19 +125,19 @@ namespace Ixtelin.WelmeVia
                
                     if (!string.IsNullOrEmpty(serverReply))
                     {
-                        bSucces = true;
+                        succeeded = true;
                         errorMessage = string.Empty;
                         deviceInfoRoot = xmlSerializer.DeserializeString<DeviceInfoRoot>(serverReply);
 
                         if (deviceInfoRoot == null)
                         {
-                            bSucces = false;
+                            succeeded = false;
                             errorMessage = string.Format("Error downloading file ({0}): deserializing response failed", url);
                         }
                     }
                     else
                     {
-                        bSucces = false;
+                        succeeded = false;
                         errorMessage = string.Format("Error downloading file ({0}): response is null or empty", url);
                     }
                 }
@@ -145,7 +145,7 @@ namespace Ixtelin.WelmeVia
                 {
                     exception = ex;
                     errorMessage = string.Format("Error downloading file ({0}): {1}", url, ex.Message);
-                    bSucces = false;
+                    succeeded = false;
                 }
             }
 
@@ -159,7 +159,7 @@ namespace Ixtelin.WelmeVia
         /// </summary>
         public ProductInfo DownloadProductInfo(string url, DeviceData deviceData, out string errorMessage, out Exception exception, uint retries = 0)
         {
-            var bSucces = false;
+            var succeeded = false;
             errorMessage = string.Empty;
             exception = null;
             ProductInfo productInfo = null;
@@ -168,7 +168,7 @@ namespace Ixtelin.WelmeVia
             // it is, so the second query is skipped.
             var nonInstancedPID = deviceData.PID & 0x0000FFFF;
 
-            for (var i = 0; i <= retries && !bSucces; i++)
+            for (var i = 0; i <= retries && !succeeded; i++)
             {
                 try
                 {
@@ -179,22 +179,22 @@ namespace Ixtelin.WelmeVia
                         continue;
                     }
 
-                    bSucces = true;
+                    succeeded = true;
                     
                     productInfo = deviceInfoRoot?.Device?.ModuleList?.FirstOrDefault(m => m != null)?.ProductInfo;
 
                     if (nonInstancedPID != deviceData.PID)
                     {
                         var nonInstancedDeviceData = new DeviceData(deviceData.VID, nonInstancedPID);
-                        var deviceInfoRoot2 = DownloadDeviceInfo(url, nonInstancedDeviceData, out errorMessage, out exception, retries);
+                        var nonInstancedDeviceInfoRoot = DownloadDeviceInfo(url, nonInstancedDeviceData, out errorMessage, out exception, retries);
 
-                        if (deviceInfoRoot2 == null)
+                        if (nonInstancedDeviceInfoRoot == null)
                         {
-                            bSucces = false;
+                            succeeded = false;
                             continue;
                         }
 
-                        var moduleList = deviceInfoRoot2.Device?.ModuleList;
+                        var moduleList = nonInstancedDeviceInfoRoot.Device?.ModuleList;
                         if (moduleList != null)
                         {
                             productInfo =
@@ -203,7 +203,7 @@ namespace Ixtelin.WelmeVia
                         
                         if (productInfo == null)
                         {
-                            productInfo = deviceInfoRoot2.Device?.ModuleList?.FirstOrDefault(m => m != null)?.ProductInfo;
+                            productInfo = nonInstancedDeviceInfoRoot.Device?.ModuleList?.FirstOrDefault(m => m != null)?.ProductInfo;
                         }
                     }
                 }
@@ -211,7 +211,7 @@ namespace Ixtelin.WelmeVia
                 {
                     exception = ex;
                     errorMessage = string.Format("Error downloading file ({0}): {1}", url, ex.Message);
-                    bSucces = false;
+                    succeeded = false;
                 }
             }
 
