@@ -162,12 +162,12 @@ namespace Ixtelin.UpdateManager
             try
             {
                 Util.GetProcessExeName();
-                string commonAppData = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
+                string localAppData = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
 
                 if (Properties.Settings.Default.PreserveUninstallationLogs)
-                    Log4netLogger.Configure("RzUninstallation", "config.log4net", commonAppData);
+                    Log4netLogger.Configure("RzUninstallation", "config.log4net", localAppData);
                 else
-                    Log4netLogger.Configure("Synapse", "config.log4net", commonAppData);
+                    Log4netLogger.Configure("Synapse", "config.log4net", localAppData);
 
                 _logger = new Log4netLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
