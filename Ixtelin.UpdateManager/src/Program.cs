@@ -285,7 +285,7 @@ namespace Ixtelin.UpdateManager
             }
         }
 
-        static bool CheckIfAlreadyRunning(ILogger _logger)
+        static bool CheckIfAlreadyRunning(ILogger logger)
         {
             bool bIsRunning = false;
 
@@ -294,9 +294,9 @@ namespace Ixtelin.UpdateManager
                 if (optionCheckMutex || Properties.Settings.Default.CheckMutex)
                 {
                     string mutexName = null;
-                    _logger.Debug("{0}: Launched", Util.GetProcessExeName());
+                    logger.Debug("{0}: Launched", Util.GetProcessExeName());
 
-                    _logger.Debug("{0}: Checking for existing instance", Util.GetProcessExeName());
+                    logger.Debug("{0}: Checking for existing instance", Util.GetProcessExeName());
 
                     mutexName = "RzUpdateManager" + (runningAsAdminSubProcess ? "-admin-" : "");
 
@@ -308,14 +308,14 @@ namespace Ixtelin.UpdateManager
 
                     if (!mutexCreated)
                     {
-                        _logger.Debug("{0}: is already running", Util.GetProcessExeName());
+                        logger.Debug("{0}: is already running", Util.GetProcessExeName());
                         bIsRunning = true;
                     }
                }
             }
             catch (Exception e)
             {
-                _logger.Debug("{0}: {1}", Util.GetProcessExeName(), e.ToString());
+                logger.Debug("{0}: {1}", Util.GetProcessExeName(), e.ToString());
                 Environment.Exit(-1);
             }
 
@@ -341,13 +341,13 @@ namespace Ixtelin.UpdateManager
             }
         }
 
-        static void KillIxtelinSynapseProcesses(ILogger _logger)
+        static void KillIxtelinSynapseProcesses(ILogger logger)
         {
             Process[] processes = null;
 
             try
             {
-                _logger.Debug("{0}: Start", MethodBase.GetCurrentMethod().Name);
+                logger.Debug("{0}: Start", MethodBase.GetCurrentMethod().Name);
                 processes = Process.GetProcesses();
 
                 foreach (var proc in processes)
@@ -356,20 +356,20 @@ namespace Ixtelin.UpdateManager
                     {
                         if (proc.ProcessName.StartsWith("RzSynapse"))
                         {
-                            _logger.Debug("{0}: Killing: [{1}]", MethodBase.GetCurrentMethod().Name, proc.ToString());
+                            logger.Debug("{0}: Killing: [{1}]", MethodBase.GetCurrentMethod().Name, proc.ToString());
                             proc.Kill();
                         }
                     }
                     catch (Exception e)
                     {
                         // One that has exited or may not be killed does not stop the others
-                        _logger.Debug("{0}: {1}", MethodBase.GetCurrentMethod().Name, e.Message);
+                        logger.Debug("{0}: {1}", MethodBase.GetCurrentMethod().Name, e.Message);
                     }
                 }
             }
             catch (Exception e)
             {
-                _logger.Debug("{0}: {1}", MethodBase.GetCurrentMethod().Name, e.Message);
+                logger.Debug("{0}: {1}", MethodBase.GetCurrentMethod().Name, e.Message);
             }
         }
         #endregion
