@@ -50,7 +50,7 @@ namespace Ixtelin.UpdateManager
             optionDoUninstall = false;
             optionUninstallPath = "";
             optionAdminNamedPipe = "";
-            optionProjectType = 0;
+            optionProjectType = Storage_Project.UNKNOWN;
             optionGotProjectType = false;
             optionCheckMutex = false;
 
