@@ -380,8 +380,8 @@ namespace Ixtelin.UpdateManager {
             {
 
                 // adjust the arguments to include the result of the update effort
-                UpdaterWorkList anItem = UpdaterWorkList.Current;
-                string callerToReload = anItem.CallerToReload;
+                UpdaterWorkList workList = UpdaterWorkList.Current;
+                string callerToReload = workList.CallerToReload;
                 string callerToReloadArguments = "";
                 // A user cancel takes precedence over a UAC decline. Both send -update_cancelled,
                 // and they differ only in the -update_completed value.
@@ -397,12 +397,12 @@ namespace Ixtelin.UpdateManager {
                 }
                 else
                 {
-                    callerToReloadArguments += " -update_completed " + anItem.UpdateResult.ToString();
+                    callerToReloadArguments += " -update_completed " + workList.UpdateResult.ToString();
                 }
-                _logger.Debug("{0}: CallerToReloadArguments: Prepending [{1}] to [{2}]", MethodBase.GetCurrentMethod().Name, callerToReloadArguments, anItem.CallerToReloadArguments);
+                _logger.Debug("{0}: CallerToReloadArguments: Prepending [{1}] to [{2}]", MethodBase.GetCurrentMethod().Name, callerToReloadArguments, workList.CallerToReloadArguments);
                 // The result flags come first and the caller's original arguments follow. For
                 // example, this gives " -update_completed Success -foo bar".
-                callerToReloadArguments += (" " + String.Join(" ", anItem.CallerToReloadArguments)); // add any original arguments.
+                callerToReloadArguments += (" " + String.Join(" ", workList.CallerToReloadArguments)); // add any original arguments.
                 _logger.Debug("{0}: CallerToReloadArguments: [{1}]", MethodBase.GetCurrentMethod().Name, callerToReloadArguments);
                 Utilities.LaunchApp(callerToReload, callerToReloadArguments, "", false, false);
             }
@@ -518,11 +518,11 @@ namespace Ixtelin.UpdateManager {
                     SetStatus(parent, new StatusEventArgs(Ixtelin.UpdateManager.Resources.Cultures.Resources.Preparing));
                     SetProgressInfo(parent, new ProgressInfoEventArgs(Ixtelin.UpdateManager.Resources.Cultures.Resources.LABEL_PROGRESS_INFO));
 
-                    UpdaterWorkList anItem = UpdaterWorkList.Current;
-                    anItem.UpdateResult = UpdaterOverallResult.NotApplicable;
+                    UpdaterWorkList workList = UpdaterWorkList.Current;
+                    workList.UpdateResult = UpdaterOverallResult.NotApplicable;
 
                     // collect needed info about current work list
-                    CurrentUpdates toDoList = new CurrentUpdates(anItem);      // don't get fooled if the list gets altered by the setup exe we're running.
+                    CurrentUpdates toDoList = new CurrentUpdates(workList);      // don't get fooled if the list gets altered by the setup exe we're running.
 
                     if (0 < toDoList.Items.Count)
                     {
@@ -543,7 +543,7 @@ namespace Ixtelin.UpdateManager {
                         if (!userDeclinedUAC)
                         {
                             processAllItems(toDoList);
-                            anItem.InstallationCompleted();
+                            workList.InstallationCompleted();
                         }
                         SetProgress(parent, new ProgressEventArgs(100));
                         SetStatus(parent, new StatusEventArgs(Ixtelin.UpdateManager.Resources.Cultures.Resources.AllUpdatesCompleted));
@@ -558,7 +558,7 @@ namespace Ixtelin.UpdateManager {
                         SetProgress(parent, new ProgressEventArgs(100)); // make progress bar visible
                         SetStatus(parent, new StatusEventArgs(Ixtelin.UpdateManager.Resources.Cultures.Resources.NothingToDo));
                         mre.WaitOne(1000); // wait until closing the window so the client can see what happened
-                        anItem.InstallationCompleted(); // nothing was done, so we need to remove [UserData\PendingActions]
+                        workList.InstallationCompleted(); // nothing was done, so we need to remove [UserData\PendingActions]
                     }
                 }
                 catch (Exception e)
