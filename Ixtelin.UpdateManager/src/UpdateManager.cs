@@ -741,7 +741,7 @@ namespace Ixtelin.UpdateManager {
                     // before and one after its install, so the bar moves while a long install
                     // runs. With 10,000,000 bytes, the bar advances 5,000,000 before and 5,000,000
                     // after; an odd size of 7 adds 3 + 3.
-                    half = (Int64)item.WorkItem.UpdateItem.FileSize >> 1;
+                    half = item.WorkItem.UpdateItem.FileSize >> 1;
                     toDoList.RunningCount += half;
                     SetProgress(this, new ProgressEventArgs(toDoList.RunningPercent));   // text status is set within the installUpdate routine
                     success = installUpdate(item.WorkItem.UpdateItem);
@@ -830,7 +830,7 @@ namespace Ixtelin.UpdateManager {
                 {
                     // The running count grows by the full file size only after a successful
                     // download. progress() adds the live bytes on top of this count.
-                    toDoList.RunningCount += (int)toDoList.CurrentItem.WorkItem.UpdateItem.FileSize;
+                    toDoList.RunningCount += toDoList.CurrentItem.WorkItem.UpdateItem.FileSize;
                     break;
                 }
 
