@@ -502,12 +502,10 @@ namespace Ixtelin.UpdateManager {
             // here reach the form through its subscribed handlers.
             RUMThread = new Thread((object o) => 
             {
-                CultureInfo cultureInformation = null;
                 UpdateManager parent = (UpdateManager)o;
                 // The worker thread does not inherit the UI culture, so it is set here before any
                 // localized string is read.
-                cultureInformation = CLocalization.getInstance().getCulture();
-                Thread.CurrentThread.CurrentUICulture = cultureInformation;
+                Thread.CurrentThread.CurrentUICulture = CLocalization.getInstance().getCulture();
                 restartRequired = false;
                 try
                 {
