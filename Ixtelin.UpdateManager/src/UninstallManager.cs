@@ -288,7 +288,7 @@ namespace Ixtelin.UpdateManager
         /// <summary>
         /// The exit code an uninstaller returns to signal that a reboot is needed.
         /// </summary>
-        const int RebootRequiredExitCode = 45063;
+        internal const int RebootRequiredExitCode = 45063;
 
         static readonly ILogger _logger = new Log4netLogger(
             MethodBase.GetCurrentMethod().DeclaringType);

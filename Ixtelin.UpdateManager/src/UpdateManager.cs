@@ -438,12 +438,12 @@ namespace Ixtelin.UpdateManager {
                 // The reboot exit code is resolved in this order: the item's
                 // InstallerRebootExitCode, then the kRestartExitCode resource, then this built-in
                 // value.
-                int rebootExitCode = 0x0000b007; // exit code requesting a reboot
+                int rebootExitCode = UninstallManager.RebootRequiredExitCode; // exit code requesting a reboot
                 if (!getRebootCode(itemUpdate.InstallerRebootExitCode ?? "", out rebootExitCode))
                 {
                     if (!getRebootCode(Properties.Resources.kRestartExitCode, out rebootExitCode))
                     {
-                        rebootExitCode = 0x0000b007;    // fail safe to the default restart exit code
+                        rebootExitCode = UninstallManager.RebootRequiredExitCode;    // fail safe to the default restart exit code
                     }
                 }
 
