@@ -580,12 +580,12 @@ namespace Ixtelin.UpdateManager
             {
                 try
                 {
-                    RzDeviceManager _deviceManager = new RzDeviceManager();
-                    _deviceManager.DeviceChange += _deviceChange;
-                    _deviceManager.Enumerate();
-                    result = new List<RzDevice>(_deviceManager.ActiveDevices);
-                    _deviceManager.DeviceChange -= _deviceChange;
-                    _deviceManager = null;
+                    RzDeviceManager deviceManager = new RzDeviceManager();
+                    deviceManager.DeviceChange += deviceManager_DeviceChange;
+                    deviceManager.Enumerate();
+                    result = new List<RzDevice>(deviceManager.ActiveDevices);
+                    deviceManager.DeviceChange -= deviceManager_DeviceChange;
+                    deviceManager = null;
 
                     foreach (var item in result)
                     {
@@ -608,7 +608,7 @@ namespace Ixtelin.UpdateManager
             enumEvent.WaitOne();
             return result;
         }
-        private void _deviceChange(object sender, DeviceChangeEventArgs e)
+        private void deviceManager_DeviceChange(object sender, DeviceChangeEventArgs e)
         {
             _logger.Debug("MyDevices::{0}, VID={1}, PID={2}, HNDL={3}",
                 e.ChangeType, e.Device.VID, e.Device.PID, e.Device.Handle);
