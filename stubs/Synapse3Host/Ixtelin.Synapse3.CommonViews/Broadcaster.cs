@@ -1,5 +1,5 @@
 // Stand-in for the host's Ixtelin.Synapse3.CommonViews assembly: the stream-mix and input
-// views the device plug-in (003) shows. Plain empty controls; there is no audio device here.
+// views the device plug-in (Ixtelin.Device.UI) shows. Plain empty controls; there is no audio device here.
 using System.Windows.Controls;
 
 namespace Ixtelin.Synapse3.CommonViews.Broadcaster.StreamMixer

@@ -1,5 +1,5 @@
-// Stand-in for the lighting editor's types that its device canvases (007 Taurus,
-// 008 Charlotte7) implement or call: the canvas interfaces, the effect base class, the
+// Stand-in for the lighting editor's types that its device canvases (Taurus,
+// Charlotte7) implement or call: the canvas interfaces, the effect base class, the
 // presets, the editor settings and the region names.
 using System.Collections.Generic;
 using System.Linq;

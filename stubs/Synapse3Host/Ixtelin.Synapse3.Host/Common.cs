@@ -1,5 +1,5 @@
-// Stand-in for the host program's common types that the device plug-in (003) and the
-// lighting-editor canvases (007, 008) are handed or call: device data, the application
+// Stand-in for the host program's common types that the device plug-in (Ixtelin.Device.UI) and the
+// lighting-editor canvases (Taurus, Charlotte7) are handed or call: device data, the application
 // settings, the shared helper functions, the navigation history and the log.
 using System;
 using System.Collections.Generic;

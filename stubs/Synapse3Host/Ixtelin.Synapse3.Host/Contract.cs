@@ -1,5 +1,5 @@
 // Stand-in for the lighting engine's contract types that the lighting-editor canvases
-// (007 Taurus, 008 Charlotte7) are handed or call. There is no lighting engine here:
+// (Taurus, Charlotte7) are handed or call. There is no lighting engine here:
 // LightingsHub answers every frame request with an empty frame, which the canvases paint blank.
 using System.Collections.Generic;
 using System.Threading.Tasks;

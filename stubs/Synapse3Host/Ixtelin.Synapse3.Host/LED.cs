@@ -1,4 +1,4 @@
-// Stand-in for the lighting editor's LED attached properties, which the canvases (007, 008)
+// Stand-in for the lighting editor's LED attached properties, which the canvases (Taurus, Charlotte7)
 // read and write on their shapes and which their XAML sets on the placeholder LED shapes.
 using System.Windows;
 

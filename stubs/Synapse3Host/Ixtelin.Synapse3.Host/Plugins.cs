@@ -1,5 +1,5 @@
 // Stand-in for the device configurator's plug-in contract and the device view model that the
-// device plug-in (003) derives from and binds to. There is no audio device here: the view
+// device plug-in (Ixtelin.Device.UI) derives from and binds to. There is no audio device here: the view
 // model keeps its profile list and tab state; loading the mic and stream-mix controls and
 // polling find nothing to do.
 using System.Collections.Generic;

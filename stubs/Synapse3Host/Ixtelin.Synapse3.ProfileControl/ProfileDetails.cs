@@ -1,5 +1,5 @@
 // Stand-in for the host's Ixtelin.Synapse3.ProfileControl assembly: the profile drop-down of
-// the device plug-in (003). A plain control; the host's drop-down raises ReloadProfiles.
+// the device plug-in (Ixtelin.Device.UI). A plain control; the host's drop-down raises ReloadProfiles.
 using System;
 using System.Windows.Controls;
 
